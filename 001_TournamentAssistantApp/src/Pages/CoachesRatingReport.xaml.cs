@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using System.IO.Packaging;
+using System.Text.RegularExpressions;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using FirstFloor.ModernUI.Presentation;
+using FirstFloor.ModernUI.Windows;
+using FirstFloor.ModernUI.Windows.Controls;
+using FirstFloor.ModernUI.Windows.Navigation;
+using PdfSharp.Xps;
+using TournamentAssistant.App.ViewModel;
+
+namespace TournamentAssistant.App.Pages
+{
+    /// <summary>
+    /// Interaction logic for CoachesRatingReport.xaml
+    /// </summary>
+    public partial class CoachesRatingReport : IContent
+    {
+        public CoachesRatingReport()
+        {
+            InitializeComponent();
+        }
+
+        public void OnFragmentNavigation(FragmentNavigationEventArgs e)
+        {
+        }
+
+        public void OnNavigatedFrom(NavigationEventArgs e)
+        {
+        }
+
+        public void OnNavigatedTo(NavigationEventArgs e)
+        {
+            var dc = ((IViewModel)DataContext);
+            dc?.ReloadViewModel();
+        }
+
+        public void OnNavigatingFrom(NavigatingCancelEventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Скачивание рейтинга тренеров в формате .pdf
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void ExportToPdfBtn_OnClick(object sender, RoutedEventArgs e)
+        {
+            ExportToPdf(DocumentViewer, "КОМАНДНЫЙ РЕЗУЛЬТАТ");
+        }
+
+        private void NumberValidationTextBox(object sender, TextCompositionEventArgs e)
+        {
+            // Every character outside 0-9 is rejected at input, so the text boxes accept digits
+            // only; pasted text does not go through this event.
+            Regex regex = new Regex("[^0-9]+");
+            e.Handled = regex.IsMatch(e.Text);
+        }
+
+        /// <summary>
+        /// The document is serialised to an in-memory XPS package and then converted to PDF by
+        /// PdfSharp, so no temporary file is written.
+        /// </summary>
+        private void ExportToPdf(DocumentViewer viewer, string fileName)
+        {
+            var dialog = new Microsoft.Win32.SaveFileDialog
+            {
+                Filter = "PDF files(*.pdf)|*.pdf",
+                FileName = fileName
+            };
+
+            // A cancelled dialog returns false or null, and nothing is exported.
+            if (dialog.ShowDialog() != true) return;
+
+            using (var memoryStream = new MemoryStream())
+            {
+                using (var package = Package.Open(memoryStream, FileMode.Create, FileAccess.ReadWrite))
+                {
+                    using (var xpsDocument = new System.Windows.Xps.Packaging.XpsDocument(package, CompressionOption.Maximum))
+                    {
+                        var xpsSm = new System.Windows.Xps.Serialization.XpsSerializationManager(new System.Windows.Xps.Serialization.XpsPackagingPolicy(xpsDocument), false);
+                        var paginator = viewer.Document.DocumentPaginator;
+
+                        // An empty document is not serialised; the stream then holds an XPS
+                        // package with no pages for the converter.
+                        if (paginator.PageCount > 0)
+                        {
+                            xpsSm.SaveAsXaml(paginator);
+                            xpsSm.Commit();
+                        }
+                    }
+                }
+
+                // The package must be disposed before rewinding so all its parts are flushed into
+                // the stream before the converter reads it.
+                memoryStream.Position = 0;
+
+                try
+                {
+                    // The target file is created here and overwritten if it exists; any failure in
+                    // writing or converting shows one generic error message.
+                    XpsConverter.Convert(memoryStream, new FileStream(dialog.FileName, FileMode.Create, FileAccess.Write), true);
+                }
+                catch (Exception)
+                {
+                    ModernDialog.ShowMessage("Не удалось сохранить документ!", "ОШИБКА", MessageBoxButton.OK);
+                }
+            }
+        }
+    }
+}
