@@ -92,24 +92,22 @@ namespace TournamentAssistant.Core.Helpers
         
         private static void RebuildTreeWithNewOrder(TournamentPair root, List<TournamentPair> newOrder)
         {
-            // re-assign SortitionNumber
+            // re-assign SortitionNumber; the people are taken before the leaves are overwritten
             int counter = 1;
-            AssignSortitionNumbers(root, newOrder, ref counter);
+            AssignSortitionNumbers(root, newOrder.Select(p => p.PersonId).ToList(), ref counter);
         }
         
-        private static void AssignSortitionNumbers(TournamentPair node, List<TournamentPair> newOrder, ref int counter)
+        private static void AssignSortitionNumbers(TournamentPair node, List<Guid> newOrder, ref int counter)
         {
             if (node == null) return;
             
             if (node.Left == null && node.Right == null)
             {
-                // leaf node, find corresponding position in new arrangement
-                var positionIndex = newOrder.FindIndex(p => p.PersonId == node.PersonId);
-                if (positionIndex != -1)
+                // leaf node: it takes the person at its position in the new arrangement. Numbers
+                // follow left-to-right leaf order in the tree, starting at 1.
+                if (counter <= newOrder.Count)
                 {
-                    // Numbers follow left-to-right leaf order in the tree, starting at 1. A leaf
-                    // whose PersonId is absent from newOrder keeps its old number and does not
-                    // advance the counter.
+                    node.PersonId = newOrder[counter - 1];
                     node.SortitionNumber = counter++;
                 }
                 return;

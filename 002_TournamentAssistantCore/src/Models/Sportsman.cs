@@ -98,9 +98,9 @@ namespace TournamentAssistant.Core.Models
         {
             // The list is still empty when the constructor runs, so all four flags start false.
             // Assessments added later do not update them.
-            InFights = TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Individual && a.IsActive) != null;
+            InFights = TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Combat && a.IsActive) != null;
             InPatterns = TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.PatternIndividual && a.IsActive) != null;
-            InFightsConfirmed = TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Individual && a.Confirmed) != null;
+            InFightsConfirmed = TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Combat && a.Confirmed) != null;
             InPatternsConfirmed = TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.PatternIndividual && a.Confirmed) != null;
         }
 

@@ -460,7 +460,7 @@ namespace TournamentAssistant.Core.Reporting
                     Region = GlobalHelper.GetCity(p.City),
                     Sportsmen = p.TeamMembers.Sum(s => s.Sportsmen.Count),
                     Coaches = p.TeamMembers.Count(c => c.Statuses.Contains(MemberStatus.Coach)),
-                    Jury = p.TeamMembers.Count(c => c.Statuses.Contains(MemberStatus.Jury)),
+                    Jury = p.TeamMembers.Count(c => c.Statuses.Contains(MemberStatus.Judge)),
                     Allowed = p.TeamMembers.Sum(s => s.Sportsmen.Count(t => t.TournamentFormatAssessments.Any(f => f.IsActive && f.Confirmed)))
                 }).ToList();
 

@@ -9,7 +9,7 @@ using TournamentAssistant.Core.Entities;
 using TournamentAssistant.Core.Enums;
 using TournamentAssistant.Core.Helpers;
 using TournamentAssistant.Core.Models;
-using TournamentAssistant.Core.Reporting.Extensions;
+using TournamentAssistant.Core.Models.Results;
 using TournamentAssistant.Core.Reporting.Models;
 
 namespace TournamentAssistant.Core.Services

@@ -30,9 +30,9 @@ namespace TournamentAssistant.Core.Services {
                         serverCategory.Area = category.Area;
                         serverCategory.ExecutionSchema = category.BracketsInfo.ExecutionSchema;
                         serverCategory.Confirmed = true;
-                        serverCategory.Main = category.BracketsInfo.Main.GetSerializedBrackets();
-                        serverCategory.RoundRobin = category.BracketsInfo.RoundRobin.GetSerializedRoundRobin();
-                        serverCategory.ExtraRounds = category.BracketsInfo.ExtraRounds.GetSerializedExtraRounds();
+                        serverCategory.Main = BracketsHelper.GetSerializedBrackets(category.BracketsInfo.Main);
+                        serverCategory.RoundRobin = BracketsHelper.GetSerializedRoundRobin(category.BracketsInfo.RoundRobin);
+                        serverCategory.ExtraRounds = BracketsHelper.GetSerializedExtraRounds(category.BracketsInfo.ExtraRounds);
 
                         // Sportsmen with no stored record are skipped without failing the save.
                         foreach (var sportsman in category.BracketsInfo.SportsmenInfo) {
@@ -108,8 +108,8 @@ namespace TournamentAssistant.Core.Services {
                         // confirmed flag.
                         if (category.IsBracketsExecutionType) {
                             serverCategory.ExecutionSchema = category.BracketsInfo.ExecutionSchema;
-                            serverCategory.Main = category.BracketsInfo.Main.GetSerializedBrackets();
-                            serverCategory.ExtraRounds = category.BracketsInfo.ExtraRounds.GetSerializedExtraRounds();
+                            serverCategory.Main = BracketsHelper.GetSerializedBrackets(category.BracketsInfo.Main);
+                            serverCategory.ExtraRounds = BracketsHelper.GetSerializedExtraRounds(category.BracketsInfo.ExtraRounds);
 
                             foreach (var sportsman in category.BracketsInfo.SportsmenInfo) {
                                 var serverSportsman =
@@ -160,11 +160,11 @@ namespace TournamentAssistant.Core.Services {
                         continue;
                     context.TournamentCategories.Attach(category);
                     if (cat.BracketsInfo.Main != null)
-                        category.Main = cat.BracketsInfo.Main.GetSerializedBrackets();
+                        category.Main = BracketsHelper.GetSerializedBrackets(cat.BracketsInfo.Main);
                     if (cat.BracketsInfo.RoundRobin != null)
-                        category.RoundRobin = cat.BracketsInfo.RoundRobin.GetSerializedRoundRobin();
+                        category.RoundRobin = BracketsHelper.GetSerializedRoundRobin(cat.BracketsInfo.RoundRobin);
                     if (cat.BracketsInfo.ExtraRounds != null)
-                        category.ExtraRounds = cat.BracketsInfo.ExtraRounds.GetSerializedExtraRounds();
+                        category.ExtraRounds = BracketsHelper.GetSerializedExtraRounds(cat.BracketsInfo.ExtraRounds);
                 }
 
                 context.SaveChanges();

@@ -118,7 +118,7 @@ namespace TournamentAssistant.Core.Services {
                                     existingSubCat.Confirmed = false;
                                 }
                                 else {
-                                    var subEntity = childModel.ToServer();
+                                    var subEntity = TournamentCategoryConverter.ToServer(childModel);
                                     subEntity.ParentCategoryId = model.Id;
                                     subEntity.Confirmed = false;
 
@@ -180,7 +180,7 @@ namespace TournamentAssistant.Core.Services {
             using(var context = new TournamentContext()) {
                 var model = context.Tournaments.Where(t => t.Id == id)
                     .SingleOrDefault();
-                if(model != null) return model.ToClient();
+                if(model != null) return TournamentConverter.ToClient(model);
                 return null;
             }
         }
@@ -189,7 +189,7 @@ namespace TournamentAssistant.Core.Services {
             using(var context = new TournamentContext()) {
                 var model = context.TournamentStructures.Where(t => t.Id == id)
                     .SingleOrDefault();
-                if(model != null) return model.ToClient();
+                if(model != null) return TournamentStructureConverter.ToClient(model);
                 return null;
             }
         }
@@ -204,7 +204,7 @@ namespace TournamentAssistant.Core.Services {
                     .Include(t => t.TournamentStructures)
                     .SingleOrDefault();
                 if(model != null) {
-                    return model.ToClient();
+                    return TournamentConverter.ToClient(model);
                 }
                 return null;
             }
@@ -277,7 +277,7 @@ namespace TournamentAssistant.Core.Services {
                     .Include(t => t.Staff)
                     .SingleOrDefault();
                 if(model != null) {
-                    return model.ToClient();
+                    return TournamentConverter.ToClient(model);
                 }
                 return null;
             }
@@ -290,7 +290,7 @@ namespace TournamentAssistant.Core.Services {
                     .Include(t => t.PatternSettings)
                     .SingleOrDefault();
                 if(model != null) {
-                    return model.ToClient();
+                    return TournamentConverter.ToClient(model);
                 }
                 return null;
             }
@@ -308,7 +308,7 @@ namespace TournamentAssistant.Core.Services {
                     .Include(t => t.TournamentPatternCategories)
                     .SingleOrDefault();
                 if(model != null) {
-                    var category = model.ToClient();
+                    var category = TournamentConverter.ToClient(model);
 
                     return category;
                 }
