@@ -11,20 +11,17 @@ using System.Windows.Media;
 using TournamentAssistant.Core.Enums;
 using TournamentAssistant.App.Views;
 using TournamentAssistant.App.ViewModels;
+using TournamentAssistant.App.Infrastracture.Helpers;
 using TournamentAssistant.Core.Helpers;
 using TournamentAssistant.Core.Models;
 using TournamentAssistant.Core.Services;
 using GalaSoft.MvvmLight.Messaging;
-using TournamentAssistant.Core.Interfaces;
-using TournamentAssistant.Core.Models.Leveling;
 using System.Collections;
-using TournamentAssistant.Core.Models.RoundTypes;
 using System.Windows.Xps;
 using System.Drawing.Printing;
 using System.Windows.Xps.Packaging;
 using PdfSharp.Pdf;
 using System.Windows.Markup;
-using TournamentAssistant.Core.Models.Dto;
 
 
 namespace TournamentAssistant.App.Content
@@ -253,7 +250,7 @@ DependencyProperty.Register("NodesOrderByArea", typeof(Dictionary<int, bool>), t
                 }
             }
 
-            if (bracketsInfo.ExecutionSchema == ExecutionSchema.EliminationDoubleIsaac)
+            if (bracketsInfo.ExecutionSchema == ExecutionSchema.SingleEliminationTwoThirdPlaces)
                 ctrl.VisualizeSingleEliminationTwoThirdPlaces(ctrl, bracketsInfo);
             else
                 ctrl.VisualizeOlimpicWithExtraRounds(ctrl, bracketsInfo);

@@ -51,10 +51,10 @@ namespace TournamentAssistant.App.Pages
                 Thread.CurrentThread.CurrentUICulture
                     = new CultureInfo("ru-RU");
             }
-            // The scroll handler is attached only when the DataContext is already an
-            // ExecutionViewModel at construction time; a DataContext assigned later gets no
+            // The scroll handler is attached only when the DataContext is already a
+            // PatternExecutionViewModel at construction time; a DataContext assigned later gets no
             // subscription.
-            if (this.DataContext is ExecutionViewModel viewModel) {
+            if (this.DataContext is PatternExecutionViewModel viewModel) {
                 viewModel.ScrollToHighlightedRequested += 
                     (s, e) => {
                         // Only the first highlighted category is scrolled into view; with no

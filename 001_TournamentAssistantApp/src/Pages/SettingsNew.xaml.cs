@@ -53,19 +53,19 @@ namespace TournamentAssistant.App.Pages
                 {
                     // Indexing the allowed-formats lookup assumes every format checked here has an
                     // entry; a missing key would throw out of the navigation handler.
-                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.FreeCombat])
+                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.Fights])
                     {
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
                         { DisplayName = "Поединки", Source = new Uri("/Pages/Stage1/Info/FightsSettings.xaml", UriKind.Relative) });
                     }
                     // Pattern, Breaking and SpecialTechnique all point at the same PatternSettings
                     // page, so these tabs differ only by caption.
-                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.Pattern])
+                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.Patterns])
                     {
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
                         { DisplayName = "Формальные комплексы", Source = new Uri("/Pages/Stage1/Info/PatternSettings.xaml", UriKind.Relative) });
                     }
-                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.Breaking])
+                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.PowerBreaking])
                     {
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
                         { DisplayName = "Разбивание предметов", Source = new Uri("/Pages/Stage1/Info/PatternSettings.xaml", UriKind.Relative) });
@@ -126,17 +126,17 @@ namespace TournamentAssistant.App.Pages
                 var links = new FirstFloor.ModernUI.Presentation.LinkCollection();
                 if (prodm.AllFormatsVisible)
                 {
-                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.FreeCombat])
+                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.Fights])
                     {
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
                         { DisplayName = "Поединки", Source = new Uri("/Pages/Stage1/Info/FightsSettings.xaml", UriKind.Relative) });
                     }
-                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.Pattern])
+                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.Patterns])
                     {
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
                         { DisplayName = "Формальные комплексы", Source = new Uri("/Pages/Stage1/Info/PatternSettings.xaml", UriKind.Relative) });
                     }
-                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.Breaking])
+                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.PowerBreaking])
                     {
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
                         { DisplayName = "Разбивание предметов", Source = new Uri("/Pages/Stage1/Info/PatternSettings.xaml", UriKind.Relative) });

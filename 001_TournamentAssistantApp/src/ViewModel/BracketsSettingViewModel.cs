@@ -401,7 +401,7 @@ namespace TournamentAssistant.App.ViewModel
             // the ordering; reversed, the stored ordering would be lost.
             BracketGenerationType = Tournament.BracketGenerationType;
             // A notice is shown once the tournament has moved past open registration.
-            ShowNotification = Tournament.State > TournamentState.RegistrationOpen;
+            ShowNotification = Tournament.State > TournamentState.Stage1;
             ManualSortition = Tournament.UseManualSortition;
             UseAreaLetter = Tournament.UseAreaLetter;
             UseFightResults = Tournament.UseFightResults;

@@ -309,8 +309,8 @@ namespace TournamentAssistant.App.ViewModel
             YearBasedAge = tournament.YearBasedAge;
             TournamentYear = tournament.StartDate.Year;
 
-            // Shows the notification for any tournament state past NotStarted.
-            ShowNotification = tournament.State > Core.Enums.TournamentState.NotStarted;
+            // Shows the notification for any tournament state past Stage1.
+            ShowNotification = tournament.State > TournamentState.Stage1;
         }
 
         private bool CanExecute()

@@ -65,12 +65,12 @@ namespace TournamentAssistant.App.ViewModel
                 // non-null with non-null BracketsInfo and People.
                 Area = _category.Area;
                 SelectedSchema = _category.BracketsInfo.ExecutionSchema;
-                // Knockout is offered only for 3 to 5 competitors; with 2 or 6 it is removed from
+                // Round robin is offered only for 3 to 5 competitors; with 2 or 6 it is removed from
                 // the list. Removing from the same List does not raise a change notification, so
                 // Category must be set before the view reads ExecutionSchemas.
                 if (_category.People.Count < 3 || _category.People.Count > 5)
                 {
-                    var KnockOutOption = ExecutionSchemas.FirstOrDefault(s => s == ExecutionSchema.KnockOut);
+                    var KnockOutOption = ExecutionSchemas.FirstOrDefault(s => s == ExecutionSchema.RoundRobin);
                     ExecutionSchemas.Remove(KnockOutOption);
                 }
             }

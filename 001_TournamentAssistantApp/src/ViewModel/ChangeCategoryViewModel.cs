@@ -71,7 +71,7 @@ namespace TournamentAssistant.App.ViewModel
 
             // The warning is shown only when the tournament's state is past Created, so a
             // tournament that is still being set up moves silently.
-            ShowNotification = tournament.State > Core.Models.TournamentState.Created;
+            ShowNotification = tournament.State > TournamentState.Stage1;
         }
 
         private bool CanExecute()

@@ -12,7 +12,6 @@ using TournamentAssistant.App.Infrastracture.UI;
 using TournamentAssistant.Core;
 using TournamentAssistant.Core.Models;
 using TournamentAssistant.Core.Services;
-using TournamentAssistant.Core.Utils;
 
 namespace TournamentAssistant.App.ViewModel
 {

@@ -227,9 +227,9 @@ namespace TournamentAssistant.App.ViewModel
                 RaisePropertyChanged(() => SelectedFormatSource);
 
                 // && binds tighter than ||, so each half checks value for null on its own. Both
-                // the All and Pattern formats switch the screen to team filtering, and any other
+                // the None (all) and Pattern formats switch the screen to team filtering, and any other
                 // format or null switches it to age and weight categories.
-                if (value != null && value.Format == FormatAssessment.All || (value != null && value.Format == FormatAssessment.Pattern))
+                if (value != null && value.Format == FormatAssessment.None || (value != null && value.Format == FormatAssessment.PatternIndividual))
                 {
                     IsCategory = false;
                     IsTeam = true;
@@ -317,7 +317,7 @@ namespace TournamentAssistant.App.ViewModel
         {
             // Editing is offered only before the tournament starts and while an athlete is
             // selected.
-            get { return _tournament.State == TournamentState.Upcoming && SelectedSportsman != null; }
+            get { return _tournament.State == TournamentState.Stage1 && SelectedSportsman != null; }
         }
 
         public bool Allow
@@ -475,10 +475,10 @@ namespace TournamentAssistant.App.ViewModel
                     PatternCategories = _tournamentPatternCategories,
                     Coaches = coaches.ToList(),
                     Sportsman = SelectedSportsman.Clone() as Sportsman,
-                    IsPattern = SelectedSportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Pattern)?.IsActive ?? false,
-                    IsCombat = SelectedSportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Fight)?.IsActive ?? false,
-                    PatternConfirmed = SelectedSportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Pattern)?.Confirmed ?? false,
-                    CombatConfirmed = SelectedSportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Fight)?.Confirmed ?? false
+                    IsPattern = SelectedSportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.PatternIndividual)?.IsActive ?? false,
+                    IsCombat = SelectedSportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Combat)?.IsActive ?? false,
+                    PatternConfirmed = SelectedSportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.PatternIndividual)?.Confirmed ?? false,
+                    CombatConfirmed = SelectedSportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Combat)?.Confirmed ?? false
                 }
             };
 
@@ -513,11 +513,11 @@ namespace TournamentAssistant.App.ViewModel
                 // name is copied as returned by the form.
                 extended.PatternCategoryName = string.IsNullOrEmpty(sportsman.TournamentPatternCategory) ? "не определено" : sportsman.TournamentPatternCategory;
 
-                extended.InFights = sportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Fight && a.IsActive) != null;
-                extended.InPatterns = sportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Pattern && a.IsActive) != null;
+                extended.InFights = sportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Combat && a.IsActive) != null;
+                extended.InPatterns = sportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.PatternIndividual && a.IsActive) != null;
 
-                extended.InFightsConfirmed = sportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Fight).Confirmed;
-                extended.InPatternsConfirmed = sportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Pattern).Confirmed;
+                extended.InFightsConfirmed = sportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Combat).Confirmed;
+                extended.InPatternsConfirmed = sportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.PatternIndividual).Confirmed;
 
                 list.RemoveAt(index);
                 list.Insert(index, extended);
@@ -547,8 +547,8 @@ namespace TournamentAssistant.App.ViewModel
             _tournamentCategories = _tournament.TournamentCategorys;
             _tournamentPatternCategories = _tournament.PatternCategories;
 
-            // A notice is shown once the tournament has moved past Upcoming.
-            ShowNotification = _tournament.State > TournamentState.Upcoming;
+            // A notice is shown once the tournament has moved past Stage1.
+            ShowNotification = _tournament.State > TournamentState.Stage1;
 
             bool[] array =
             {
@@ -676,13 +676,13 @@ namespace TournamentAssistant.App.ViewModel
                 // value.
                 extended.TeamId = team.Id;
 
-                extended.InFights = s.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Fight && a.IsActive) != null;
-                extended.InPatterns = s.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Pattern && a.IsActive) != null;
+                extended.InFights = s.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Combat && a.IsActive) != null;
+                extended.InPatterns = s.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.PatternIndividual && a.IsActive) != null;
 
                 // Confirmation is tracked per format, independently of whether that format is
                 // active.
-                extended.InFightsConfirmed = s.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Fight && a.Confirmed) != null;
-                extended.InPatternsConfirmed = s.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Pattern && a.Confirmed) != null;
+                extended.InFightsConfirmed = s.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Combat && a.Confirmed) != null;
+                extended.InPatternsConfirmed = s.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.PatternIndividual && a.Confirmed) != null;
 
                 // Athletes without a matching tournament category get a placeholder name instead
                 // of an empty one.
@@ -747,15 +747,15 @@ namespace TournamentAssistant.App.ViewModel
             {
                 switch (SelectedFormatSource.Format)
                 {
-                    case FormatAssessment.Fight:
+                    case FormatAssessment.Combat:
                         tmpSource = source.Where(s => s.InFights).ToList();
                         break;
 
-                    case FormatAssessment.Pattern:
+                    case FormatAssessment.PatternIndividual:
                         tmpSource = source.Where(s => s.InPatterns).ToList();
                         break;
 
-                    case FormatAssessment.All:
+                    case FormatAssessment.None:
                         tmpSource = source.ToList();
                         break;
                 }
@@ -873,7 +873,7 @@ namespace TournamentAssistant.App.ViewModel
             sourceList.Add(new FormatItem
             {
                 Id = Guid.Empty,
-                Format = FormatAssessment.All,
+                Format = FormatAssessment.None,
                 Name = "ВСЕ"
             });
 
@@ -882,14 +882,14 @@ namespace TournamentAssistant.App.ViewModel
                 sourceList.Add(new FormatItem
                 {
                     Id = Guid.NewGuid(),
-                    Format = FormatAssessment.Fight,
+                    Format = FormatAssessment.Combat,
                     Name = "П"
                 });
 
                 sourceList.Add(new FormatItem
                 {
                     Id = Guid.NewGuid(),
-                    Format = FormatAssessment.Pattern,
+                    Format = FormatAssessment.PatternIndividual,
                     Name = "ФК"
                 });
             }

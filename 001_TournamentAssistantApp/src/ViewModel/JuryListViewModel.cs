@@ -110,10 +110,10 @@ namespace TournamentAssistant.App.ViewModel
             // create commands
             ReloadCommand = new RelayCommand(ReloadCommandExecute, () => true);
             AddCommand = new RelayCommand(AddCommandExecute, () => true);
-            // Editing and deleting are blocked once the tournament is Finished, and whenever no
+            // Editing and deleting are blocked once the tournament is in Stage3, and whenever no
             // member is selected. Adding stays available in every state.
-            EditCommand = new RelayCommand(EditCommandExecute, () => _tournament.State != TournamentState.Finished && SelectedStaff != null);
-            DeleteCommand = new RelayCommand(DeleteCommandExecute, () => _tournament.State != TournamentState.Finished && SelectedStaff != null);
+            EditCommand = new RelayCommand(EditCommandExecute, () => _tournament.State != TournamentState.Stage3 && SelectedStaff != null);
+            DeleteCommand = new RelayCommand(DeleteCommandExecute, () => _tournament.State != TournamentState.Stage3 && SelectedStaff != null);
         }
 
         public void ReloadViewModel()

@@ -91,15 +91,15 @@ namespace TournamentAssistant.App.ViewModel
             // an earlier reload.
             TournamentAllowedFormats = new Dictionary<TournamentFormats, bool>();
 
-            TournamentAllowedFormats.Add(TournamentFormats.Fight, _tournament.IsFightFormatSelected);
-            TournamentAllowedFormats.Add(TournamentFormats.Pattern, _tournament.IsPatternFormatSelected);
+            TournamentAllowedFormats.Add(TournamentFormats.Fights, _tournament.IsFightFormatSelected);
+            TournamentAllowedFormats.Add(TournamentFormats.Patterns, _tournament.IsPatternFormatSelected);
             TournamentAllowedFormats.Add(TournamentFormats.PowerBreaking, _tournament.IsPowerBreakingFormatSelected);
             TournamentAllowedFormats.Add(TournamentFormats.SpecialTechnique, _tournament.IsSpecialTechniqueFormatSelected);
 
             // At most one of these flags is true when two or more formats are on. With no format
             // on, all four become true.
-            IsFight = IsOnlySelectedFormat(TournamentFormats.Fight);
-            IsPattern = IsOnlySelectedFormat(TournamentFormats.Pattern);
+            IsFight = IsOnlySelectedFormat(TournamentFormats.Fights);
+            IsPattern = IsOnlySelectedFormat(TournamentFormats.Patterns);
             IsPowerBreaking = IsOnlySelectedFormat(TournamentFormats.PowerBreaking);
             IsSpecialTecnique = IsOnlySelectedFormat(TournamentFormats.SpecialTechnique);
            

@@ -96,7 +96,7 @@ namespace TournamentAssistant.App.ViewModel
                 {
                     // Assessment format Pattern limits the teams to the form-demonstration entries
                     // this screen shows.
-                    var list = TeamService.GetTournamentTeams(tournamentId, FormatAssessment.Pattern);
+                    var list = TeamService.GetTournamentTeams(tournamentId, FormatAssessment.PatternIndividual);
                     ea.Result = list;
                 }
                 catch (Exception ex)
@@ -169,7 +169,7 @@ namespace TournamentAssistant.App.ViewModel
             {
                 // The team, coach and category fields are filled in here because the converted row
                 // has only the sportsman's own data.
-                var extended = person.ToExtandedClient();
+                var extended = SportsmanConverter.ToExtandedClient(person);
 
                 // заполнение расширенной информации об участнике софревнований (команда, тренер, город и т.д.)
                 var coach = team_members.FirstOrDefault(s => s.Id == extended.CoachId);

@@ -71,10 +71,10 @@ namespace TournamentAssistant.App.ViewModel
                 {
                     if (IsBracketsExecutionType)
                     {
-                        // UseExtraRound picks TreeBasic, which IsReady treats as needing an extra
-                        // round once there are more than three athletes; otherwise OneLoser is
-                        // used, which needs only the main winner.
-                        SortSportsmenList(_selectedCategory, _tournament.PatternSettings.DefaultBracketGenerationType, _tournament.PatternSettings.UseExtraRound ? ExecutionSchema.TreeBasic : ExecutionSchema.OneLoser);
+                        // UseExtraRound picks one third place, which IsReady treats as needing an
+                        // extra round once there are more than three athletes; otherwise two third
+                        // places are used, which need only the main winner.
+                        SortSportsmenList(_selectedCategory, _tournament.PatternSettings.DefaultBracketGenerationType, _tournament.PatternSettings.UseExtraRound ? ExecutionSchema.SingleEliminationOneThirdPlace : ExecutionSchema.SingleEliminationTwoThirdPlaces);
                     }
                     else
                     {
@@ -528,9 +528,9 @@ namespace TournamentAssistant.App.ViewModel
             {
                 switch (info.ExecutionSchema)
                 {
-                    case ExecutionSchema.TreeBasic:
+                    case ExecutionSchema.SingleEliminationOneThirdPlace:
                         isReady = info.Main != null && info.Main.PersonId != Guid.Empty;
-                        // With three or fewer athletes TreeBasic needs only the main winner. Above
+                        // With three or fewer athletes this schema needs only the main winner. Above
                         // that, there must be exactly one extra round, and it must have a winner.
                         if (info.SportsmenInfo.Count > 3)
                         {
@@ -539,7 +539,7 @@ namespace TournamentAssistant.App.ViewModel
                                               && info.ExtraRounds[0].Brackets.PersonId != Guid.Empty;
                         }
                         break;
-                    case ExecutionSchema.OneLoser:
+                    case ExecutionSchema.SingleEliminationTwoThirdPlaces:
                         isReady = info.Main != null && info.Main.PersonId != Guid.Empty;
                         break;
                     case ExecutionSchema.RoundRobin:

@@ -410,7 +410,7 @@ namespace TournamentAssistant.App.ViewModel
                         
 						// Depth 1 is the node whose result decides the final pairing; only the
 						// standard schema seats this pair's loser in the third-place round.
-						if (nodeDepth == 1 && Category.BracketsInfo.ExecutionSchema == ExecutionSchema.Standard)
+						if (nodeDepth == 1 && Category.BracketsInfo.ExecutionSchema == ExecutionSchema.SingleEliminationOneThirdPlace)
 						{
 							PopulateThirdPlace(winnerId, winnerIsChanged, looserTp, nodeDepth);
 						}						
@@ -489,7 +489,7 @@ namespace TournamentAssistant.App.ViewModel
 					// Mirror of PopulateThirdPlace: the loser is taken out of the third-place
 					// round, the slot is reset to an empty place-4 node, and the loser gets back
 					// the place of their corner in this pair.
-					if (TabIndex == 0 && nodeDepth == 1 && Category.BracketsInfo.ExecutionSchema == ExecutionSchema.Standard)
+					if (TabIndex == 0 && nodeDepth == 1 && Category.BracketsInfo.ExecutionSchema == ExecutionSchema.SingleEliminationOneThirdPlace)
 					{
 						var extraRound = Category.BracketsInfo.ExtraRounds[0];
 						if (extraRound.Brackets.Left.PersonId == loser.Id)
@@ -571,7 +571,7 @@ namespace TournamentAssistant.App.ViewModel
 		/// </summary>
 		void PopulateConsolidatedBracketsFromSemiFinalists(int nodeDepth)
 		{
-			if (TabIndex == 0 && nodeDepth == 1 && Category.BracketsInfo.ExecutionSchema == ExecutionSchema.BronzeMedalistsTournir)
+			if (TabIndex == 0 && nodeDepth == 1 && Category.BracketsInfo.ExecutionSchema == ExecutionSchema.СonsolationFromSemiFinalists)
 			{
 				/*
 				 * из 2-х групп построить два дерева в ExtraRounds[0] и [1] где берем 4 самбиста с места и распределяем их по соц
@@ -600,7 +600,7 @@ namespace TournamentAssistant.App.ViewModel
 					}
 					// build extra left brackets
 					Category.BracketsInfo.ExtraRounds[0].Brackets  = GetBracketsForSemiFinalist( lTp, GetLooserId(rTp) );
-					BracketsHelper.SetConsolidatedDepthAndPlace(Category.BracketsInfo.ExtraRounds[0].Brackets, nodeDepth: 0, nodeNamePrefix: "EXT0");
+					BracketsHelper.SetConsolidatedDepthAndPlace(Category.BracketsInfo.ExtraRounds[0].Brackets, depth: 0, nodeName: "EXT0");
 					
 					if( (Category.BracketsInfo.ExtraRounds[0].Brackets.Left != null || Category.BracketsInfo.ExtraRounds[0].Brackets.Right != null) )
 					{
@@ -623,7 +623,7 @@ namespace TournamentAssistant.App.ViewModel
 					}
 					// build extra right brackets
 					Category.BracketsInfo.ExtraRounds[1].Brackets = GetBracketsForSemiFinalist( rTp, GetLooserId(lTp) );
-					BracketsHelper.SetConsolidatedDepthAndPlace(Category.BracketsInfo.ExtraRounds[1].Brackets, nodeDepth: 0, nodeNamePrefix: "EXT0");
+					BracketsHelper.SetConsolidatedDepthAndPlace(Category.BracketsInfo.ExtraRounds[1].Brackets, depth: 0, nodeName: "EXT0");
 					
 					//order
 					if( (Category.BracketsInfo.ExtraRounds[1].Brackets.Left == null && Category.BracketsInfo.ExtraRounds[1].Brackets.Right == null) )
@@ -654,7 +654,7 @@ namespace TournamentAssistant.App.ViewModel
 		/// </summary>
 		void PopulateConsolidatedBracketsFromFinalists(int nodeDepth)
 		{
-			if (TabIndex == 0 && nodeDepth == 1 && Category.BracketsInfo.ExecutionSchema == ExecutionSchema.SilverMedalistsTournir)
+			if (TabIndex == 0 && nodeDepth == 1 && Category.BracketsInfo.ExecutionSchema == ExecutionSchema.СonsolationFromFinalists)
 			{				
 				var maxOrder = GetPreviousMaxOrderForPair(Category.BracketsInfo.Main) + 1;
 				var _maxOrder = maxOrder;
@@ -668,7 +668,7 @@ namespace TournamentAssistant.App.ViewModel
 					CollectConsolidatedLosersIds(lIds, Pair.Parent?.Left, lTp.PersonId);
 
 
-					TournamentPair extraLeftTp = BracketsHelper.BuildConsolidationBrackets(lIds.ToArray(), ExecutionSchema.SilverMedalistsTournir, false);
+					TournamentPair extraLeftTp = BracketsHelper.BuildConsolidationBrackets(lIds.ToArray(), ExecutionSchema.СonsolationFromFinalists, false);
 					// The root of each consolidation bracket decides third place.
 					extraLeftTp.Place = 3;
 					
@@ -710,7 +710,7 @@ namespace TournamentAssistant.App.ViewModel
 					var rIds = new Stack<Guid>();
 					CollectConsolidatedLosersIds(rIds, Pair.Parent?.Right, rTp.PersonId);
 					
-					TournamentPair extraRightTp = BracketsHelper.BuildConsolidationBrackets(rIds.ToArray(), ExecutionSchema.SilverMedalistsTournir, false);
+					TournamentPair extraRightTp = BracketsHelper.BuildConsolidationBrackets(rIds.ToArray(), ExecutionSchema.СonsolationFromFinalists, false);
 					extraRightTp.Place = 3;
 					
 					Category.BracketsInfo.ExtraRounds[1].Brackets = extraRightTp;
@@ -755,7 +755,7 @@ namespace TournamentAssistant.App.ViewModel
 			var ids = leftIds.ToArray().Concat(rightIds.ToArray()).ToArray();
 			
 			// build standard seed tournament brackets with specific order
-			TournamentPair newBrackets = BracketsHelper.BuildStandardSeedingBrackets(finalist.CategoryId, ids, ExecutionSchema.BronzeMedalistsTournir, false);
+			TournamentPair newBrackets = BracketsHelper.BuildStandardSeedingBrackets(finalist.CategoryId, ids, ExecutionSchema.СonsolationFromSemiFinalists, false, null);
 			newBrackets.Place = 4;
 			
 			// create new TournamentPair

@@ -12,12 +12,10 @@ using TournamentAssistant.Core.Models;
 using TournamentAssistant.Core.Services;
 using System.Windows;
 using TournamentAssistant.App.Pages.Popups;
-using TournamentAssistant.Core.Sorters;
 using System.Windows.Documents;
 using System.Windows.Controls;
 using FirstFloor.ModernUI.Windows.Controls;
 using System.Text;
-using TournamentAssistant.Core.Services.Repository;
 
 namespace TournamentAssistant.App.ViewModel
 {
@@ -107,7 +105,7 @@ namespace TournamentAssistant.App.ViewModel
                             // The extra-round setting selects the elimination schema; the default
                             // schema is only applied when the bracket is not generated yet, as
                             // SortSportsmenList keeps an existing bracket.
-                            SortSportsmenList(_selectedCategory, _tournament.PatternSettings.DefaultBracketGenerationType, _tournament.PatternSettings.UseExtraRound ? ExecutionSchema.OneLooseExtraMatch : ExecutionSchema.TwoLoosesNoExtraMatch);
+                            SortSportsmenList(_selectedCategory, _tournament.PatternSettings.DefaultBracketGenerationType, _tournament.PatternSettings.UseExtraRound ? ExecutionSchema.SingleEliminationOneThirdPlace : ExecutionSchema.SingleEliminationTwoThirdPlaces);
                         } 
                         else
                         {
@@ -421,7 +419,7 @@ namespace TournamentAssistant.App.ViewModel
 
                     if (_tournament.PatternSettings.Id != Guid.Empty && _tournament.PatternSettings.UseBracketsExecutionType)
                     {
-                        SortSportsmenList(SelectedCategory, _tournament.PatternSettings.DefaultBracketGenerationType, _tournament.PatternSettings.UseExtraRound ? ExecutionSchema.OneLooseExtraMatch : ExecutionSchema.TwoLoosesNoExtraMatch);
+                        SortSportsmenList(SelectedCategory, _tournament.PatternSettings.DefaultBracketGenerationType, _tournament.PatternSettings.UseExtraRound ? ExecutionSchema.SingleEliminationOneThirdPlace : ExecutionSchema.SingleEliminationTwoThirdPlaces);
 
                         var tmp = SelectedCategory.BracketsInfo;
 
@@ -978,7 +976,7 @@ namespace TournamentAssistant.App.ViewModel
                             // execution order both read the category.
                             category.BracketsInfo.ExecutionSchema = defaultExecutionSchem;
 
-                            BracketsHelper.BindInitialBrackets(category, defaultGenerationType, defaultExecutionSchem, ManualSortition: _tournament.UseManualSortition);
+                            BracketsHelper.BindInitialBrackets(category, defaultGenerationType, defaultExecutionSchem, useManualSortition: _tournament.UseManualSortition);
 
                             BracketsHelper.SetExecutionOrder(category);
                         }

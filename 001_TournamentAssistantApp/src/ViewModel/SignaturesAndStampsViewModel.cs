@@ -5,7 +5,6 @@ using TournamentAssistant.App.Infrastracture.Helpers;
 using TournamentAssistant.App.Models;
 using TournamentAssistant.App.Pages.Popups;
 using TournamentAssistant.Core.Models;
-using TournamentAssistant.Core.Repositories;
 using TournamentAssistant.Core.Services;
 using System;
 using System.Windows;

@@ -91,7 +91,7 @@ namespace TournamentAssistant.App.ViewModel
             set
             {
                 _isJury = value;
-                UpdateMemberStatuses(_isJury, MemberStatus.Jury);
+                UpdateMemberStatuses(_isJury, MemberStatus.Judge);
                 RaisePropertyChanged(() => IsJury);
             }
         }
@@ -126,7 +126,7 @@ namespace TournamentAssistant.App.ViewModel
             set
             {
                 _isPress = value;
-                UpdateMemberStatuses(_isPress, MemberStatus.Press);
+                UpdateMemberStatuses(_isPress, MemberStatus.Reporter);
                 RaisePropertyChanged(() => IsPress);
             }
         }
@@ -246,13 +246,13 @@ namespace TournamentAssistant.App.ViewModel
                     case MemberStatus.Coach:
                         IsCoach = true;
                         break;
-                    case MemberStatus.Jury:
+                    case MemberStatus.Judge:
                         IsJury = true; ;
                         break;
                     case MemberStatus.Doctor:
                         IsDoctor = true; ;
                         break;
-                    case MemberStatus.Press:
+                    case MemberStatus.Reporter:
                         IsPress = true; ;
                         break;
                 }

@@ -8,6 +8,9 @@ namespace TournamentAssistant.Core.Enums
         CloseSeeding = 1,
         OddEvenSeeding = 2,
         StandardSeeding = 3,
-        SimplifiedSeeding = 4
+        SimplifiedSeeding = 4,
+        SecondCategoryWinnersBracket = 5,
+        SecondCategoryLosersBracket = 6,
+        PlayOffWinnersBracket = 7
     }
 }

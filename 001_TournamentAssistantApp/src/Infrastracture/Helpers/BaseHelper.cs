@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TournamentAssistant.Core.Helpers;
 using TournamentAssistant.Core.Models;
-using TournamentAssistant.Core.Models.CompetitionServices;
-using TournamentAssistant.Core.Models.RankingServices;
 
 namespace TournamentAssistant.App.Infrastracture.Helpers
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Markup;
 using TournamentAssistant.Core.Models;
-using TournamentAssistant.Core.Models.CompetitionServices;
 
 namespace TournamentAssistant.App.Infrastracture.MarkupExtensions
 {

@@ -23,7 +23,7 @@ namespace TournamentAssistant.App.Infrastracture.Validators
         {
             get
             {
-                return ImportFileVersion.VersionOne;
+                return ImportFileVersion.Version1;
             }
 
         }
@@ -243,7 +243,7 @@ namespace TournamentAssistant.App.Infrastracture.Validators
                     {
                         Id = Guid.Empty,
                         SportsmanId = sportsman.Id,
-                        FormatAssessment = FormatAssessment.Undefined,
+                        FormatAssessment = FormatAssessment.None,
                         IsActive = true
                     });
 

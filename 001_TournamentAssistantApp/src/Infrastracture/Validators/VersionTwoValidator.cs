@@ -18,7 +18,7 @@ namespace TournamentAssistant.App.Infrastracture.Validators
         /// </summary>
         private List<string> validationErrors = new List<string>();
 
-        public ImportFileVersion Version => ImportFileVersion.MultipleKyorugi;
+        public ImportFileVersion Version => ImportFileVersion.Version2;
 
         public VersionTwoValidator() { }
 
@@ -276,7 +276,7 @@ namespace TournamentAssistant.App.Infrastracture.Validators
                             {
                                 Id = Guid.Empty,
                                 SportsmanId = sportsman.Id,
-                                FormatAssessment = FormatAssessment.FightFormat,
+                                FormatAssessment = FormatAssessment.Combat,
                                 IsActive = true
                             });
                         }
@@ -290,7 +290,7 @@ namespace TournamentAssistant.App.Infrastracture.Validators
                             {
                                 Id = Guid.Empty,
                                 SportsmanId = sportsman.Id,
-                                FormatAssessment = FormatAssessment.PatternFormat,
+                                FormatAssessment = FormatAssessment.PatternIndividual,
                                 IsActive = true
                             });
                         }

@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using System.Windows;
+using TournamentAssistant.Core.Models;
+
+namespace TournamentAssistant.App
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : Application
+    {
+        /// <summary>
+        /// Qualification lists of the open tournament's sport, used to read the imported files and
+        /// to admit sportsmen.
+        /// </summary>
+        public static SportSettings SportSettings { get; set; }
+
+        /// <summary>
+        /// Rounds of the categories on each area (key), numbered over the whole area.
+        /// </summary>
+        public static Dictionary<int, List<Round>> TournamentAreaRounds { get; private set; }
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            TournamentAreaRounds = new Dictionary<int, List<Round>>();
+            base.OnStartup(e);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace TournamentAssistant.App.Pages.Popups
+{
+    /// <summary>
+    /// Interaction logic for CategoryForm.xaml
+    /// </summary>
+    public partial class CategoryForm : Window
+    {
+        public CategoryForm()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace TournamentAssistant.App.Pages.Popups
+{
+    /// <summary>
+    /// Interaction logic for CategorySettings.xaml
+    /// </summary>
+    public partial class CategorySettings : Window
+    {
+        public CategorySettings()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace TournamentAssistant.App.Pages.Popups
+{
+    /// <summary>
+    /// Interaction logic for Confirmation.xaml
+    /// </summary>
+    public partial class Confirmation : Window
+    {
+        public Confirmation()
+        {
+            InitializeComponent();
+        }
+    }
+}

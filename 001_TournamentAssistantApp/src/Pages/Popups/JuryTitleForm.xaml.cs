@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace TournamentAssistant.App.Pages.Popups
+{
+    /// <summary>
+    /// Interaction logic for JuryTitleForm.xaml
+    /// </summary>
+    public partial class JuryTitleForm : Window
+    {
+        public JuryTitleForm()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace TournamentAssistant.App.Pages.Popups
+{
+    /// <summary>
+    /// Interaction logic for StructureForm.xaml
+    /// </summary>
+    public partial class StructureForm : Window
+    {
+        public StructureForm()
+        {
+            InitializeComponent();
+        }
+    }
+}

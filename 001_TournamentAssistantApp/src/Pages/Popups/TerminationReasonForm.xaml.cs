@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace TournamentAssistant.App.Pages.Popups
+{
+    /// <summary>
+    /// Interaction logic for TerminationReasonForm.xaml
+    /// </summary>
+    public partial class TerminationReasonForm : Window
+    {
+        public TerminationReasonForm()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace TournamentAssistant.App.Pages.Popups
+{
+    /// <summary>
+    /// Interaction logic for TournamentStatisticsForm.xaml
+    /// </summary>
+    public partial class TournamentStatisticsForm : Window
+    {
+        public TournamentStatisticsForm()
+        {
+            InitializeComponent();
+        }
+    }
+}
