@@ -81,6 +81,16 @@ namespace TournamentAssistant.App.ViewModel
             }
         }
 
+        public TournamentCategory SelectedTournamentCategory
+        {
+            get => _selectedTournamentCategory;
+            set
+            {
+                _selectedTournamentCategory = value;
+                RaisePropertyChanged(() => SelectedTournamentCategory);
+            }
+        }
+
         public string HelpMessage
         {
             get => _helpMessage;
@@ -99,6 +109,7 @@ namespace TournamentAssistant.App.ViewModel
         private ObservableCollection<WeightCategory> _weightCategories;
         private WeightCategory _selectedCategory;
         private ObservableCollection<TournamentCategory> _tournamentCategories;
+        private TournamentCategory _selectedTournamentCategory;
         private string _helpMessage;
 
         #region Причины завершения поединка
@@ -166,6 +177,9 @@ namespace TournamentAssistant.App.ViewModel
         public RelayCommand AddReasonCommand { get; private set; }
         public RelayCommand EditReasonCommand { get; private set; }
 
+        public RelayCommand CategorySettingsCommand { get; private set; }
+        public RelayCommand DistributeCategoriesCommand { get; private set; }
+
         public FightSettingsViewModel()
         {
             this.ReloadReasonsCommand = new RelayCommand(this.ReloadReasonsCommandExecute, () => true, false);
@@ -175,6 +189,8 @@ namespace TournamentAssistant.App.ViewModel
             // Reasons with Order 0 or below can never be deleted from here; only positive orders
             // enable the command.
             this.DeleteReasonCommand = new RelayCommand(this.DeleteReasonCommandExecute, () => SelectedReason != null && SelectedReason.Order > 0, false);
+            this.CategorySettingsCommand = new RelayCommand(this.CategorySettingsCommandExecute, () => SelectedTournamentCategory != null, false);
+            this.DistributeCategoriesCommand = new RelayCommand(this.DistributeCategoriesCommandExecute, () => true, false);
         }
 
         public void ReloadViewModel()
@@ -259,6 +275,55 @@ namespace TournamentAssistant.App.ViewModel
                 // The new list holds the same instances, so the edited reason is found again by
                 // Id; a duplicate Id would make SingleOrDefault throw.
                 SelectedReason = TerminationReasons.SingleOrDefault(t => t.Id == updatedTeam.Id);
+            }
+        }
+
+        private void CategorySettingsCommandExecute()
+        {
+            var settingsForm = new CategorySettings
+            {
+                Owner = Application.Current.MainWindow,
+                DataContext = new CategorySettingsViewModel { Category = SelectedTournamentCategory }
+            };
+            var result = settingsForm.ShowDialog();
+            if (result.HasValue && result.Value)
+            {
+                var vm = (CategorySettingsViewModel)settingsForm.DataContext;
+                // Only the area is stored: Core has no call that stores the execution schema alone
+                // (SaveTournamentCategory also writes the brackets and confirms the category).
+                TournamentService.UpdateCategoryArea(SelectedTournamentCategory.Id, vm.Area);
+                // Setting the same weight category again reloads its tournament categories.
+                SelectedCategory = SelectedCategory;
+            }
+        }
+
+        private void DistributeCategoriesCommandExecute()
+        {
+            var categories = TournamentService.GetTournamentWithCategories(_tournamentId).TournamentCategorys;
+            var areaForm = new CategoriesAreaForm
+            {
+                Owner = Application.Current.MainWindow,
+                DataContext = new CategoriesAreaFormViewModel
+                {
+                    Categories = new ObservableCollection<TournamentCategory>(categories),
+                    YearBasedAge = _tournament.YearBasedAge,
+                    TournamentYear = _tournament.StartDate.Year
+                }
+            };
+            var result = areaForm.ShowDialog();
+            if (result.HasValue && result.Value)
+            {
+                var vm = (CategoriesAreaFormViewModel)areaForm.DataContext;
+                var areas = new[] { vm.AreaOneCategories, vm.AreaTwoCategories, vm.AreaThreeCategories, vm.AreaForCategories, vm.AreaFiveCategories };
+                for (var i = 0; i < areas.Length; i++)
+                {
+                    // A moved category still carries its old Area, so only those are written.
+                    foreach (var category in areas[i].Where(c => c.Area != i + 1))
+                    {
+                        TournamentService.UpdateCategoryArea(category.Id, i + 1);
+                    }
+                }
+                SelectedCategory = SelectedCategory;
             }
         }
 
