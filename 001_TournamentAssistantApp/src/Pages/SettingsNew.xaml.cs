@@ -149,14 +149,14 @@ namespace TournamentAssistant.App.Pages
                 }
                 else
                 {
-                    // In this path both non-overview branches show the bracket and weight-category
-                    // tabs; only the completion-types tab depends on IsPattern.
+                    // Pattern-only gets the pattern tabs, as in OnNavigatedTo (this rebuild runs after
+                    // it, so its links are the ones shown); any other case gets the fight tabs.
                     if (prodm.IsPattern)
                     {
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
-                        { DisplayName = "турнирные сетки", Source = new Uri("/Pages/Stage1/Info/BracketsSettings.xaml", UriKind.Relative) });
+                        { DisplayName = "Настройки формальных комплексов", Source = new Uri("/Pages/Stage1/Info/PatternProperties.xaml", UriKind.Relative) });
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
-                        { DisplayName = "Весовые категории", Source = new Uri("/Pages/Stage1/Info/CategoriesList.xaml", UriKind.Relative) });
+                        { DisplayName = "Категории для выступлений", Source = new Uri("/Pages/Stage1/Info/PatternCategories.xaml", UriKind.Relative) });
                     }
                     else
                     {
