@@ -1,4 +1,5 @@
 using System.Windows;
+using TournamentAssistant.App.ViewModel;
 
 namespace TournamentAssistant.App.Pages.Popups
 {
@@ -10,6 +11,13 @@ namespace TournamentAssistant.App.Pages.Popups
         public Login()
         {
             InitializeComponent();
+            // The opener sets no DataContext, so the window makes its own view model.
+            DataContext = new LoginViewModel();
+        }
+
+        private void Cancel_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = false;
         }
     }
 }

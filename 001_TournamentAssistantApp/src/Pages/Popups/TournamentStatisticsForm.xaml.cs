@@ -11,5 +11,10 @@ namespace TournamentAssistant.App.Pages.Popups
         {
             InitializeComponent();
         }
+
+        private void Close_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
     }
 }
