@@ -11,5 +11,10 @@ namespace TournamentAssistant.App.Views
         {
             InitializeComponent();
         }
+
+        private void Cancel_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = false;
+        }
     }
 }
