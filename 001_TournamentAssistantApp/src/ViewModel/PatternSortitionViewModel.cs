@@ -776,7 +776,7 @@ namespace TournamentAssistant.App.ViewModel
                 mainWindow?.RestoreStage2Group();
                 mainWindow?.RestoreHelpGroup();
 
-                var uri = new Uri("/Pages/Stage2/Execution.xaml#1", UriKind.Relative);
+                var uri = new Uri("/Pages/ExecutionMenu.xaml#1", UriKind.Relative);
 
                 if (mainWindow != null)
                 {

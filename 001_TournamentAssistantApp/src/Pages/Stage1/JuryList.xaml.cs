@@ -1,0 +1,36 @@
+using FirstFloor.ModernUI.Windows;
+using FirstFloor.ModernUI.Windows.Navigation;
+using System.Windows.Controls;
+using TournamentAssistant.App.ViewModel;
+
+namespace TournamentAssistant.App.Pages.Stage1
+{
+    /// <summary>
+    /// The jury (tournament staff) list: JuryListViewModel, reloaded on each visit.
+    /// </summary>
+    public partial class JuryList : UserControl, IContent
+    {
+        public JuryList()
+        {
+            InitializeComponent();
+        }
+
+        public void OnFragmentNavigation(FragmentNavigationEventArgs e)
+        {
+        }
+
+        public void OnNavigatedFrom(NavigationEventArgs e)
+        {
+        }
+
+        public void OnNavigatedTo(NavigationEventArgs e)
+        {
+            var prodm = (IViewModel)DataContext;
+            prodm?.ReloadViewModel();
+        }
+
+        public void OnNavigatingFrom(NavigatingCancelEventArgs e)
+        {
+        }
+    }
+}
