@@ -8,12 +8,13 @@ namespace TournamentAssistant.App
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// 
-    /// The menu starts with the preparation group; the groups of the later stages and the help
-    /// group (window resources) join it as the tournament reaches them.
+    /// The menu starts with the tournaments group (the first screen) and the preparation group;
+    /// the groups of the later stages and the help group (window resources) join it as the
+    /// tournament reaches them.
     /// </summary>
     public partial class MainWindow : ModernWindow
     {
-        private static readonly string[] GroupOrder = { "Stage1", "Stage2", "Stage3", "Help" };
+        private static readonly string[] GroupOrder = { "Tournaments", "Stage1", "Stage2", "Stage3", "Help" };
 
         private readonly string _title;
 

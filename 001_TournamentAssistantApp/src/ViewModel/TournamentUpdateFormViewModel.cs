@@ -236,7 +236,7 @@ namespace TournamentAssistant.App.ViewModel
         {
             try
             {
-                var refreshedTournament = SendUpdateRequest();
+                var refreshedTournament = SendUpdateRequest(_baseEndPointAddress, _tournamentId);
                 if (refreshedTournament == null)
                 {
                     // An empty or "null" response body deserializes to null; treating it as an
@@ -301,7 +301,10 @@ namespace TournamentAssistant.App.ViewModel
             Loading = false;
         }
 
-        private Tournament SendUpdateRequest()
+        /// <summary>
+        /// Also downloads a new tournament for TournamentsViewModel.
+        /// </summary>
+        internal static Tournament SendUpdateRequest(string baseEndPointAddress, Guid tournamentId)
         {
             // With no authorized user the header becomes a single space and the request goes out
             // unauthenticated.
@@ -313,7 +316,7 @@ namespace TournamentAssistant.App.ViewModel
                 webClient.Headers.Set("Authorization", $"{user?.TokenType} {user?.AccessToken}");
 
                 // Blocking call; acceptable only because it runs inside the background worker.
-                var response = webClient.DownloadString($"{_baseEndPointAddress}/api/v1/account/import/{_tournamentId}");
+                var response = webClient.DownloadString($"{baseEndPointAddress}/api/v1/account/import/{tournamentId}");
                 return JsonConvert.DeserializeObject<Tournament>(response);
             }
         }
