@@ -8,9 +8,9 @@ namespace TournamentAssistant.App
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// 
-    /// The menu starts with the tournaments group (the first screen) and the preparation group;
-    /// the groups of the later stages and the help group (window resources) join it as the
-    /// tournament reaches them.
+    /// The menu starts with the tournaments group (the first screen); the preparation group joins
+    /// it when a tournament is opened, and the groups of the later stages and the help group as
+    /// the tournament reaches them (all window resources).
     /// </summary>
     public partial class MainWindow : ModernWindow
     {
@@ -22,6 +22,11 @@ namespace TournamentAssistant.App
         {
             InitializeComponent();
             _title = Title;
+        }
+
+        public void RestoreStage1Group()
+        {
+            RestoreGroup("Stage1");
         }
 
         public void RestoreStage2Group()

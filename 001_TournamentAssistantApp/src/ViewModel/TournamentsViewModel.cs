@@ -217,6 +217,16 @@ namespace TournamentAssistant.App.ViewModel
         private void OpenCommandExecute()
         {
             var tournament = SelectedTournament;
+            // The pages keep the tournament they were first shown for, so another tournament gets
+            // a new main window with none of them.
+            if (Application.Current.Properties["TournamentId"] is Guid openId && openId != tournament.Id)
+            {
+                var oldWindow = Application.Current.MainWindow;
+                Application.Current.MainWindow = new MainWindow();
+                Application.Current.MainWindow.Show();
+                oldWindow?.Close();
+            }
+
             Application.Current.Properties["TournamentId"] = tournament.Id;
             Application.Current.Properties["TournamentDate"] = tournament.StartDate;
             Application.Current.Properties["CurrentCulture"] = new CultureInfo("ru-RU");
@@ -224,6 +234,7 @@ namespace TournamentAssistant.App.ViewModel
 
             if (Application.Current.MainWindow is MainWindow mainWindow)
             {
+                mainWindow.RestoreStage1Group();
                 if (tournament.State >= TournamentState.Stage2)
                 {
                     mainWindow.RestoreStage2Group();
