@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using TournamentAssistant.Core.Helpers;
 using TournamentAssistant.Core.Models;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
@@ -289,9 +290,22 @@ namespace TournamentAssistant.App.ViewModel
             if (result.HasValue && result.Value)
             {
                 var vm = (CategorySettingsViewModel)settingsForm.DataContext;
-                // Only the area is stored: Core has no call that stores the execution schema alone
-                // (SaveTournamentCategory also writes the brackets and confirms the category).
-                TournamentService.UpdateCategoryArea(SelectedTournamentCategory.Id, vm.Area);
+                // Another schema needs another draw, as the form warns: the category is drawn again
+                // with its admitted people and saved with its area.
+                var category = vm.SelectedSchema == SelectedTournamentCategory.BracketsInfo.ExecutionSchema ? null
+                    : TournamentService.GetActiveTournamentCategories(_tournamentId).FirstOrDefault(c => c.Id == SelectedTournamentCategory.Id);
+                if (category != null)
+                {
+                    category.Area = vm.Area;
+                    category.BracketsInfo.ExecutionSchema = vm.SelectedSchema;
+                    BracketsHelper.BindInitialBrackets(category, _tournament.BracketGenerationType, vm.SelectedSchema, _tournament.UseManualSortition);
+                    BracketsHelper.SetExecutionOrder(category);
+                    TournamentService.SaveTournamentCategory(category);
+                }
+                else
+                {
+                    TournamentService.UpdateCategoryArea(SelectedTournamentCategory.Id, vm.Area);
+                }
                 // Setting the same weight category again reloads its tournament categories.
                 SelectedCategory = SelectedCategory;
             }
