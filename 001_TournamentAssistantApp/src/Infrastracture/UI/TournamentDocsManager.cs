@@ -254,8 +254,7 @@ namespace TournamentAssistant.App.Infrastracture.UI
 
                 if (!string.IsNullOrEmpty(_settings.Footer2?.Template))
                 {
-                    var last = _sheet ?? _sheets.Last();
-                    _sheet = last;
+                    _sheet = _sheet ?? _sheets.Last();
                     Ensure(_settings.Pages.LastOrDefault() ?? new PageSetting(), _settings.Footer2.Height);
                     _sheet.Footer2Top = _sheet.Y;
                 }
