@@ -696,7 +696,9 @@ namespace TournamentAssistant.Core.Services
                 else
                 {
                     WeightCategoryEntity weightCategoryEntity = WeightCategoryConverter.ToServer(childModel);
-                    weightCategoryEntity.Id = Guid.NewGuid();
+                    // The model's id is kept, as on import: the divisions added below refer to it,
+                    // and the next update finds the group by it.
+                    weightCategoryEntity.Id = childModel.Id;
                     weightCategoryEntity.TournamentId = entity.Id;
                     entity.WeightCategories.Add(weightCategoryEntity);
 
