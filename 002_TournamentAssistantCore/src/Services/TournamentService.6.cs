@@ -208,18 +208,18 @@ namespace TournamentAssistant.Core.Services {
                     // The title's removal and the cleanup of staff roles are saved together.
                     context.JudgeTitles.Remove(title);
 
-                    // Roles holds title ids joined by commas. The Contains match picks every staff
-                    // member whose list mentions this id.
+                    // Roles holds title ids joined by ';', as the staff converter writes them. The
+                    // Contains match picks every staff member whose list mentions this id.
                     var staffMembers = context.TournamentStaff.Where(t => t.Roles.Contains(id.ToString())).ToList();
                     foreach (var staffMember in staffMembers) {
                         var ind = staffMember.Roles.IndexOf(id.ToString());
-                        // When the id is first, its trailing comma is removed with it. When it is
-                        // later in the list, its leading comma is removed. This keeps the list
+                        // When the id is first, its trailing ';' is removed with it. When it is
+                        // later in the list, its leading ';' is removed. This keeps the list
                         // free of empty entries.
                         if (ind == 0)
-                            staffMember.Roles = staffMember.Roles.Replace($"{id.ToString()},", string.Empty);
+                            staffMember.Roles = staffMember.Roles.Replace($"{id.ToString()};", string.Empty);
                         if (ind > 0)
-                            staffMember.Roles = staffMember.Roles.Replace($",{id.ToString()}", string.Empty);
+                            staffMember.Roles = staffMember.Roles.Replace($";{id.ToString()}", string.Empty);
                     }
 
                     context.SaveChanges();
@@ -281,7 +281,7 @@ namespace TournamentAssistant.Core.Services {
                         // lowered.
                         if (minOrderedTitle != null)
                             minOrderedTitle.Order = title.Order;
-                        title.Order--;
+                        entity.Order = --title.Order;
                         context.SaveChanges();
                     }
 
@@ -310,7 +310,7 @@ namespace TournamentAssistant.Core.Services {
                         judgeTitleEntity.Order = title.Order;
                     // This runs after the loop because the loop reads title.Order as the value the
                     // displaced titles take.
-                    title.Order = nextMinOrder;
+                    serverTitle.Order = title.Order = nextMinOrder;
                     context.SaveChanges();
                     return true;
                 }
@@ -399,20 +399,21 @@ namespace TournamentAssistant.Core.Services {
         #endregion
 
         /// <summary>
-        /// Clears every result of one format for every sportsman reachable through teams. It also
+        /// Clears every result of one format for every sportsman of the tournament's teams. It also
         /// clears the brackets of each category involved, and all of it is saved in one SaveChanges
         /// at the end.
         /// </summary>
         public static bool DeactivateTournamentFormat(Guid id, FormatAssessment formatAssessment) {
             using (var context = new TournamentContext()) {
                 // The format assessments are loaded together with the sportsmen because the loop
-                // reads them for every sportsman.
+                // reads them for every sportsman. The entities below are all tracked by this context
+                // and are not attached again: Attach on a tracked entity accepts, and so drops, the
+                // changes made to it earlier in the loop.
                 var sportsmen =
-                    context.Teams.SelectMany(team => team.TeamMembers).SelectMany(tr => tr.Sportsmen).Include(
+                    context.Teams.Where(team => team.TournamentId == id).SelectMany(team => team.TeamMembers).SelectMany(tr => tr.Sportsmen).Include(
                         s=>s.TournamentFormatAssessments).ToList();
                 
                 foreach (var sportsman in  sportsmen) {
-                    context.Sportsmen.Attach(sportsman);
                     if (formatAssessment == FormatAssessment.Combat) {
                         var eval = sportsman.TournamentFormatAssessments.FirstOrDefault(s => s.FormatAssessment == FormatAssessment.Combat);
                         if (eval != null) {
@@ -429,7 +430,6 @@ namespace TournamentAssistant.Core.Services {
                         // Clearing Main, RoundRobin and ExtraRounds unconfirms the category. The
                         // next category save then writes the brackets again.
                         foreach (var cat in context.TournamentCategories.Where(c=>c.Id == sportsman.TournamentCategoryId).ToList()) {
-                            context.TournamentCategories.Attach(cat);
                             cat.Confirmed = false;
                             cat.Main = null;
                             cat.RoundRobin = null;
@@ -439,7 +439,6 @@ namespace TournamentAssistant.Core.Services {
                             // same result each time.
                             var sportsmenInCat = context.Sportsmen.Where(s => s.TournamentCategoryId == cat.Id && s.Id != sportsman.Id);
                             foreach (var tm in sportsmenInCat) {
-                                context.Sportsmen.Attach(tm);
                                 tm.Fights = 0;
                                 tm.Wins = 0;
                                 tm.PlaceInCategory = 0;
@@ -461,7 +460,6 @@ namespace TournamentAssistant.Core.Services {
                         sportsman.PatternFights = 0;
                         sportsman.PatternWins = 0;
                         foreach (var cat in context.TournamentPatternCategories.Where(c=>c.Id == sportsman.TournamentPatternCategoryId).ToList()) {
-                            context.TournamentPatternCategories.Attach(cat);
                             cat.Confirmed = false;
                             cat.Main = null;
                             // Pattern categories have no RoundRobin, so only Main and ExtraRounds
@@ -469,7 +467,6 @@ namespace TournamentAssistant.Core.Services {
                             cat.ExtraRounds = null;
                             var sportsmenInCat = context.Sportsmen.Where(s => s.TournamentPatternCategoryId == cat.Id && s.Id != sportsman.Id);
                             foreach (var tm in sportsmenInCat) {
-                                context.Sportsmen.Attach(tm);
                                 tm.PatternFights = 0;
                                 tm.PatternWins = 0;
                                 tm.PlaceInPatternCategory = 0;
