@@ -43,7 +43,8 @@ namespace TournamentAssistant.Core.Services
 
                     foreach (var sportsman in sportsmen)
                     {
-                        context.Sportsmen.Attach(sportsman);
+                        // The sportsmen are tracked already and are not attached again: Attach on a tracked
+                        // entity accepts, and so drops, the resets made to it earlier in this loop.
 
                         TournamentFormatAssessmentEntity formatTypeCombat = null;
 
@@ -101,7 +102,6 @@ namespace TournamentAssistant.Core.Services
                                         var sportsmenInCategory = context.Sportsmen.Where(s => s.TournamentCategoryId == cat.Id && s.Id != sportsman.Id);
                                         foreach (var s in sportsmenInCategory)
                                         {
-                                            context.Sportsmen.Attach(s);
                                             s.Fights = 0;
                                             s.Wins = 0;
                                             s.PlaceInCategory = 0;
@@ -119,7 +119,7 @@ namespace TournamentAssistant.Core.Services
                         }
 
                         // Pattern confirmation runs independently of combat, so with None both
-                        // blocks may reset the same sportsman's counters.
+                        // blocks run, each on its own counters.
                         if (format == FormatAssessment.PatternIndividual || format == FormatAssessment.None)
                         {
                             TournamentFormatAssessmentEntity formatTypePattern = context.TournamentFormatAssessments.FirstOrDefault(s => s.SportsmanId == sportsman.Id && s.FormatAssessment == FormatAssessment.PatternIndividual);
@@ -176,20 +176,19 @@ namespace TournamentAssistant.Core.Services
                                         var sportsmenInCategory = context.Sportsmen.Where(s => s.TournamentPatternCategoryId == cat.Id && s.Id != sportsman.Id);
                                         foreach (var s in sportsmenInCategory)
                                         {
-                                            context.Sportsmen.Attach(s);
-                                            s.Fights = 0;
-                                            s.Wins = 0;
-                                            s.PlaceInCategory = 0;
-                                            s.PlaceAlfaNumeric = s.PlaceInCategory.ToString();
+                                            s.PatternFights = 0;
+                                            s.PatternWins = 0;
+                                            s.PlaceInPatternCategory = 0;
+                                            s.PatternPlaceAlfaNumeric = s.PlaceInPatternCategory.ToString();
                                         }
                                     }
                                 }
 
-                                // Only the combat counters are reset here, not the
-                                // pattern-specific ones.
-                                sportsman.Wins = 0;
-                                sportsman.Fights = 0;
-                                sportsman.PlaceInCategory = 0;
+                                // Only the pattern counters are reset here; the combat ones belong
+                                // to the fights.
+                                sportsman.PatternWins = 0;
+                                sportsman.PatternFights = 0;
+                                sportsman.PlaceInPatternCategory = 0;
                             }
                         }
                     };

@@ -124,18 +124,17 @@ namespace TournamentAssistant.Core.Services {
 
                                     // New subgroups without an id get one here, so that several
                                     // new subgroups in the same save do not collide on an empty
-                                    // Guid.
-                                    if(subEntity.Id == Guid.Empty) subEntity.Id = Guid.NewGuid();
+                                    // Guid. The model takes it too, for its athletes below.
+                                    if(subEntity.Id == Guid.Empty) subEntity.Id = childModel.Id = Guid.NewGuid();
 
                                     model.SubCategories.Add(subEntity);
                                 }
 
-                                // Athletes listed under a subgroup are stored with the parent
-                                // category's id, not the subgroup's. Their category info is
-                                // cleared first.
+                                // Athletes listed under a subgroup are stored with the subgroup's
+                                // id. Their category info is cleared first.
                                 foreach(var sportsman in childModel.People) {
                                     sportsman.ClearCategoryInfo();
-                                    sportsman.TournamentCategoryId = model.Id;
+                                    sportsman.TournamentCategoryId = childModel.Id;
 
                                     // Athletes without a stored row are not inserted here.
                                     var s = context.Sportsmen.Where(c => c.Id == sportsman.Id).SingleOrDefault();
