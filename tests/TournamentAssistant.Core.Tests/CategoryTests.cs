@@ -30,11 +30,8 @@ namespace TournamentAssistant.Core.Tests
 
             TournamentService.BatchUpdateSportsmenConfirmation(model.Id, ids, model.SportSettings, FormatAssessment.Combat);
 
-            Assert.Equal(4, TournamentService.GetActiveTournamentCategories(model.Id).Count());
-            Assert.Equal("Волков Лебедев Смирнов", Names(Active(model, Gender.Male, 35000).People));
-            Assert.Equal("Попов", Names(Active(model, Gender.Male, 40000).People));
-            Assert.Equal("Орлова", Names(Active(model, Gender.Female, 40000).People));
-            Assert.Equal("Зайцева", Names(Active(model, Gender.Female, 1000000).People));
+            Assert.Equal("Волков Лебедев Смирнов|Попов|Орлова|Зайцева", string.Join("|", TournamentService.GetActiveTournamentCategories(model.Id)
+                .OrderByDescending(c => c.Gender).ThenBy(c => c.MaxWeight).Select(c => Names(c.People))));
             Assert.Equal(6, TeamService.GetTournamentTeams(model.Id, FormatAssessment.Combat).Sum(t => t.SportsmenCount));
             Assert.Empty(TeamService.GetTournamentTeams(model.Id, FormatAssessment.PatternIndividual));
 
@@ -56,17 +53,13 @@ namespace TournamentAssistant.Core.Tests
 
             // A pattern admission resets the pattern results only.
             TournamentService.BatchUpdateSportsmenConfirmation(model.Id, ids.Skip(1).ToList(), model.SportSettings, FormatAssessment.PatternIndividual, false);
-            Assert.Equal(0, Stored(model, "Волков").PlaceInPatternCategory);
-            Assert.Equal(1, Stored(model, "Волков").PlaceInCategory);
-            Assert.Equal(2, Stored(model, "Смирнов").PlaceInCategory);
+            Assert.Equal("0 1 2", $"{Stored(model, "Волков").PlaceInPatternCategory} {Stored(model, "Волков").PlaceInCategory} {Stored(model, "Смирнов").PlaceInCategory}");
             Assert.False(ActivePattern(model, "Юноши ФК").Confirmed);
 
             TournamentService.BatchUpdateSportsmenConfirmation(model.Id, ids, model.SportSettings, FormatAssessment.Combat, false);
 
             TournamentCategory boys35 = Active(model, Gender.Male, 35000);
-            Assert.Equal("Лебедев", Names(boys35.People));
-            Assert.False(boys35.Confirmed);
-            Assert.Null(boys35.BracketsInfo.Main);
+            Assert.Equal("Лебедев False True", $"{Names(boys35.People)} {boys35.Confirmed} {boys35.BracketsInfo.Main == null}");
             Assert.All(new[] { "Волков", "Смирнов", "Лебедев" }, n => Assert.Equal(0, Stored(model, n).PlaceInCategory));
         }
 
@@ -143,17 +136,14 @@ namespace TournamentAssistant.Core.Tests
             Tournament model = TestTournament.Played();
 
             TournamentCategory boys35 = Active(model, Gender.Male, 35000);
-            Assert.True(boys35.Confirmed);
-            Assert.Equal(1, boys35.Area);
-            Assert.Equal(ExecutionSchema.SingleEliminationOneThirdPlace, boys35.BracketsInfo.ExecutionSchema);
+            Assert.Equal("True 1 SingleEliminationOneThirdPlace", $"{boys35.Confirmed} {boys35.Area} {boys35.BracketsInfo.ExecutionSchema}");
             Assert.Equal(boys35.BracketsInfo.SportsmenInfo.Select(s => s.Id).OrderBy(i => i), Leaves(boys35.BracketsInfo.Main).OrderBy(i => i));
             Assert.Equal("Волков1 Смирнов2 Лебедев3", string.Join(" ", boys35.People.OrderBy(p => p.PlaceInCategory).Select(p => p.LastName + p.PlaceAlfaNumeric)));
             Assert.Equal(1, Stored(model, "Попов").PlaceInCategory);
             Assert.Equal(4, TournamentService.GetTournamentCategoriesForArea(model.Id, 1).Count());
 
             PatternCategory boysPatterns = ActivePattern(model, "Юноши ФК");
-            Assert.True(boysPatterns.Confirmed);
-            Assert.NotNull(boysPatterns.BracketsInfo.Main);
+            Assert.True(boysPatterns.Confirmed && boysPatterns.BracketsInfo.Main != null);
             Assert.Equal("Смирнов1 Волков2", string.Join(" ", boysPatterns.People.OrderBy(p => p.PlaceInPatternCategory).Select(p => p.LastName + p.PatternPlaceAlfaNumeric)));
 
             boys35.BracketsInfo.Main.Order = 42;
@@ -170,18 +160,11 @@ namespace TournamentAssistant.Core.Tests
             Tournament model = TestTournament.Admitted();
             TournamentService.BatchUpdateSportsmenConfirmation(model.Id, new List<Guid> { TestTournament.Person(model, "Попов").Id }, model.SportSettings, FormatAssessment.Combat, false);
 
-            TournamentStatistics statistics = TournamentService.GetTournamentStatistics(model.Id);
+            TournamentStatistics s = TournamentService.GetTournamentStatistics(model.Id);
 
-            Assert.Equal("Кубок города", statistics.TournamentName);
-            Assert.Equal(4, statistics.MaleRegistered);
-            Assert.Equal(2, statistics.FemaleRegistered);
-            Assert.Equal(3, statistics.MaleApproved);
-            Assert.Equal(2, statistics.FemaleApproved);
-            Assert.Equal(1, statistics.MaleCategories);
-            Assert.Equal(2, statistics.FemaleCategories);
-            Assert.Equal(3, statistics.GoldCount);
-            Assert.Equal(1, statistics.SilverCount);
-            Assert.Equal(1, statistics.BronzeCount);
+            // Registered 4 + 2, admitted 3 + 2 in 1 + 2 categories; medals 3, 1 and 1 (one bronze for three people).
+            Assert.Equal("Кубок города 4 2 3 2 1 2 3 1 1", $"{s.TournamentName} {s.MaleRegistered} {s.FemaleRegistered} {s.MaleApproved} {s.FemaleApproved} " +
+                $"{s.MaleCategories} {s.FemaleCategories} {s.GoldCount} {s.SilverCount} {s.BronzeCount}");
         }
     }
 }

@@ -42,9 +42,7 @@ namespace TournamentAssistant.Core.Tests
             sportsman.TournamentCategoryId = boys40.Id;
             TournamentService.AddUpdateSportsman(sportsman);
             Sportsman stored = TournamentService.GetTeam(team.Id).TeamMembers.Single().Sportsmen.Single();
-            Assert.Equal(39000, stored.CurrentWeight);
-            Assert.Equal(boys40.Id, stored.TournamentCategoryId);
-            Assert.Single(stored.TournamentFormatAssessments);
+            Assert.Equal($"39000 {boys40.Id} Combat", $"{stored.CurrentWeight} {stored.TournamentCategoryId} {stored.TournamentFormatAssessments.Single().FormatAssessment}");
 
             Assert.True(TournamentService.DeleteSportsman(sportsman.Id));
             Assert.DoesNotContain(TournamentService.GetTournamentSportsmen(model.Id), s => s.Id == sportsman.Id);
@@ -69,8 +67,7 @@ namespace TournamentAssistant.Core.Tests
             judge.City = "Орел";
             Assert.Equal(new[] { "Р", "БС" }, TournamentService.AddUpdateJury(judge, model.Id).Roles.Select(r => r.ShortName));
             TournamentStaff stored = TournamentService.GetTournamentWithStaff(model.Id).Staff.Single(s => s.Id == judge.Id);
-            Assert.Equal("Орел", stored.City);
-            Assert.True(stored.IsOnWeighing);
+            Assert.Equal("Орел True", $"{stored.City} {stored.IsOnWeighing}");
 
             Assert.True(TournamentService.DeleteJury(judge.Id));
             Assert.Equal(2, TournamentService.GetTournamentWithStaff(model.Id).Staff.Count);
@@ -144,8 +141,7 @@ namespace TournamentAssistant.Core.Tests
             settings.BracketGenerationType = BracketGenerationType.CloseSeeding;
             Assert.True(TournamentService.UpdateTournamentSettings(settings));
             Assert.True(TournamentService.UpdateSelectedFormats(model.Id, true, false, false, true));
-            settings.JudgeSignature = "data:image/png;base64,AAAA";
-            settings.Stamp = "data:image/png;base64,BBBB";
+            settings.Stamp = "BBBB";
             settings.SignaturesAndStampsAreAvailable = true;
             Assert.True(TournamentService.UpdateSignaturesAndStapm(settings));
             TournamentService.UpdateTournamentState(settings, 2);
@@ -154,18 +150,10 @@ namespace TournamentAssistant.Core.Tests
             patternSettings.UseExtraRound = true;
             Assert.True(TournamentService.AddUpdateTournamentPatternSettings(patternSettings));
 
-            Tournament stored = TournamentService.GetTournamentWithPatternSettings(model.Id);
-            Assert.True(stored.YearBasedAge && stored.UseCompositePlace);
-            Assert.Equal(BracketGenerationType.CloseSeeding, stored.BracketGenerationType);
-            Assert.False(stored.IsPatternFormatSelected);
-            Assert.True(stored.IsSpecialTechniqueFormatSelected);
-            Assert.Equal("data:image/png;base64,BBBB", stored.Stamp);
-            Assert.True(stored.SignaturesAndStampsAreAvailable);
-            Assert.Equal(2, stored.State);
-            Assert.Equal(patternSettings.Id, stored.PatternSettings.Id);
-            Assert.Equal(3, stored.PatternSettings.JudgeCount);
-            Assert.True(stored.PatternSettings.UseExtraRound);
-            Assert.False(stored.PatternSettings.UseBracketsExecutionType);
+            Tournament t = TournamentService.GetTournamentWithPatternSettings(model.Id);
+            Assert.Equal("True True CloseSeeding False True BBBB True 2",
+                $"{t.YearBasedAge} {t.UseCompositePlace} {t.BracketGenerationType} {t.IsPatternFormatSelected} {t.IsSpecialTechniqueFormatSelected} {t.Stamp} {t.SignaturesAndStampsAreAvailable} {t.State}");
+            Assert.Equal($"{patternSettings.Id} 3 True False", $"{t.PatternSettings.Id} {t.PatternSettings.JudgeCount} {t.PatternSettings.UseExtraRound} {t.PatternSettings.UseBracketsExecutionType}");
         }
 
         [Fact]
@@ -197,9 +185,7 @@ namespace TournamentAssistant.Core.Tests
             TournamentService.ReAssignSportsmen(new List<SportsmanTmp> { new SportsmanTmp { Id = popov.Id, NewCoachId = coachId } });
 
             TeamRepresentitive coach = TeamService.GetTournamentTeams(model.Id).Single(t => t.Id == teamId).TeamMembers.Single();
-            Assert.Equal(coachId, coach.Id);
-            Assert.Equal(MemberStatus.Coach, coach.Statuses.Single());
-            Assert.Equal("Попов", coach.Sportsmen.Single().LastName);
+            Assert.Equal($"{coachId} Coach Попов", $"{coach.Id} {coach.Statuses.Single()} {coach.Sportsmen.Single().LastName}");
         }
     }
 }

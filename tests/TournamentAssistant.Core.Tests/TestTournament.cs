@@ -15,9 +15,6 @@ namespace TournamentAssistant.Core.Tests
     /// </summary>
     internal static class TestTournament
     {
-        public static readonly DateTime Start = new DateTime(2024, 5, 10);
-
-        // Finishing order used by Played: the place is the rank within the category.
         private static readonly string[] CombatOrder = { "Волков", "Смирнов", "Лебедев", "Попов", "Орлова", "Зайцева" };
         private static readonly string[] PatternOrder = { "Смирнов", "Волков", "Орлова" };
 
@@ -26,12 +23,12 @@ namespace TournamentAssistant.Core.Tests
             var sportId = Guid.NewGuid();
             return new Tournament
             {
-                Id = Guid.NewGuid(), Name = "Кубок города", StartDate = Start, FinishDate = Start.AddDays(1),
+                Id = Guid.NewGuid(), Name = "Кубок города", StartDate = new DateTime(2024, 5, 10), FinishDate = new DateTime(2024, 5, 11),
                 Organizer = "Федерация \"Восток\"", Region = "Московская область", City = "Москва", Address = "ул. Спортивная, 1",
                 Sport = "Тхэквондо", TournamentType = TournamentType.SingleEliminationOneThirdPlace, WeightingTimeRange = "9:00-11:00",
                 MainJudge = "Иванов Иван Иванович", ChiefSecretary = "Петрова Анна Сергеевна",
                 IsFightFormatAllowed = true, IsPatternFormatAllowed = true, SportId = sportId,
-                SportSettings = new SportSettings { Id = sportId, Name = "Тхэквондо ИТФ", RingName = "Ринг", TechQualificationName = "гып", TechQualificationRange = "10, 9, 8, 7, 6, 5, 4, 3, 2, 1", SportQualificationName = "дан", SportQualificationRange = "1, 2, 3" },
+                SportSettings = new SportSettings { Id = sportId, Name = "Тхэквондо ИТФ", RingName = "Ринг", TechQualificationName = "гып", TechQualificationRange = "10, 9, 8, 7, 6, 5, 4, 3, 2, 1" },
                 WeightCategories = { Weights("Юноши", Gender.Male, "35, 40, 40+"), Weights("Девушки", Gender.Female, "40, 40+") },
                 PatternCategories = { Patterns("Юноши ФК", Gender.Male), Patterns("Девушки ФК", Gender.Female) },
                 JudgeTitles =
@@ -72,10 +69,7 @@ namespace TournamentAssistant.Core.Tests
             return model;
         }
 
-        /// <summary>
-        /// Admits everyone, draws every category on area 1 and saves the results in the order of
-        /// CombatOrder and PatternOrder.
-        /// </summary>
+        /// <summary>Admits everyone, draws every category on area 1 and saves places by CombatOrder and PatternOrder.</summary>
         public static Tournament Played()
         {
             Tournament model = Admitted();
@@ -83,7 +77,7 @@ namespace TournamentAssistant.Core.Tests
             foreach (TournamentCategory category in TournamentService.GetActiveTournamentCategories(model.Id))
             {
                 Draw(category.BracketsInfo);
-                BracketsHelper.BindInitialBrackets(category, BracketGenerationType.StandardSeeding, category.BracketsInfo.ExecutionSchema, false);
+                BracketsHelper.BindInitialBrackets(category, BracketGenerationType.StandardSeeding, category.BracketsInfo.ExecutionSchema, true);
                 BracketsHelper.SetExecutionOrder(category);
                 foreach (ShortSportsmanInfo info in category.BracketsInfo.SportsmenInfo)
                 {
@@ -95,7 +89,7 @@ namespace TournamentAssistant.Core.Tests
             foreach (PatternCategory category in TournamentService.GetActiveTournamentPatternCategories(model.Id))
             {
                 Draw(category.BracketsInfo);
-                BracketsHelper.BindInitialBrackets(category, BracketGenerationType.StandardSeeding, category.BracketsInfo.ExecutionSchema, false);
+                BracketsHelper.BindInitialBrackets(category, BracketGenerationType.StandardSeeding, category.BracketsInfo.ExecutionSchema, true);
                 BracketsHelper.SetExecutionOrder(category);
                 foreach (ShortSportsmanInfo info in category.BracketsInfo.SportsmenInfo)
                 {
@@ -111,20 +105,16 @@ namespace TournamentAssistant.Core.Tests
 
         public static Sportsman Person(Tournament model, string lastName) => People(model).Single(p => p.LastName == lastName);
 
+        /// <summary>The draw numbers follow the names, so the brackets come out the same every run.</summary>
         private static void Draw(BracketsInfo info)
         {
-            int number = 1;
-            foreach (ShortSportsmanInfo sportsman in info.SportsmenInfo)
-            {
-                sportsman.SortitionNumber = number++;
-            }
+            info.SportsmenInfo.Sort((a, b) => string.CompareOrdinal(a.Name, b.Name));
+            info.SportsmenInfo.ForEach(s => s.SortitionNumber = info.SportsmenInfo.IndexOf(s) + 1);
         }
 
-        private static int Rank(List<Sportsman> people, Guid id, string[] order)
-        {
-            string lastName = people.Single(p => p.Id == id).LastName;
-            return people.Count(p => Array.IndexOf(order, p.LastName) < Array.IndexOf(order, lastName)) + 1;
-        }
+        // The place is the rank within the category in the given finishing order.
+        private static int Rank(List<Sportsman> people, Guid id, string[] order) =>
+            people.Count(p => Array.IndexOf(order, p.LastName) < Array.IndexOf(order, people.Single(q => q.Id == id).LastName)) + 1;
 
         private static WeightCategory Weights(string name, Gender gender, string weightRange) =>
             new WeightCategory { Id = Guid.NewGuid(), Name = name, Gender = gender, MinAge = 10, MaxAge = 13, AgeRange = "10-13", AgeCategory = 1, WeightRange = weightRange };
@@ -152,7 +142,7 @@ namespace TournamentAssistant.Core.Tests
             var sportsman = new Sportsman
             {
                 Id = Guid.NewGuid(), FirstName = firstName, LastName = lastName, Gender = gender, DateOfBirth = dateOfBirth, CurrentWeight = weight,
-                Rang = techQualification < 0 ? null : $"{11 - techQualification} гып", City = "Москва", TechQualificationValue = techQualification
+                City = "Москва", TechQualificationValue = techQualification
             };
             sportsman.TournamentFormatAssessments.Add(new TournamentFormatAssessment { FormatAssessment = FormatAssessment.Combat, IsActive = true });
             if (techQualification >= 0)

@@ -43,8 +43,9 @@ namespace TournamentAssistant.Core.Services
 
                     foreach (var sportsman in sportsmen)
                     {
-                        // The sportsmen are tracked already and are not attached again: Attach on a tracked
-                        // entity accepts, and so drops, the resets made to it earlier in this loop.
+                        // The sportsmen are tracked already and are not attached again: Attach on
+                        // a tracked entity accepts, and so drops, the resets made to it earlier in
+                        // this loop.
 
                         TournamentFormatAssessmentEntity formatTypeCombat = null;
 
