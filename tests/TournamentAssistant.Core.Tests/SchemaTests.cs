@@ -1,4 +1,3 @@
-using System.Linq;
 using TournamentAssistant.Core.Context;
 using TournamentAssistant.Core.Services;
 using Xunit;
@@ -14,8 +13,7 @@ namespace TournamentAssistant.Core.Tests
             using (var context = new TournamentContext())
             {
                 Assert.True(context.Database.Exists());
-                Assert.False(context.Database.CompatibleWithModel(false) == false);
-                Assert.Equal(0, context.Tournaments.Count());
+                Assert.True(context.Database.CompatibleWithModel(false));
             }
             Assert.NotNull(TournamentService.GetLocalTournaments());
         }

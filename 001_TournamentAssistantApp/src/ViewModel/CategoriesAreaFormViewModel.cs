@@ -148,6 +148,15 @@ namespace TournamentAssistant.App.ViewModel {
         public event EventHandler SelectedItemsChanged;
 
         public IEnumerable<TournamentCategory> SelectedCategories { get; set; }
+
+        IEnumerable ICategoriesAreaFormViewModel.SelectedCategories {
+            get => SelectedCategories;
+            set => SelectedCategories = value.Cast<TournamentCategory>().ToList();
+        }
+
+        void ICategoriesAreaFormViewModel.MoveCategories(IEnumerable categories, IList source, IList target) {
+            MoveCategories(categories.Cast<TournamentCategory>(), source, target);
+        }
         #endregion
 
         public CategoriesAreaFormViewModel() {

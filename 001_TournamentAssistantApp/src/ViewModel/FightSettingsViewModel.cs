@@ -314,7 +314,7 @@ namespace TournamentAssistant.App.ViewModel
         private void DistributeCategoriesCommandExecute()
         {
             var categories = TournamentService.GetTournamentWithCategories(_tournamentId).TournamentCategorys;
-            var areaForm = new CategoriesAreaForm
+            var areaForm = new PatternCategoriesAreaForm
             {
                 Owner = Application.Current.MainWindow,
                 DataContext = new CategoriesAreaFormViewModel

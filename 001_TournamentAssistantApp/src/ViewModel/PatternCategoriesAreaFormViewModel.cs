@@ -52,6 +52,17 @@ namespace TournamentAssistant.App.ViewModel
         /// </summary>
         public IEnumerable<PatternCategory> SelectedCategories { get; set; }
 
+        IEnumerable ICategoriesAreaFormViewModel.SelectedCategories
+        {
+            get => SelectedCategories;
+            set => SelectedCategories = value.Cast<PatternCategory>().ToList();
+        }
+
+        void ICategoriesAreaFormViewModel.MoveCategories(IEnumerable categories, IList source, IList target)
+        {
+            MoveCategories(categories.Cast<PatternCategory>(), source, target);
+        }
+
         public ObservableCollection<PatternCategory> Categories
         {
             get => _categories;

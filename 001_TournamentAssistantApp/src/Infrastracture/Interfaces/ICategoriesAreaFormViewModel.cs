@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 
 namespace TournamentAssistant.App.Infrastracture.Interfaces
 {
@@ -12,5 +13,10 @@ namespace TournamentAssistant.App.Infrastracture.Interfaces
         int TournamentYear { get; set; }
 
         event EventHandler SelectedItemsChanged;
+
+        /// <summary>The selected categories, of the form's own category type.</summary>
+        IEnumerable SelectedCategories { get; set; }
+
+        void MoveCategories(IEnumerable categories, IList source, IList target);
     }
 }

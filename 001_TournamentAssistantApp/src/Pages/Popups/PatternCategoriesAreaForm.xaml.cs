@@ -3,13 +3,13 @@ using System.Collections;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using TournamentAssistant.App.ViewModel;
-using TournamentAssistant.Core.Models;
+using TournamentAssistant.App.Infrastracture.Interfaces;
 
 namespace TournamentAssistant.App.Pages.Popups
 {
     /// <summary>
-    /// Distribution of pattern categories over the five areas. No view model closes this window, so its
+    /// Distribution of categories over the five areas, pattern categories (PatternCategoriesAreaFormViewModel)
+    /// or weight categories (CategoriesAreaFormViewModel). No view model closes this window, so its
     /// code-behind moves the selection through the view model and sets DialogResult.
     /// </summary>
     public partial class PatternCategoriesAreaForm : Window
@@ -21,7 +21,7 @@ namespace TournamentAssistant.App.Pages.Popups
             DataContextChanged += OnDataContextChanged;
         }
 
-        private PatternCategoriesAreaFormViewModel ViewModel => DataContext as PatternCategoriesAreaFormViewModel;
+        private ICategoriesAreaFormViewModel ViewModel => DataContext as ICategoriesAreaFormViewModel;
 
         /// <summary>
         /// The area lists in area order; a move button's Tag is an index into it.
@@ -30,12 +30,12 @@ namespace TournamentAssistant.App.Pages.Popups
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (e.OldValue is PatternCategoriesAreaFormViewModel oldViewModel)
+            if (e.OldValue is ICategoriesAreaFormViewModel oldViewModel)
             {
                 oldViewModel.SelectedItemsChanged -= OnSelectedItemsChanged;
             }
 
-            if (e.NewValue is PatternCategoriesAreaFormViewModel newViewModel)
+            if (e.NewValue is ICategoriesAreaFormViewModel newViewModel)
             {
                 newViewModel.SelectedItemsChanged += OnSelectedItemsChanged;
             }
@@ -49,7 +49,7 @@ namespace TournamentAssistant.App.Pages.Popups
         {
             if (ViewModel != null)
             {
-                ViewModel.SelectedCategories = AreaLists.SelectMany(l => l.SelectedItems.Cast<PatternCategory>()).ToList();
+                ViewModel.SelectedCategories = AreaLists.SelectMany(l => l.SelectedItems.Cast<object>()).ToList();
             }
         }
 
@@ -65,7 +65,7 @@ namespace TournamentAssistant.App.Pages.Popups
             }
 
             var targetList = AreaLists[int.Parse((string)((Button)sender).Tag)];
-            var selected = ViewModel.SelectedCategories.ToList();
+            var selected = ViewModel.SelectedCategories.Cast<object>().ToList();
 
             foreach (var sourceList in AreaLists.Where(l => l != targetList))
             {
