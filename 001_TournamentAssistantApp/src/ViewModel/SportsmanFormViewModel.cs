@@ -151,12 +151,12 @@ namespace TournamentAssistant.App.ViewModel
 
         private bool CanExecute()
         {
-            // A sportsman in fights must have a fight category, since the opener reads its id.
+            // The fight category is required, since the opener reads its id.
             return Sportsman != null
                    && !string.IsNullOrEmpty(Sportsman.LastName)
                    && !string.IsNullOrEmpty(Sportsman.FirstName)
                    && Sportsman.CoachId != Guid.Empty
-                   && (!IsCombat || Sportsman.TournamentCategoryId.HasValue && Sportsman.TournamentCategoryId != Guid.Empty);
+                   && Sportsman.TournamentCategoryId.HasValue && Sportsman.TournamentCategoryId != Guid.Empty;
         }
 
         private void SaveCommandExecute()
