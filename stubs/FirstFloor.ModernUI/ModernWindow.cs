@@ -134,7 +134,8 @@ namespace FirstFloor.ModernUI.Windows.Controls
         /// <summary>
         /// Selects the group and link of the page shown: the selected group if it holds the page,
         /// else the first group that does; a group holding no such link stays selected while it
-        /// is in the menu.
+        /// is in the menu. The link is the one with the same uri, else the first one of the same
+        /// page (links such as "#1" and "#2" share a page).
         /// </summary>
         private void UpdateMenu()
         {
@@ -149,7 +150,7 @@ namespace FirstFloor.ModernUI.Windows.Controls
             syncing = true;
             groupList.SelectedItem = group;
             linkList.ItemsSource = group?.Links;
-            linkList.SelectedItem = group?.Links.FirstOrDefault(isShown);
+            linkList.SelectedItem = group?.Links.FirstOrDefault(l => l.Source == ContentSource) ?? group?.Links.FirstOrDefault(isShown);
             syncing = false;
         }
     }
