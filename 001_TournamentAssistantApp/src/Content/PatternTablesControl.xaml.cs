@@ -5,7 +5,8 @@ namespace TournamentAssistant.App.Content
     /// <summary>
     /// Interaction logic for PatternTablesControl.xaml
     /// 
-    /// Place of the table format of pattern execution on the execution page; it shows nothing yet.
+    /// The table format of pattern execution on the execution page: the rounds of the selected
+    /// category with their athletes.
     /// </summary>
     public partial class PatternTablesControl : UserControl
     {
