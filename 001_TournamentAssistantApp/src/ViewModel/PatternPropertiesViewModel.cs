@@ -351,10 +351,10 @@ namespace TournamentAssistant.App.ViewModel
             UseScoreJudgingPrinciple = ps.UseScoreJudgingPrinciple;
             DefaultBracketGenerationType = ps.DefaultBracketGenerationType;
             JudgeCount = ps.JudgeCount;
-            // Editing is offered only while today is not past the edit permission date and a fight
-            // format is selected. Only the date parts are compared, so the whole last day still
-            // counts.
-            SettingsVisible = _tournament.GetEditPermissionDate().Date >= DateTime.Now.Date && _tournament.IsFightFormatSelected;
+            // Editing is offered only while today is not past the edit permission date and the
+            // pattern format is selected. Only the date parts are compared, so the whole last day
+            // still counts.
+            SettingsVisible = _tournament.GetEditPermissionDate().Date >= DateTime.Now.Date && _tournament.IsPatternFormatSelected;
         }
         #endregion
     }
