@@ -237,7 +237,7 @@ namespace TournamentAssistant.App.ViewModel
                         }
                     }
                 }
-                else if (item.TournamentCategoryId != null && item.TournamentCategoryId != Guid.Empty)
+                else if (item.TournamentPatternCategoryId != null && item.TournamentPatternCategoryId != Guid.Empty)
                 {
                     Window window = new ChangeCategory();
                     window.Owner = Application.Current.MainWindow;
