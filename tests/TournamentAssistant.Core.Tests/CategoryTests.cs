@@ -68,8 +68,19 @@ namespace TournamentAssistant.Core.Tests
         {
             Tournament model = TestTournament.Played();
             Sportsman lebedev = TestTournament.Person(model, "Лебедев"), volkov = TestTournament.Person(model, "Волков");
-            TournamentCategory boys40 = Active(model, Gender.Male, 40000);
 
+            TournamentCategory boys35 = Active(model, Gender.Male, 35000);
+            boys35.BracketsInfo.SportsmenInfo.ForEach(s => s.Fights = 2);
+            Assert.True(TournamentService.SaveTournamentCategory(boys35));
+            TournamentService.SetTournamentPatternCategory(volkov.Id, model.PatternCategories.Single(c => c.Name == "Девушки ФК").Id);
+            PatternCategory girls = ActivePattern(model, "Девушки ФК");
+            Assert.Equal("Волков Орлова", Names(girls.People));
+            Assert.False(girls.Confirmed || ActivePattern(model, "Юноши ФК").Confirmed);
+            Assert.True(Stored(model, "Волков").IsMovedToPatternCategory);
+            // A pattern move leaves the fight results alone.
+            Assert.Equal(2, Stored(model, "Смирнов").Fights);
+
+            TournamentCategory boys40 = Active(model, Gender.Male, 40000);
             TournamentService.SetTournamentCategory(lebedev.Id, boys40.Id);
             Assert.Equal("Волков Смирнов", Names(Active(model, Gender.Male, 35000).People));
             Assert.Equal("Лебедев Попов", Names(Active(model, Gender.Male, 40000).People));
@@ -78,12 +89,6 @@ namespace TournamentAssistant.Core.Tests
             TournamentService.SetTournamentCategory(lebedev.Id, null);
             Assert.Equal("Попов", Names(Active(model, Gender.Male, 40000).People));
             Assert.False(Stored(model, "Лебедев").IsMovedToCategory);
-
-            TournamentService.SetTournamentPatternCategory(volkov.Id, model.PatternCategories.Single(c => c.Name == "Девушки ФК").Id);
-            PatternCategory girls = ActivePattern(model, "Девушки ФК");
-            Assert.Equal("Волков Орлова", Names(girls.People));
-            Assert.False(girls.Confirmed || ActivePattern(model, "Юноши ФК").Confirmed);
-            Assert.True(Stored(model, "Волков").IsMovedToPatternCategory);
         }
 
         [Fact]

@@ -111,8 +111,8 @@ namespace TournamentAssistant.Core.Services
                             foreach (var person in cat.People)
                             {
                                 person.SortitionNumber = 0;
-                                person.Fights = 0;
-                                person.Wins = 0;
+                                person.PatternFights = 0;
+                                person.PatternWins = 0;
                             }
 
                             var tournament = context.Tournaments.SingleOrDefault(t =>
