@@ -16,13 +16,18 @@ namespace TournamentAssistant.App
         public static SportSettings SportSettings { get; set; }
 
         /// <summary>
-        /// Rounds of the categories on each area (key), numbered over the whole area.
+        /// Rounds of the categories on each area (key, 0 to 5), numbered over the whole area.
         /// </summary>
         public static Dictionary<int, List<Round>> TournamentAreaRounds { get; private set; }
 
         protected override void OnStartup(StartupEventArgs e)
         {
             TournamentAreaRounds = new Dictionary<int, List<Round>>();
+            // Area 0 holds the categories not yet on an area; the areas are numbered 1 to 5.
+            for (int area = 0; area <= 5; area++)
+            {
+                TournamentAreaRounds.Add(area, new List<Round>());
+            }
             base.OnStartup(e);
         }
     }

@@ -18,7 +18,8 @@ namespace TournamentAssistant.App.Tests
 {
     /// <summary>
     /// A tournament imported into an empty test database: four weight categories of 5, 12, 20 and
-    /// 40 athletes on area 1, drawn with the one-third-place and both consolation schemas.
+    /// 40 athletes on area 1, drawn with the one-third-place and both consolation schemas, and a
+    /// pattern category of four, drawn and played.
     /// </summary>
     public class ReportsFixture
     {
@@ -28,6 +29,8 @@ namespace TournamentAssistant.App.Tests
         public Guid TournamentId { get; } = Guid.NewGuid();
 
         public List<string> Athletes { get; } = new List<string>();
+
+        public List<string> PatternAthletes { get; } = new List<string> { "Узоров", "Формов", "Тулев", "Хёнов" };
 
         public ReportsFixture()
         {
@@ -43,10 +46,11 @@ namespace TournamentAssistant.App.Tests
             {
                 Id = TournamentId, Name = "Кубок \"Юности\" & города", City = "Минск", Address = "ул. Спортивная, 1", Organizer = "Федерация",
                 StartDate = new DateTime(2024, 5, 1), FinishDate = new DateTime(2024, 5, 2), TournamentType = TournamentType.SingleEliminationOneThirdPlace,
-                IsFightFormatAllowed = true, MainJudge = "Петров Пётр Петрович", ChiefSecretary = "Сидорова Анна Ивановна"
+                IsFightFormatAllowed = true, IsPatternFormatAllowed = true, MainJudge = "Петров Пётр Петрович", ChiefSecretary = "Сидорова Анна Ивановна"
             };
             tournament.JudgeTitles.Add(new JudgeTitle { Id = Guid.NewGuid(), Name = "Главный судья", ShortName = "ГС", Order = -2 });
             tournament.JudgeTitles.Add(new JudgeTitle { Id = Guid.NewGuid(), Name = "Главный секретарь", ShortName = "ГСК", Order = -1 });
+            tournament.PatternCategories.Add(new PatternCategory { Id = Guid.NewGuid(), Name = "Юниоры ФК", Gender = Gender.Male, MinAge = 10, MaxAge = 40, MinValue = 1, MaxValue = 10, IsBracketsExecutionType = true });
             tournament.WeightCategories.Add(new WeightCategory { Id = Guid.NewGuid(), Name = "Юниоры", Gender = Gender.Male, MinAge = 10, MaxAge = 40, WeightRange = "50, 60, 70, 80" });
 
             var coaches = Enumerable.Range(1, 4).Select(t =>
@@ -74,7 +78,27 @@ namespace TournamentAssistant.App.Tests
                 }
             }
 
+            var patternIds = PatternAthletes.Select(name =>
+            {
+                var sportsman = new Sportsman
+                {
+                    Id = Guid.NewGuid(), FirstName = "Пётр", LastName = name, Gender = Gender.Male, DateOfBirth = new DateTime(2005, 1, 1),
+                    TournamentFormatAssessments = { new TournamentFormatAssessment { FormatAssessment = FormatAssessment.PatternIndividual, IsActive = true, Confirmed = true } }
+                };
+                coaches[0].Sportsmen.Add(sportsman);
+                return sportsman.Id;
+            }).ToList();
+
             ImportService.ImportTournament(tournament);
+            patternIds.ForEach(id => TournamentService.SetTournamentPatternCategory(id, tournament.PatternCategories[0].Id));
+            TournamentService.AddUpdateTournamentPatternSettings(new PatternSettings { TournamentId = TournamentId, UseBracketsExecutionType = true });
+            var pattern = TournamentService.GetActiveTournamentPatternCategories(TournamentId).Single();
+            pattern.BracketsInfo.SportsmenInfo.ForEach(s => s.SortitionNumber = PatternAthletes.FindIndex(n => s.Name.Contains(n)) + 1);
+            BracketsHelper.BindInitialBrackets(pattern, BracketGenerationType.StandardSeeding, ExecutionSchema.SingleEliminationOneThirdPlace, false);
+            BracketsHelper.SetExecutionOrder(pattern);
+            pattern.BracketsInfo.SportsmenInfo.ForEach(s => s.PlaceInPatternCategory = s.SortitionNumber);
+            pattern.Area = 1;
+            Assert.True(TournamentService.SaveTournamentPatternCategory(pattern));
             ImportService.PopulateWeightCategories(tournament);
 
             var categories = TournamentService.GetTournamentCategories(TournamentId).ToList();
@@ -122,11 +146,11 @@ namespace TournamentAssistant.App.Tests
 
             // One sheet per category up to 8, two from 9 on, as the consolation schemas add one.
             Assert.Equal(new[] { 1, 2, 2, 2 }, categories.GroupBy(b => b.Order).Select(g => g.Count()));
-            Assert.Equal(categories.Count, Pages(xaml).Length);
+            Assert.Equal(categories.Count + 1, Pages(xaml).Length);
             Assert.Empty(BracketTemplatesTests.Token.Matches(xaml));
-            Assert.All(_fixture.Athletes, a => Assert.Contains(a, xaml));
+            Assert.All(_fixture.Athletes.Concat(_fixture.PatternAthletes), a => Assert.Contains(a, xaml));
             Assert.Contains(SecurityElement.Escape("КУБОК 'ЮНОСТИ' & ГОРОДА"), xaml);
-            Assert.Contains("Стр. 7 из 7", xaml);
+            Assert.Contains("Стр. 8 из 8", xaml);
         }
 
         [Fact]
@@ -176,9 +200,19 @@ namespace TournamentAssistant.App.Tests
         }
 
         [Fact]
+        public void The_winners_report_lists_the_pattern_places_after_the_weight_categories()
+        {
+            var xaml = TournamentDocsManager.GenerateReportFromFile(Definitions + "WinnersReportDefinition.xml", _fixture.TournamentId, null);
+
+            Pages(xaml);
+            Assert.True(xaml.IndexOf("Юниоры ФК") > xaml.IndexOf("Юниоры"));
+            Assert.All(_fixture.PatternAthletes, a => Assert.Contains(a, xaml));
+        }
+
+        [Fact]
         public void Every_other_report_builds_a_well_formed_document()
         {
-            foreach (var name in new[] { "Winners", "FinalTeamsProtocol", "CoachesRating", "TeamsResult", "PatternBrackets", "PatternBracketsFirstRing" })
+            foreach (var name in new[] { "FinalTeamsProtocol", "CoachesRating", "TeamsResult", "PatternBrackets", "PatternBracketsFirstRing" })
             {
                 var xaml = TournamentDocsManager.GenerateReportFromFileWithParams($"{Definitions}{name}ReportDefinition.xml", _fixture.TournamentId, new object[] { 10, 5, 1 });
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Windows;
+using FirstFloor.ModernUI.Windows.Controls;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
 using Newtonsoft.Json;
@@ -141,13 +142,20 @@ namespace TournamentAssistant.App.ViewModel
 
         private void OnExportCompleted(RunWorkerCompletedEventArgs eventArgs)
         {
-            // A Tournament result is only acted on here, while TryTournamentExport stores a bool
-            // or a string, so this branch is not reached by that code. Busy state is cleared in
-            // every case.
+            // TryTournamentExport stores the site's answer (a bool) or the error text. Busy state
+            // is cleared in every case.
             if (eventArgs.Result is Tournament tournament)
             {
                 tournament.State = 1;
                 OpenExportedTournament(tournament);
+            }
+            else if (eventArgs.Result is bool exported)
+            {
+                ModernDialog.ShowMessage(exported ? "Результаты турнира отправлены на сайт" : "Сайт не принял результаты турнира", "Экспорт результатов", MessageBoxButton.OK);
+            }
+            else
+            {
+                ModernDialog.ShowMessage(eventArgs.Result?.ToString(), "ОШИБКА", MessageBoxButton.OK);
             }
             LoadingMessage = string.Empty;
             IsBusy = false;

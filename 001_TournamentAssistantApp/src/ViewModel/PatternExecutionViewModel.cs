@@ -437,8 +437,7 @@ namespace TournamentAssistant.App.ViewModel
         }
 
         /// <summary>
-        /// Rounds queued for the old area are dropped so they are not numbered there. The area must
-        /// already have an entry in TournamentAreaRounds.
+        /// Rounds queued for the old area are dropped so they are not numbered there.
         /// </summary>
         private void MoveCategoryToArea(PatternCategory category, int targetArea)
         {
@@ -461,7 +460,7 @@ namespace TournamentAssistant.App.ViewModel
             {
                 try
                 {
-                    IEnumerable<TournamentCategory> categories = TournamentService.GetActiveTournamentCategories(_tournament.Id);
+                    IEnumerable<PatternCategory> categories = TournamentService.GetActiveTournamentPatternCategories(_tournament.Id);
                     ea.Result = categories;
                 }
                 catch (Exception ex)
@@ -474,7 +473,7 @@ namespace TournamentAssistant.App.ViewModel
             {
                 var result = ea.Result;
 
-                var categories = result as IEnumerable<TournamentCategory>;
+                var categories = result as IEnumerable<PatternCategory>;
                 bool isReadyForNextStage = false;
 
                 if (categories != null)
@@ -632,10 +631,8 @@ namespace TournamentAssistant.App.ViewModel
                             SelectedCategory = Categories.FirstOrDefault();
                         }
                     }
-                    else
+                    else if (categoryId.HasValue)
                     {
-                        // This branch also runs when the list is empty and categoryId is null, and
-                        // Value on a null Guid? throws.
                         SelectedCategory = Categories.FirstOrDefault(c => c.Id == categoryId.Value);
                     }
 
@@ -875,8 +872,7 @@ namespace TournamentAssistant.App.ViewModel
 
         /// <summary>
         /// Returns the round that holds the empty node with the smallest Order across the area, or
-        /// null if none is empty. The area key must exist in TournamentAreaRounds, or the lookup
-        /// throws.
+        /// null if none is empty.
         /// </summary>
         private Round FindRoundWithMinEmptyNode(int area)
         {

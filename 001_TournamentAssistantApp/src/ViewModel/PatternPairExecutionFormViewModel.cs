@@ -510,7 +510,7 @@ namespace TournamentAssistant.App.ViewModel
 							};
 						}
 						
-						loser.Place =  Pair.Left.PersonId == loser.Id ? Pair.Left.Place : Pair.Right.Place;
+						loser.PlaceInPatternCategory =  Pair.Left.PersonId == loser.Id ? Pair.Left.Place : Pair.Right.Place;
 					}
 						
 					// удаляем результат бoя
@@ -523,7 +523,7 @@ namespace TournamentAssistant.App.ViewModel
 					// A fresh result object clears winner, reason, appeal and the completed flag
 					// together.
 					Pair.PairExecutionResult = new PairExecutionResult();					
-					winner.Place = Pair.Left.PersonId == winner.Id ? Pair.Left.Place : Pair.Right.Place;
+					winner.PlaceInPatternCategory = Pair.Left.PersonId == winner.Id ? Pair.Left.Place : Pair.Right.Place;
 					
 						
 					// сохраним категорию в форме
@@ -914,8 +914,8 @@ namespace TournamentAssistant.App.ViewModel
 				// распределяем спортсменов по результату круговой системы
 				foreach (var attendie in Category.BracketsInfo.RoundRobin.Attendies) {
 					var sportsmen = Category.BracketsInfo.SportsmenInfo.FirstOrDefault( s => s.Id == attendie.TournamentPersonId);
-					sportsmen.Place = attendie.Place;
-					sportsmen.Wins = attendie.Wins;
+					sportsmen.PlaceInPatternCategory = attendie.Place;
+					sportsmen.PatternWins = attendie.Wins;
 				}
 				
 			}						
@@ -989,6 +989,7 @@ namespace TournamentAssistant.App.ViewModel
 			Pair.PairExecutionResult.Reason = SelectedReason.Name;
 			Pair.PairExecutionResult.ReasonCode = SelectedReason.Code;
 			Pair.PairExecutionResult.IsCompleted = true;
+			Pair.PairExecutionResult.IsAppealed = IsAppealed;
 			// Locks both child nodes so their sportsmen cannot be replaced after a result exists.
 			Pair.Left.CanBeUpdated = false;
 			Pair.Right.CanBeUpdated = false;

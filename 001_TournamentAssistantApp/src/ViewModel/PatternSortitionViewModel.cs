@@ -408,13 +408,13 @@ namespace TournamentAssistant.App.ViewModel
                     SelectedCategory.BracketsInfo.RoundRobin = null;
                     SelectedCategory.Confirmed = false;
 
-                    // Fights and wins are reset along with draw numbers, so results entered
-                    // earlier are lost on redraw.
+                    // Pattern fights and wins are reset along with draw numbers, so results
+                    // entered earlier are lost on redraw.
                     foreach (var s in SelectedCategory.BracketsInfo.SportsmenInfo)
                     {
                         s.SortitionNumber = 0;
-                        s.Fights = 0;
-                        s.Wins = 0;
+                        s.PatternFights = 0;
+                        s.PatternWins = 0;
                     }
 
                     if (_tournament.PatternSettings.Id != Guid.Empty && _tournament.PatternSettings.UseBracketsExecutionType)
