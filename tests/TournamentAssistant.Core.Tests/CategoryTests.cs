@@ -27,6 +27,9 @@ namespace TournamentAssistant.Core.Tests
         {
             Tournament model = TestTournament.Import();
             List<Guid> ids = TestTournament.People(model).Select(p => p.Id).ToList();
+            // A second download of the same tournament makes no categories again.
+            TestTournament.Import(model);
+            Assert.Equal(5, TournamentService.GetTournamentCategories(model.Id).Count());
 
             TournamentService.BatchUpdateSportsmenConfirmation(model.Id, ids, model.SportSettings, FormatAssessment.Combat);
 

@@ -52,12 +52,16 @@ namespace TournamentAssistant.Core.Tests
             };
         }
 
-        /// <summary>Imports a new tournament and makes its weight categories, as the App does after a download.</summary>
-        public static Tournament Import()
+        /// <summary>Imports a tournament as the App's download does: its weight categories are made when it is new.</summary>
+        public static Tournament Import(Tournament model = null)
         {
-            Tournament model = Build();
+            model = model ?? Build();
+            bool isNew = TournamentService.GetTournament(model.Id) == null;
             ImportService.ImportTournament(model);
-            ImportService.PopulateWeightCategories(model);
+            if (isNew)
+            {
+                ImportService.PopulateWeightCategories(model);
+            }
             return model;
         }
 

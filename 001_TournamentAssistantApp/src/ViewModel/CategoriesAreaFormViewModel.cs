@@ -63,8 +63,9 @@ namespace TournamentAssistant.App.ViewModel {
                 // to an area list are not written back into Categories. Gender sorts descending,
                 // so within one MaxAge the higher Gender value comes first, then lighter MaxWeight
                 // before heavier.
+                // A category not yet on an area (0) is shown on area 1, and stored there.
                 AreaOneCategories = new ObservableCollection<TournamentCategory>(
-                    _categories.Where(c => c.Area == 1)
+                    _categories.Where(c => c.Area == 1 || c.Area == 0)
                         .OrderBy(c => c.MaxAge)
                         .ThenByDescending(c => c.Gender)
                         .ThenBy(c => c.MaxWeight));
@@ -83,7 +84,7 @@ namespace TournamentAssistant.App.ViewModel {
                         .OrderBy(c => c.MaxAge)
                         .ThenByDescending(c => c.Gender)
                         .ThenBy(c => c.MaxWeight));
-                // Categories whose Area is outside 1 to 5 appear in no area list.
+                // Categories whose Area is outside 0 to 5 appear in no area list.
                 AreaFiveCategories = new ObservableCollection<TournamentCategory>(
                     _categories.Where(c => c.Area == 5)
                         .OrderBy(c => c.MaxAge)

@@ -63,10 +63,10 @@ namespace TournamentAssistant.App.ViewModel
                 RaisePropertyChanged(() => SelectedCategory);
                 if (_selectedCategory != null)
                 {
-                    // Reloads the tournament from the service on every selection change and keeps
-                    // only categories of the chosen weight category, sorted by gender, then
-                    // minimum age, then maximum weight.
-                    var categories = TournamentService.GetTournamentWithCategories(_tournamentId).TournamentCategorys.Where(c => c.WeightCategoryId == _selectedCategory.Id).OrderBy(c => c.Gender).ThenBy(c => c.MinAge).ThenBy(c => c.MaxWeight);
+                    // Reloads the categories, with their people and schema, from the service on
+                    // every selection change and keeps only categories of the chosen weight
+                    // category, sorted by gender, then minimum age, then maximum weight.
+                    var categories = TournamentService.GetTournamentCategories(_tournamentId).Where(c => c.WeightCategoryId == _selectedCategory.Id).OrderBy(c => c.Gender).ThenBy(c => c.MinAge).ThenBy(c => c.MaxWeight);
                     TournamentCategories = new ObservableCollection<TournamentCategory>(categories);
                 }
             }
@@ -291,13 +291,23 @@ namespace TournamentAssistant.App.ViewModel
             {
                 var vm = (CategorySettingsViewModel)settingsForm.DataContext;
                 // Another schema needs another draw, as the form warns: the category is drawn again
-                // with its admitted people and saved with its area.
+                // with its admitted people (with nobody admitted, only the schema is stored) and
+                // saved with its area.
                 var category = vm.SelectedSchema == SelectedTournamentCategory.BracketsInfo.ExecutionSchema ? null
-                    : TournamentService.GetActiveTournamentCategories(_tournamentId).FirstOrDefault(c => c.Id == SelectedTournamentCategory.Id);
+                    : TournamentService.GetActiveTournamentCategories(_tournamentId).FirstOrDefault(c => c.Id == SelectedTournamentCategory.Id) ?? SelectedTournamentCategory;
                 if (category != null)
                 {
                     category.Area = vm.Area;
                     category.BracketsInfo.ExecutionSchema = vm.SelectedSchema;
+                    // The draw: numbers 1..n in random order, or in the manual draw's order.
+                    var random = new Random(DateTime.Now.Millisecond);
+                    category.BracketsInfo.SportsmenInfo = _tournament.UseManualSortition
+                        ? category.BracketsInfo.SportsmenInfo.OrderBy(s => s.ManualSortition).ToList()
+                        : category.BracketsInfo.SportsmenInfo.OrderBy(s => random.Next()).ToList();
+                    for (int i = 0; i < category.BracketsInfo.SportsmenInfo.Count; i++)
+                    {
+                        category.BracketsInfo.SportsmenInfo[i].SortitionNumber = i + 1;
+                    }
                     BracketsHelper.BindInitialBrackets(category, _tournament.BracketGenerationType, vm.SelectedSchema, _tournament.UseManualSortition);
                     BracketsHelper.SetExecutionOrder(category);
                     TournamentService.SaveTournamentCategory(category);

@@ -162,7 +162,14 @@ namespace TournamentAssistant.App.ViewModel
                         {
                             throw new InvalidOperationException("Сервер не вернул данные турнира.");
                         }
+                        // A tournament new to the local database gets its weight categories made
+                        // once; a repeated download keeps those it has.
+                        var isNew = TournamentService.GetTournament(tournament.Id) == null;
                         ImportService.ImportTournament(tournament);
+                        if (isNew)
+                        {
+                            ImportService.PopulateWeightCategories(tournament);
+                        }
                         ea.Result = tournament;
                     }
                     catch (Exception exception)
