@@ -22,6 +22,9 @@ namespace TournamentAssistant.App
 
         protected override void OnStartup(StartupEventArgs e)
         {
+            // A number typed into a box that updates its source at once (the weight, "45.") keeps
+            // the text as typed instead of being redrawn from the value ("45").
+            FrameworkCompatibilityPreferences.KeepTextBoxDisplaySynchronizedWithTextProperty = false;
             TournamentAreaRounds = new Dictionary<int, List<Round>>();
             // Area 0 holds the categories not yet on an area; the areas are numbered 1 to 5.
             for (int area = 0; area <= 5; area++)

@@ -80,8 +80,11 @@ namespace TournamentAssistant.Core.Tests
 
             JudgeTitle timer = TournamentService.AddUpdateJudgeTitle(new JudgeTitle { TournamentId = model.Id, Name = "Секундометрист", ShortName = "С" });
             timer.ShortName = "Х";
+            timer.Code = GroundJuryStatus.SideJudge;
+            timer.Required = true;
             TournamentService.AddUpdateJudgeTitle(timer);
             Assert.Equal("ГС-2 ГСек-1 АЖ0 Р1 БС2 Х3", Titles(model.Id));
+            Assert.True(Title(model, "Х").Required && Title(model, "Х").Code == GroundJuryStatus.SideJudge);
             Assert.True(TournamentService.MoveJudgeTitleUp(timer));
             Assert.Equal("ГС-2 ГСек-1 АЖ0 Р1 Х2 БС3", Titles(model.Id));
             Assert.True(TournamentService.MoveJudgeTitleDown(timer));
@@ -104,8 +107,9 @@ namespace TournamentAssistant.Core.Tests
 
             TournamentStructure juniors = TournamentService.AddUpdateTournamentStructure(new TournamentStructure { TournamentId = model.Id, Name = "Младшие", MinAge = 10, MaxAge = 11 });
             juniors.Name = "Младшие юноши";
+            juniors.ExtraInfo = "10-11 лет";
             TournamentService.AddUpdateTournamentStructure(juniors);
-            Assert.Equal("Младшие юноши", TournamentService.GetTournamentStructure(juniors.Id).Name);
+            Assert.Equal("Младшие юноши 10-11 лет", $"{TournamentService.GetTournamentStructure(juniors.Id).Name} {TournamentService.GetTournamentStructure(juniors.Id).ExtraInfo}");
             Assert.Equal(juniors.Id, TournamentService.GetTournamentWithStructures(model.Id).TournamentStructures.Single().Id);
             // Only Попов and Орлова are 10 or 11 on the first day.
             Team team = TeamService.GetTournamentTeams(model.Id, juniors.Id).Single();
@@ -123,8 +127,9 @@ namespace TournamentAssistant.Core.Tests
             TerminationReason refusal = TournamentService.AddUpdateTerminationReason(new TerminationReason { TournamentId = model.Id, Name = "Отказ", ShortName = "ОТК", Code = "RET" });
             Assert.Equal(3, refusal.Order);
             refusal.Code = "WDR";
+            refusal.Score = 7;
             TournamentService.AddUpdateTerminationReason(refusal);
-            Assert.Equal(new[] { "KO", "DSQ", "WDR" }, TournamentService.GetTournamentWithExtraInfo(model.Id).TerminationReasons.Select(r => r.Code));
+            Assert.Equal(new[] { "KO", "DSQ", "WDR7" }, TournamentService.GetTournamentWithExtraInfo(model.Id).TerminationReasons.Select(r => r.Code + r.Score));
 
             Assert.True(TournamentService.DeleteTerminationReason(refusal.Id));
             Assert.Equal(new[] { "KO", "DSQ" }, TournamentService.GetTournamentWithExtraInfo(model.Id).TerminationReasons.Select(r => r.Code));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using TournamentAssistant.Core.Enums;
 using TournamentAssistant.Core.Models;
@@ -90,11 +91,12 @@ namespace TournamentAssistant.Core.Tests
         }
 
         [Fact]
-        public void A_team_from_a_spreadsheet_joins_the_tournament()
+        public void A_team_from_a_spreadsheet_joins_the_tournament_and_its_athletes_are_admitted()
         {
             Tournament model = TestTournament.Import();
-            Team team = TestTournament.Team("<Барс>", "Тула", TestTournament.Coach("Борис", "Барсов", MemberStatus.Coach),
-                TestTournament.Athlete("Павел", "Барсов", Gender.Male, new DateTime(2012, 1, 1), 36000));
+            // As a version-1 application gives it: one active Combat entry with an empty id.
+            Sportsman athlete = TestTournament.Athlete("Павел", "Барсов", Gender.Male, new DateTime(2012, 1, 1), 36000);
+            Team team = TestTournament.Team("<Барс>", "Тула", TestTournament.Coach("Борис", "Барсов", MemberStatus.Coach), athlete);
             team.TournamentId = model.Id;
 
             Team stored = ImportService.ImportTeam(team);
@@ -102,6 +104,8 @@ namespace TournamentAssistant.Core.Tests
             Assert.Equal("\"Барс\"", stored.ShortName);
             Assert.Equal("Барсов", stored.TeamMembers.Single().Sportsmen.Single().LastName);
             Assert.Equal(3, TeamService.GetTournamentTeams(model.Id).Count());
+            TournamentService.BatchUpdateSportsmenConfirmation(model.Id, new List<Guid> { athlete.Id }, model.SportSettings, FormatAssessment.Combat);
+            Assert.Equal("Барсов", TournamentService.GetActiveTournamentCategories(model.Id).Single(c => c.MaxWeight == 40000).People.Single().LastName);
         }
     }
 }

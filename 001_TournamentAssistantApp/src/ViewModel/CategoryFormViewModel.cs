@@ -564,8 +564,8 @@ namespace TournamentAssistant.App.ViewModel
             {
                 try
                 {
-                    // Saves every category of the tournament, not only the selected one.
-                    var saveStatus = TournamentService.SaveCategoriesWithSubgroups(Categories.ToList());
+                    // Saves the categories changed in this form (IsDirty), whose draw is reset.
+                    var saveStatus = TournamentService.SaveCategoriesWithSubgroups(Categories.Where(c => c.IsDirty).ToList());
 
                     ea.Result = saveStatus;
                 }

@@ -264,6 +264,7 @@ namespace TournamentAssistant.App.ViewModel
                 SelectedReason.Name = updatedTeam.Name;
                 SelectedReason.ShortName = updatedTeam.ShortName;
                 SelectedReason.Code = updatedTeam.Code;
+                SelectedReason.Score = updatedTeam.Score;
                 SelectedReason.Order = updatedTeam.Order;
 
                 var tempReasons = TerminationReasons.ToList();

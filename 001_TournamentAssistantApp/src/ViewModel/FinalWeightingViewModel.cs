@@ -507,7 +507,7 @@ namespace TournamentAssistant.App.ViewModel
                 // rule, the same way as in PopulatedExtendedInfo.
                 extended.Age = GlobalHelper.CalculateAge(extended.DateOfBirth, _tournament.StartDate, _tournament.YearBasedAge);
                 extended.TeamId = team.Id;
-                extended.CategoryId = sportsman.TournamentCategoryId.Value;
+                extended.CategoryId = sportsman.TournamentCategoryId ?? Guid.Empty;
                 extended.CategoryName = sportsman.TournamentCategory;
                 // Only the pattern category falls back to the placeholder here. The fight category
                 // name is copied as returned by the form.

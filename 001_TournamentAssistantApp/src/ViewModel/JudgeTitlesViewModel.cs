@@ -172,6 +172,8 @@ namespace TournamentAssistant.App.ViewModel
                 // refresh selected item
                 SelectedTitle.Name = updatedTitle.Name;
                 SelectedTitle.ShortName = updatedTitle.ShortName;   
+                SelectedTitle.Code = updatedTitle.Code;
+                SelectedTitle.Required = updatedTitle.Required;
                 SelectedTitle.Order = updatedTitle.Order;
 
                 var judgesList = JudgeTitles.ToList();

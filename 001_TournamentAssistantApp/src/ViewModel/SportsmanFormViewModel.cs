@@ -151,12 +151,10 @@ namespace TournamentAssistant.App.ViewModel
 
         private bool CanExecute()
         {
-            // The fight category is required, since the opener reads its id.
             return Sportsman != null
                    && !string.IsNullOrEmpty(Sportsman.LastName)
                    && !string.IsNullOrEmpty(Sportsman.FirstName)
-                   && Sportsman.CoachId != Guid.Empty
-                   && Sportsman.TournamentCategoryId.HasValue && Sportsman.TournamentCategoryId != Guid.Empty;
+                   && Sportsman.CoachId != Guid.Empty;
         }
 
         private void SaveCommandExecute()

@@ -244,9 +244,7 @@ namespace TournamentAssistant.App.ViewModel
                     throw new InvalidOperationException("Сервер не вернул данные турнира.");
                 }
 
-                // The jury and reasons arguments are always passed as true here, regardless of the
-                // UpdateJury and UpdateReasons checkboxes.
-                ImportService.UpdateTournament(refreshedTournament, UpdateCommonInfo, UpdateCategories, UpdateCommands, true, true);
+                ImportService.UpdateTournament(refreshedTournament, UpdateCommonInfo, UpdateCategories, UpdateCommands, UpdateJury, UpdateReasons);
 
                 eventArgs.Result = refreshedTournament;
             }

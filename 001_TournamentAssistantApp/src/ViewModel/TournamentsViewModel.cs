@@ -230,6 +230,7 @@ namespace TournamentAssistant.App.ViewModel
             {
                 var oldWindow = Application.Current.MainWindow;
                 Application.Current.MainWindow = new MainWindow();
+                ((MainWindow)Application.Current.MainWindow).SetLoggedUserText((Application.Current.Properties["AuthorizedUser"] as AuthorizedUser)?.Name);
                 Application.Current.MainWindow.Show();
                 oldWindow?.Close();
             }

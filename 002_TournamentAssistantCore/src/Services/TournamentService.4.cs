@@ -109,6 +109,8 @@ namespace TournamentAssistant.Core.Services
                         ctx.JudgeTitles.Attach(judgeTitle);
                         judgeTitle.Name = model.Name;
                         judgeTitle.ShortName = model.ShortName;
+                        judgeTitle.Code = model.Code;
+                        judgeTitle.Required = model.Required;
                         // Order is taken as given, so two titles of the same tournament may end up
                         // with equal Order.
                         judgeTitle.Order = model.Order;
@@ -159,6 +161,7 @@ namespace TournamentAssistant.Core.Services
                         structure.Name = model.Name;
                         structure.MinAge = model.MinAge;
                         structure.MaxAge = model.MaxAge;
+                        structure.ExtraInfo = model.ExtraInfo;
                     }
                 }
 
@@ -207,6 +210,7 @@ namespace TournamentAssistant.Core.Services
                         judgeTitle.Name = model.Name;
                         judgeTitle.ShortName = model.ShortName;
                         judgeTitle.Code = model.Code;
+                        judgeTitle.Score = model.Score;
                         judgeTitle.Order = model.Order;
                     }
                 }

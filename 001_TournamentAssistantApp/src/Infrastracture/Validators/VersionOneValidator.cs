@@ -237,13 +237,13 @@ namespace TournamentAssistant.App.Infrastracture.Validators
                     }
 
                     var sportsman = new Sportsman { Id = Guid.NewGuid() };
-                    // Each athlete starts with one active assessment in the undefined format, with
-                    // an empty Id.
+                    // Version 1 has no format columns: each athlete fights, as a site team's athlete
+                    // without entries does, with one active Combat assessment with an empty Id.
                     sportsman.TournamentFormatAssessments.Add(new TournamentFormatAssessment()
                     {
                         Id = Guid.Empty,
                         SportsmanId = sportsman.Id,
-                        FormatAssessment = FormatAssessment.None,
+                        FormatAssessment = FormatAssessment.Combat,
                         IsActive = true
                     });
 
