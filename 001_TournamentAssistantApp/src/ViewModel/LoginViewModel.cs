@@ -88,8 +88,8 @@ namespace TournamentAssistant.App.ViewModel
             return true;
         }
         /// <summary>
-        /// Runs on the UI thread. The bound parameter must be the PasswordBox itself, since its
-        /// Password is read here and again on the worker thread.
+        /// Runs on the UI thread. The bound parameter must be the PasswordBox itself; its Password
+        /// is read here, as a control cannot be read from the worker thread.
         /// </summary>
         private void LoginCommandExecute(object obj)
         {
@@ -107,6 +107,7 @@ namespace TournamentAssistant.App.ViewModel
             ShowErrorMessage = false;
             ErrorMessage = string.Empty;
             Loading = true;
+            var password = passwordBox.Password;
             // Disposing the worker at the end of this block does not stop the work already
             // started. Its completion handler still runs afterwards.
             using (var worker = new BackgroundWorker())
@@ -114,7 +115,7 @@ namespace TournamentAssistant.App.ViewModel
                 worker.WorkerReportsProgress = true;
                 // DoWork runs on a thread-pool thread. RunWorkerCompleted is raised on the UI
                 // thread because RunWorkerAsync was called from it.
-                worker.DoWork += (o, ea) => TryAuthorize(o as BackgroundWorker, ea, passwordBox);
+                worker.DoWork += (o, ea) => TryAuthorize(o as BackgroundWorker, ea, password);
                 worker.RunWorkerCompleted += (o, ea) => OnAuthorizationCompleted(ea);
                 worker.RunWorkerAsync();
             }
@@ -124,11 +125,11 @@ namespace TournamentAssistant.App.ViewModel
         /// Result carries either an AuthorizedUser or the exception message as a string. The
         /// completion handler tells them apart by type.
         /// </summary>
-        private void TryAuthorize(BackgroundWorker worker, DoWorkEventArgs eventArgs, PasswordBox passwordBox)
+        private void TryAuthorize(BackgroundWorker worker, DoWorkEventArgs eventArgs, string password)
         {
             try
             {
-                var user = SendAuthenticationRequest(passwordBox);
+                var user = SendAuthenticationRequest(password);
                 eventArgs.Result = user;
             }
             catch (Exception e)
@@ -141,7 +142,7 @@ namespace TournamentAssistant.App.ViewModel
         /// Posts a form-encoded password grant to "&lt;webApiEndPoint&gt;/token" and reads the JSON
         /// reply as an AuthorizedUser. An error status makes UploadValues throw.
         /// </summary>
-        private AuthorizedUser SendAuthenticationRequest(PasswordBox passwordBox)
+        private AuthorizedUser SendAuthenticationRequest(string password)
         {
             using (var client = new WebClient())
             {
@@ -151,7 +152,7 @@ namespace TournamentAssistant.App.ViewModel
                 {
                     ["grant_type"] = "password",
                     ["username"] = User.UserName,
-                    ["password"] = passwordBox.Password
+                    ["password"] = password
                 };
                 var tokenBytesArray = client.UploadValues(_baseEndPointAddress + "/token", "POST", data);
                 var foundUser =
