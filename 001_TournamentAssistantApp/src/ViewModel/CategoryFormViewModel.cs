@@ -315,9 +315,10 @@ namespace TournamentAssistant.App.ViewModel
 
         private bool CanExecute()
         {
-            // Saving is allowed only when subgroups exist and each has at least two athletes. Null
-            // or empty SubGroups is refused.
-            return SubGroups != null && SubGroups.All(c => c.People.Count >= 2);
+            // Saving is allowed only when subgroups exist and each has at least two athletes, in
+            // the shown category and in every other changed one. Null SubGroups is refused.
+            return SubGroups != null && SubGroups.All(c => c.People.Count >= 2)
+                && Categories.Where(c => c.IsDirty).All(c => c.SubCategories.All(s => s.People.Count >= 2));
         }
 
         private void AddSubGroupCommandExecute()
@@ -579,8 +580,17 @@ namespace TournamentAssistant.App.ViewModel
 
             worker.RunWorkerCompleted += (object o, RunWorkerCompletedEventArgs ea) =>
             {
-                // Runs on the UI thread. It closes the first open CategoryForm with DialogResult
-                // true, whatever the save result was.
+                // Runs on the UI thread. A failed save keeps the form open with the error shown;
+                // a save that went through closes the first open CategoryForm with DialogResult
+                // true.
+                if (!(ea.Result is bool saved && saved))
+                {
+                    ErrorMessage = (ea.Result as Exception)?.Message ?? "Что-то пошло не так! Информация не сохранена!";
+                    ShowErrorMessage = true;
+                    Loading = false;
+                    worker.Dispose();
+                    return;
+                }
                 foreach (Window item in Application.Current.Windows)
                 {
                     if (item is CategoryForm)
@@ -615,9 +625,9 @@ namespace TournamentAssistant.App.ViewModel
                 }
                 catch (Exception e)
                 {
-                    // On failure ea.Result stays null, so the completion handler below does
-                    // nothing.
+                    // The exception is stored as the result, so the completion handler shows it.
                     System.Console.WriteLine(e.Message);
+                    ea.Result = e;
                 }
             };
 
@@ -637,6 +647,13 @@ namespace TournamentAssistant.App.ViewModel
                     {
                         worker.Dispose();
                     }
+                }
+                else
+                {
+                    Loading = false;
+                    ErrorMessage = (ea.Result as Exception)?.Message;
+                    ShowErrorMessage = true;
+                    worker.Dispose();
                 }
             };
 
