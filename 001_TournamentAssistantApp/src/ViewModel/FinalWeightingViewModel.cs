@@ -516,8 +516,8 @@ namespace TournamentAssistant.App.ViewModel
                 extended.InFights = sportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Combat && a.IsActive) != null;
                 extended.InPatterns = sportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.PatternIndividual && a.IsActive) != null;
 
-                extended.InFightsConfirmed = sportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Combat).Confirmed;
-                extended.InPatternsConfirmed = sportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.PatternIndividual).Confirmed;
+                extended.InFightsConfirmed = sportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.Combat)?.Confirmed ?? false;
+                extended.InPatternsConfirmed = sportsman.TournamentFormatAssessments.FirstOrDefault(a => a.FormatAssessment == FormatAssessment.PatternIndividual)?.Confirmed ?? false;
 
                 list.RemoveAt(index);
                 list.Insert(index, extended);
@@ -621,6 +621,10 @@ namespace TournamentAssistant.App.ViewModel
                 {
                     // This replaces the cache that every later filter, search and edit reads from.
                     _localTeamSource = result.ToList();
+                    // The team list was built from the cache before it was loaded, so the first
+                    // load rebuilds it (a reload keeps the chosen team).
+                    if (!filtered && IsTeam)
+                        PopulateTeamSource();
 
                     var source = PopulatedExtendedInfo(result);
 
@@ -852,7 +856,8 @@ namespace TournamentAssistant.App.ViewModel
         {
             var sourceList = new List<TeamItem>();
 
-            // Before the first load completes, only the catch-all team is offered.
+            // Before the first load completes, only the catch-all team is offered; that load
+            // calls this again.
             if (_localTeamSource != null)
                 sourceList = _localTeamSource.Select(c => new TeamItem { TeamId = c.Id, TeamName = c.ShortName }).Distinct().OrderBy(t => t.TeamName).ToList();
 
