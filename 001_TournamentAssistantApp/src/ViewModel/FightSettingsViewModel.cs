@@ -46,10 +46,12 @@ namespace TournamentAssistant.App.ViewModel
                 RaisePropertyChanged(() => WeightCategories);
                 // Selecting the first category here also loads its tournament categories through
                 // the SelectedCategory setter, so assigning a new list always refreshes the lower
-                // grid.
+                // grid; an empty list empties it.
                 if (_weightCategories != null)
                 {
                     SelectedCategory = _weightCategories.FirstOrDefault();
+                    if (SelectedCategory == null)
+                        TournamentCategories = new ObservableCollection<TournamentCategory>();
                 }
             }
         }
@@ -240,6 +242,7 @@ namespace TournamentAssistant.App.ViewModel
                 // Order was changed in the form.
                 TerminationReasons.Add(terminationReason);
                 SelectedReason = terminationReason;
+                NoReasonRecordsFound = false;
             }
         }
 

@@ -58,6 +58,7 @@ namespace TournamentAssistant.App.ViewModel
                 {
                     SelectedTitle = _judgeTitles.FirstOrDefault();
                 }
+                NoRecordsFound = _judgeTitles == null || !_judgeTitles.Any();
             }
         }
 
@@ -154,6 +155,7 @@ namespace TournamentAssistant.App.ViewModel
 
                 // select new one
                 SelectedTitle = newTitle;
+                NoRecordsFound = false;
             }
         }
         //--------------------------------------------------------------------------

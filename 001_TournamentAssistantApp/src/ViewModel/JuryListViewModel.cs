@@ -56,6 +56,7 @@ namespace TournamentAssistant.App.ViewModel
                 {
                     SelectedStaff = _tournamentStaffList.FirstOrDefault();
                 }
+                NoRecordsFound = _tournamentStaffList == null || !_tournamentStaffList.Any();
             }
         }
 

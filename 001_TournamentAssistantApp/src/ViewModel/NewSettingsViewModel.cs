@@ -102,7 +102,7 @@ namespace TournamentAssistant.App.ViewModel
             IsPattern = IsOnlySelectedFormat(TournamentFormats.Patterns);
             IsPowerBreaking = IsOnlySelectedFormat(TournamentFormats.PowerBreaking);
             IsSpecialTecnique = IsOnlySelectedFormat(TournamentFormats.SpecialTechnique);
-           
+            RaisePropertyChanged(() => AllFormatsVisible);
         }
         /// <summary>
         /// Проверка на то что формат турнира используется только для этого типа формата

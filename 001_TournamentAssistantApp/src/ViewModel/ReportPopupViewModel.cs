@@ -1,8 +1,10 @@
 using System;
 using System.ComponentModel;
+using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Collections.Generic;
+using FirstFloor.ModernUI.Windows.Controls;
 using GalaSoft.MvvmLight;
 using TournamentAssistant.App.Infrastracture.UI;
 using TournamentAssistant.Core.Services;
@@ -151,6 +153,7 @@ namespace TournamentAssistant.App.ViewModel
                 catch (Exception ok)
                 {
                     Console.WriteLine(ok.Message);
+                    ea.Result = ok;
                 }
             };
             worker.RunWorkerCompleted += (o, ea) =>
@@ -162,6 +165,11 @@ namespace TournamentAssistant.App.ViewModel
                     // empty path too.
                     if (ea.Result == null)
                         return;
+                    if (ea.Result is Exception error)
+                    {
+                        ModernDialog.ShowMessage(error.Message, "ОШИБКА", MessageBoxButton.OK);
+                        return;
+                    }
                     var strResult = ea.Result.ToString();
                     // Parsing happens on the completion handler rather than in DoWork because a
                     // FixedDocument is a WPF object and must be created on the UI thread that will

@@ -236,9 +236,13 @@ namespace TournamentAssistant.App.ViewModel
         //заново раставить булевские свойства для статусов
         private void SyncStatuses()
         {
-            // Only sets flags to true; a flag left true from a previous member is not cleared
-            // here. Setting a flag adds its status again through UpdateMemberStatuses, which is a
-            // no-op because the status is already present.
+            // A flag left true from a previous member is cleared first; clearing removes nothing,
+            // as the status is absent. Setting a flag adds its status again through
+            // UpdateMemberStatuses, which is a no-op because the status is already present.
+            if (!TeamMember.Statuses.Contains(MemberStatus.Coach)) IsCoach = false;
+            if (!TeamMember.Statuses.Contains(MemberStatus.Judge)) IsJury = false;
+            if (!TeamMember.Statuses.Contains(MemberStatus.Doctor)) IsDoctor = false;
+            if (!TeamMember.Statuses.Contains(MemberStatus.Reporter)) IsPress = false;
             foreach (var status in TeamMember.Statuses)
             {
                 switch (status)
