@@ -175,14 +175,14 @@ namespace TournamentAssistant.App.ViewModel
                 var coach = team_members.FirstOrDefault(s => s.Id == extended.CoachId);
                 extended.CoachName = coach?.ShortName;
 
-                var team = list.FirstOrDefault(s => s.Id == coach.TeamId);
+                var team = list.FirstOrDefault(s => s.Id == coach?.TeamId);
                 extended.TeamName = team?.ShortName;
                 extended.TeamCity = team?.City;
 
                 // Age is counted as of the tournament start date. YearBasedAge decides whether
                 // only the birth year counts.
                 extended.Age = GlobalHelper.CalculateAge(extended.DateOfBirth, _tournament.StartDate, _tournament.YearBasedAge);
-                extended.TeamId = team.Id;
+                extended.TeamId = team?.Id ?? Guid.Empty;
 
                 var category = _tournamentCategories.FirstOrDefault(c => c.Id == extended.TournamentPatternCategoryId);
 
@@ -268,9 +268,9 @@ namespace TournamentAssistant.App.ViewModel
         {
             if (IsActive)
             {
-                var category = _tournamentCategories.FirstOrDefault(t => t.Id == Sportsmen[toIndex].TournamentCategoryId);
+                var category = _tournamentCategories.FirstOrDefault(t => t.Id == Sportsmen[toIndex].TournamentPatternCategoryId);
 
-                if (category != null && category.Id != SelectedSportsman.TournamentCategoryId)
+                if (category != null && category.Id != SelectedSportsman.TournamentPatternCategoryId)
                 {
                     var newcategory = GlobalHelper.CompositePatternCategoryName(
                                         category, _tournament.YearBasedAge,
@@ -299,8 +299,7 @@ namespace TournamentAssistant.App.ViewModel
         }
 
         /// <summary>
-        /// Changes only the in-memory row and re-sorts it. Nothing here calls the service, so a
-        /// reload brings back the stored category.
+        /// Stores the new pattern category, then changes the in-memory row and re-sorts it.
         /// </summary>
         private void ChangePersonCategory(int index)
         {
@@ -311,13 +310,18 @@ namespace TournamentAssistant.App.ViewModel
             var person = tmpCollection[tmpCollection.IndexOf(SelectedSportsman)];
             // This lookup has no null guard. It relies on MoveSportsman having already found this
             // category.
-            var category = _tournamentCategories.FirstOrDefault(t => t.Id == tmpCollection[index].TournamentCategoryId);
+            var category = _tournamentCategories.FirstOrDefault(t => t.Id == tmpCollection[index].TournamentPatternCategoryId);
+
+            TournamentService.SetTournamentPatternCategory(person.Id, category.Id);
 
             person.CategoryName = GlobalHelper.CompositePatternCategoryName(
                                         category, _tournament.YearBasedAge,
                                         _tournament.StartDate.Year, false);
 
-            person.TournamentCategoryId = category.Id;
+            person.TournamentPatternCategoryId = category.Id;
+            person.CategoryId = category.Id;
+            person.CategoryOrderAge = category.MinAge;
+            person.CategoryOrderGender = (int)category.Gender;
 
             // Setting null first makes the bound view drop the old collection before the re-sorted
             // one arrives. The setter also recomputes the counts both times.
