@@ -434,10 +434,9 @@ namespace TournamentAssistant.App.ViewModel
 				
 				worker.RunWorkerCompleted += (o, ea) =>
 				{
-					// ea.Result holds either the service result or a caught exception; an
-					// exception's text does not parse as a boolean, so Convert.ToBoolean would
-					// throw here rather than reach the error branch.
-					if (Convert.ToBoolean(ea.Result.ToString()))
+					// ea.Result holds either the service result or a caught exception; only a
+					// true result closes the form, anything else reaches the error branch.
+					if (ea.Result is bool && (bool)ea.Result)
 					{
 						var mainWindow = Application.Current.MainWindow;
 						// Closes the first PatternExecutionForm found with DialogResult true so
@@ -539,7 +538,7 @@ namespace TournamentAssistant.App.ViewModel
 			
 			worker.RunWorkerCompleted += (o, ea) =>
 			{
-				if (Convert.ToBoolean(ea.Result.ToString()))
+				if (ea.Result is bool && (bool)ea.Result)
 				{
 					var mainWindow = Application.Current.MainWindow;
 					foreach (var win in Application.Current.Windows)
@@ -746,10 +745,10 @@ namespace TournamentAssistant.App.ViewModel
 		{
 			// get ids order
 			var leftIds = new Queue<Guid>();
-			CollectLosersIds(leftIds, finalist.Left, finalist.PersonId);
+			CollectLosersIds(leftIds, finalist.Left, finalist.Left.PersonId);
 
 			var rightIds = new Queue<Guid>();
-			// The right side follows the right child's own sportsman rather than the finalist.
+			// Each side follows its own semi-finalist, whichever of them reached the final.
 			CollectLosersIds(rightIds, finalist.Right, finalist.Right.PersonId);
 
 			var ids = leftIds.ToArray().Concat(rightIds.ToArray()).ToArray();
@@ -956,8 +955,8 @@ namespace TournamentAssistant.App.ViewModel
 				{
 					// First result: the loser fills the empty left slot, otherwise the right slot,
 					// so two semi-final losers occupy both sides in the order their pairs were
-					// saved.
-					if (extraRound.Brackets.Left.PersonId == Guid.Empty)
+					// saved; a loser already seated there (same winner saved again) stays put.
+					if (extraRound.Brackets.Left.PersonId == Guid.Empty && extraRound.Brackets.Right.PersonId != looserTp.PersonId)
 					{
 						extraRound.Brackets.Left = new TournamentPair{
 							PersonId = looserTp.PersonId,
@@ -965,7 +964,7 @@ namespace TournamentAssistant.App.ViewModel
 							Place = 4
 						};
 					}
-					else
+					else if (extraRound.Brackets.Left.PersonId != looserTp.PersonId && extraRound.Brackets.Right.PersonId != looserTp.PersonId)
 					{
 						extraRound.Brackets.Right = new TournamentPair{
 							PersonId = looserTp.PersonId,
