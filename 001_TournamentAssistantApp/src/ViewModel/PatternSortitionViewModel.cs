@@ -619,12 +619,13 @@ namespace TournamentAssistant.App.ViewModel
                     ShowNodesOrderNotification = false;
                 }
 
-                // Throws if no category is selected, because SelectedCategory is dereferenced
-                // unconditionally.
-                var tmp = SelectedCategory.BracketsInfo;
+                if (SelectedCategory != null)
+                {
+                    var tmp = SelectedCategory.BracketsInfo;
 
-                SelectedCategory.BracketsInfo = null;
-                SelectedCategory.BracketsInfo = tmp;
+                    SelectedCategory.BracketsInfo = null;
+                    SelectedCategory.BracketsInfo = tmp;
+                }
             }
         }
 
@@ -1062,8 +1063,14 @@ namespace TournamentAssistant.App.ViewModel
 
             worker.RunWorkerCompleted += (object o, RunWorkerCompletedEventArgs ea) =>
             {
-                // Confirmed is set even when the save threw, since the result is never checked.
-                selectedCategory.Confirmed = true;
+                if (ea.Result is bool && (bool)ea.Result)
+                {
+                    selectedCategory.Confirmed = true;
+                }
+                else
+                {
+                    ModernDialog.ShowMessage((ea.Result as Exception)?.Message ?? "Что-то пошло не так! Информация не сохранена!", "ОШИБКА", MessageBoxButton.OK);
+                }
 
                 IsBusy = false;
 
@@ -1087,9 +1094,11 @@ namespace TournamentAssistant.App.ViewModel
             {
                 try
                 {
+                    var saved = true;
                     foreach (var c in categories)
                     {
                         var result = TournamentService.SaveTournamentPatternCategory(c);
+                        saved = saved && result;
                     }
 
                     if (IsBracketsExecutionType)
@@ -1099,7 +1108,7 @@ namespace TournamentAssistant.App.ViewModel
                         TournamentService.SetContiniousAthleteNumbers(CollectOrderedAthletes());
                     }
 
-                    ea.Result = true;
+                    ea.Result = saved;
                 }
                 catch (Exception ex)
                 {
@@ -1109,12 +1118,21 @@ namespace TournamentAssistant.App.ViewModel
 
             worker.RunWorkerCompleted += (object o, RunWorkerCompletedEventArgs ea) =>
             {
-                // результаты приготовления для всех областей
-                NodesOrderByArea.Clear();
+                var saved = ea.Result is bool && (bool)ea.Result;
+
+                if (saved)
+                {
+                    // результаты приготовления для всех областей
+                    NodesOrderByArea.Clear();
+                }
+                else
+                {
+                    ModernDialog.ShowMessage((ea.Result as Exception)?.Message ?? "Что-то пошло не так! Информация не сохранена!", "ОШИБКА", MessageBoxButton.OK);
+                }
 
                 IsBusy = false;
 
-                if (reload)
+                if (reload && saved)
                 {
                     // Reload keeps the same category selected by Id, because the reloaded list
                     // holds new instances.
