@@ -889,7 +889,7 @@ DependencyProperty.Register("NodesOrderByArea", typeof(Dictionary<int, bool>), t
 
                     border.Background = colWhenUnhovered;
                     border.BorderBrush = colWhenUnhovered2;
-                    Mouse.OverrideCursor = Cursors.Arrow;
+                    Mouse.OverrideCursor = null;
                 }
 
             }
@@ -931,7 +931,7 @@ DependencyProperty.Register("NodesOrderByArea", typeof(Dictionary<int, bool>), t
         private void button_MouseLeaveNonExecutable(object sender, RoutedEventArgs e)
         {
             _popup.IsOpen = false;
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
         }
 
         /// <summary>

@@ -142,6 +142,7 @@ namespace TournamentAssistant.App.ViewModel
 
             // Replacing the collection gives a new default view, so any sort chosen earlier no
             // longer applies. The list falls back to gender, then minimum age.
+            _currentSortProperty = null;
             PatternCategories = new ObservableCollection<PatternCategory>(_tournament.PatternCategories.OrderBy(c => c.Gender).ThenBy(c => c.MinAge));
 
             // Must run after the assignment above, since it checks the newly loaded collection.

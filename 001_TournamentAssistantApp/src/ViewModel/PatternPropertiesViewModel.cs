@@ -343,6 +343,7 @@ namespace TournamentAssistant.App.ViewModel
             Guid tournamentId = (Guid)Application.Current.Properties["TournamentId"];
             Tournament = TournamentService.GetTournamentSettings(tournamentId);
             PatternSettings ps = Tournament.PatternSettings;
+            NoPatternSettings = ps.Id == Guid.Empty;
             UseBracketsExecutionType = ps.UseBracketsExecutionType;
             UseIndividualSequence = ps.UseIndividualSequence;
             UseAccuracyResults = ps.UseAccuracyResults;
