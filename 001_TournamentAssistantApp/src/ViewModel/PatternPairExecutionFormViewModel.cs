@@ -745,11 +745,11 @@ namespace TournamentAssistant.App.ViewModel
 		{
 			// get ids order
 			var leftIds = new Queue<Guid>();
-			CollectLosersIds(leftIds, finalist.Left, finalist.Left.PersonId);
+			CollectLosersIds(leftIds, finalist.Left, finalist.PersonId);
 
 			var rightIds = new Queue<Guid>();
-			// Each side follows its own semi-finalist, whichever of them reached the final.
-			CollectLosersIds(rightIds, finalist.Right, finalist.Right.PersonId);
+			// Both sides follow the finalist, so only those he beat are collected.
+			CollectLosersIds(rightIds, finalist.Right, finalist.PersonId);
 
 			var ids = leftIds.ToArray().Concat(rightIds.ToArray()).ToArray();
 			
