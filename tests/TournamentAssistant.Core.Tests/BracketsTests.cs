@@ -4,6 +4,8 @@ using System.Linq;
 using TournamentAssistant.Core.Enums;
 using TournamentAssistant.Core.Helpers;
 using TournamentAssistant.Core.Models;
+using TournamentAssistant.Core.Models.Brackets;
+using TournamentAssistant.Core.Models.Brackets.Default;
 using Xunit;
 
 namespace TournamentAssistant.Core.Tests
@@ -90,6 +92,36 @@ namespace TournamentAssistant.Core.Tests
             Assert.Equal(2, finalists.BracketsInfo.ExtraRounds.Count);
             Assert.Equal(2, semiFinalists.BracketsInfo.ExtraRounds.Count);
             Assert.Equal(6, Leaves(finalists.BracketsInfo.Main).Count);
+        }
+
+        [Fact]
+        public void A_redraw_down_to_three_athletes_drops_the_old_third_place_bout()
+        {
+            var category = Category(4, ExecutionSchema.SingleEliminationOneThirdPlace);
+            BracketsHelper.BindInitialBrackets(category, BracketGenerationType.StandardSeeding, ExecutionSchema.SingleEliminationOneThirdPlace, false);
+            category.BracketsInfo.SportsmenInfo.RemoveAt(3);
+
+            BracketsHelper.BindInitialBrackets(category, BracketGenerationType.StandardSeeding, ExecutionSchema.SingleEliminationOneThirdPlace, false);
+
+            Assert.Null(category.BracketsInfo.ExtraRounds);
+        }
+
+        private static List<BracketNode> Nodes(BracketNode node) =>
+            node == null ? new List<BracketNode>() : new[] { node }.Concat(Nodes(node.Left)).Concat(Nodes(node.Right)).ToList();
+
+        [Fact]
+        public void Double_elimination_seats_every_loser_and_goes_one_level_down_per_child()
+        {
+            var trees = new[] { DoubleElimination.Get2TeamsBrackets(), DoubleElimination.Get3TeamsBrackets(), DoubleElimination.Get4TeamsBrackets(),
+                DoubleElimination.Get5TeamsBrackets(), DoubleElimination.Get6TeamsBrackets(), DoubleElimination.Get7TeamsBrackets() };
+
+            foreach (var nodes in trees.Select(Nodes))
+            {
+                // Each losers' entry slot takes the loser of exactly one fight.
+                Assert.All(nodes.Where(n => n.Left == null && n.Name.StartsWith("L")), slot => Assert.Single(nodes, n => n.LoserParentNodeName == slot.Name));
+                Assert.All(nodes.Where(n => n.Left != null), n => Assert.Equal(new[] { n.Depth + 1, n.Depth + 1 }, new[] { n.Left.Depth, n.Right.Depth }));
+                Assert.All(nodes, n => Assert.Equal(n.Depth + 1, n.Place));
+            }
         }
 
         [Fact]

@@ -1415,6 +1415,7 @@ namespace TournamentAssistant.Core.Helpers
                     default:
                         category.BracketsInfo.Main = BuildBrackets(category.Id, sportsmenInfo.Select(p => p.Id).ToArray(),
                             defaultGenerationType, defaultExecutionSchema, true, teamPlayerPairs);
+                        category.BracketsInfo.ExtraRounds = null;
 
                         if (category.BracketsInfo.SportsmenInfo.Count > 3)
                         {
@@ -1463,6 +1464,7 @@ namespace TournamentAssistant.Core.Helpers
                 {
                     category.BracketsInfo.Main = BuildBrackets(category.Id, sportsmenInfo.Select(p => p.Id).ToArray(),
                         defaultGenerationType, defaultExecutionSchema, true, teamPlayerPairs);
+                    category.BracketsInfo.ExtraRounds = null;
 
                     if (category.BracketsInfo.SportsmenInfo.Count > 3)
                     {

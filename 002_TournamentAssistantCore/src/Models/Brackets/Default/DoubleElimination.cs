@@ -234,6 +234,7 @@ namespace TournamentAssistant.Core.Models.Brackets.Default
                     Depth = 1,
                     Order = 6,
                     Place = 2,
+                    LoserParentNodeName = "L0_L6",
                     Left = new BracketNode
                     {
                         Name = "M0_1L",
@@ -606,32 +607,32 @@ namespace TournamentAssistant.Core.Models.Brackets.Default
                         Left = new BracketNode
                         {
                             Name = "L1L2L3",
-                            Depth = 2,
+                            Depth = 3,
                             Order = 7,
-                            Place = 3,
+                            Place = 4,
                             Left = new BracketNode
                             {
                                 Name = "L1",
-                                Depth = 3,
-                                Place = 4
+                                Depth = 4,
+                                Place = 5
                             },
                             Right = new BracketNode
                             {
                                 Name = "L2L3",
-                                Depth = 3,
+                                Depth = 4,
                                 Order = 4,
-                                Place = 4,
+                                Place = 5,
                                 Left = new BracketNode()
                                 {
                                     Name = "L2",
-                                    Depth = 4,
-                                    Place = 5
+                                    Depth = 5,
+                                    Place = 6
                                 },
                                 Right = new BracketNode()
                                 {
                                     Name = "L3",
-                                    Depth = 4,
-                                    Place = 5
+                                    Depth = 5,
+                                    Place = 6
                                 }
                             }
                         },
