@@ -883,14 +883,14 @@ namespace TournamentAssistant.Core.Helpers
 
 		/// <summary>
 		/// Lays out one card per round-robin round in a wrapping panel at most 900 wide. The area
-		/// letter is always computed here, whatever useAreaLetter says.
+		/// letter is left out when useAreaLetter is off.
 		/// </summary>
 		private static string GetRrBracketsContent(BracketsInfo bracketsInfo, bool useAllAreasContiniousOrder, int area, bool useAreaLetter, bool showPairsOrder)
 		{
 			StringBuilder mainContent = new StringBuilder();
 			mainContent.Append("<Grid Margin=\"5\"><Grid.RowDefinitions><RowDefinition Height=\" * \"></RowDefinition><RowDefinition Height=\"Auto\"></RowDefinition><RowDefinition Height=\" * \"></RowDefinition></Grid.RowDefinitions><Grid.ColumnDefinitions><ColumnDefinition Width=\" * \"></ColumnDefinition><ColumnDefinition Width=\"Auto\"></ColumnDefinition><ColumnDefinition Width=\" * \"></ColumnDefinition></Grid.ColumnDefinitions><WrapPanel Grid.Row=\"1\" Grid.Column=\"1\" MaxWidth=\"900\">");
 
-			string areaLetter = ((char)(64 + area)).ToString();
+			string areaLetter = useAreaLetter ? ((char)(64 + area)).ToString() : string.Empty;
 			var pairnodes = bracketsInfo.RoundRobin.Rounds.Select(round => VisualizePair(bracketsInfo, round.Pair, areaLetter, useAllAreasContiniousOrder, showPairsOrder));
 			foreach (var pair in pairnodes)
 			{
@@ -1334,6 +1334,11 @@ namespace TournamentAssistant.Core.Helpers
 			var sortitionNumber = useAllAreasContiniousOrder ? sportsman?.ContinuousNumber.ToString() : sportsman?.SortitionNumber.ToString();
 			StringBuilder currentNode = new StringBuilder();
 			var margin = "5";
+			if (isRight && depth == 1 && node.Left == null && node.Right == null && info.ExecutionSchema == ExecutionSchema.СonsolationFromSemiFinalists)
+			{
+				margin = "5,50,5,0";
+			}
+
 			if (node.Left == null && node.Right == null)
 			{
 				// Leaves are not bouts, so their order is forced to 0. This writes to the passed
@@ -1359,13 +1364,6 @@ namespace TournamentAssistant.Core.Helpers
 			currentNode.Append("<TextBlock Text=\"" + EscapeMarkup(sportsman?.Name ?? string.Empty) + "\" FontWeight=\"Normal\" Padding=\"1,0,0,0\" TextAlignment=\"Justify\" Margin=\"2,0,0,0\" HorizontalAlignment=\"Stretch\" VerticalAlignment=\"Center\" /></Border>");
 			currentNode.Append("<Border BorderThickness=\"0,0,0,0\" BorderBrush=\"#FF808080\" HorizontalAlignment=\"Stretch\" Grid.Column=\"2\" Grid.Row=\"1\">");
 			currentNode.Append("<TextBlock Text=\"" + EscapeMarkup(sportsman?.Team.ToUpper() ?? string.Empty) + "\" FontWeight=\"Normal\" FontSize=\"10\" Padding=\"1,0,0,0\" TextAlignment=\"Justify\" Margin=\"2,0,0,0\" HorizontalAlignment=\"Stretch\" VerticalAlignment=\"Center\" /></Border></Grid></Border>");
-			if (isRight && depth == 1 && node.Left == null && node.Right == null && info.ExecutionSchema == ExecutionSchema.СonsolationFromSemiFinalists)
-			{
-				// Set after currentNode is already built, so this margin does not reach the
-				// markup.
-				margin = "5,50,5,0";
-			}
-
 			sbGgidContent.Append(currentNode.ToString());
 			int rowDelta = count / 2;
 			VisualizeNode(info, node.Left, row - rowDelta, col - 1, count / 2, false, sbGgidContent, depth + 1, area, useAllAreasContiniousOrder, showPairsOrder);
