@@ -202,7 +202,7 @@ namespace TournamentAssistant.App.Infrastracture.Validators
         public bool CanBeProcessed(ExcelWorksheet worksheet, IEnumerable<Team> teams)
         {
             // The full team name is the duplicate key.
-            var name = worksheet.Cells[2, 2].Text.ToString();
+            var name = worksheet.Cells[2, 2].Text.ToString().Replace("<", "\"").Replace(">", "\"");
             // The comparison ignores case and surrounding spaces, so "Динамо " matches "динамо".
             if (teams.FirstOrDefault(t => t.Name.Trim().ToLower() == name.Trim().ToLower()) != null)
             {
@@ -226,14 +226,19 @@ namespace TournamentAssistant.App.Infrastracture.Validators
                 TournamentId = tournamentId
             };
 
-            if (worksheet.Dimension.End.Row > 6)
+            if (worksheet.Dimension.End.Row > headerRowIndex)
             {
                 for (var j = headerRowIndex + 1; j <= worksheet.Dimension.End.Row; j++)
                 {
-                    // Here one empty row ends the athlete list.
+                    // As in the document check, three empty rows end the athlete list; one or two
+                    // blank rows between athletes are skipped.
                     if (this.IsRowEmpty(worksheet, j))
                     {
-                        break;
+                        if (this.IsRowEmpty(worksheet, j + 1) && this.IsRowEmpty(worksheet, j + 2))
+                        {
+                            break;
+                        }
+                        continue;
                     }
 
                     var sportsman = new Sportsman { Id = Guid.NewGuid() };

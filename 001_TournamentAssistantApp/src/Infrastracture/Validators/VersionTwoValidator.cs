@@ -103,7 +103,7 @@ namespace TournamentAssistant.App.Infrastracture.Validators
                 {
                     // A row counts as the end of the list only when it and the next two rows are
                     // all empty. This lets one or two blank rows sit inside the list, which
-                    // ParseTeamResult does not allow because it stops at the first empty row.
+                    // ParseTeamResult skips in the same way.
                     if (IsRowEmpty(ws, row) && IsRowEmpty(ws, row + 1) && IsRowEmpty(ws, row + 2))
                     {
                         if(row == headerIndex + 1)
@@ -188,7 +188,7 @@ namespace TournamentAssistant.App.Infrastracture.Validators
 
         public bool CanBeProcessed(ExcelWorksheet worksheet, IEnumerable<Team> teams)
         {
-            var teamName = worksheet.Cells[2, 2].Text.ToString();
+            var teamName = worksheet.Cells[2, 2].Text.ToString().Replace("<", "\"").Replace(">", "\"");
 
             // The team name is compared with existing teams after trimming and ignoring case. A
             // match means this sheet is skipped.
@@ -211,15 +211,19 @@ namespace TournamentAssistant.App.Infrastracture.Validators
                 TournamentId = tournamentId,
             };
 
-            // The loop still starts right after the header found by GetRowIndexForTableHeader. The
-            // fixed row 6 only gates whether any rows are read at all.
-            if (worksheet.Dimension.End.Row > 6)
+            // The loop starts right after the header found by GetRowIndexForTableHeader and runs
+            // only when rows follow it.
+            if (worksheet.Dimension.End.Row > headerIndex)
             {
                 for (int row = headerIndex + 1; row <= worksheet.Dimension.End.Row; row++)
                 {
-                    // Parsing stops at the first fully empty row. Athletes placed after a single
-                    // blank row are left out of the team.
-                    if (IsRowEmpty(worksheet, row)) break;
+                    // As in ValidateDocumentInfo, three empty rows end the list; one or two blank
+                    // rows between athletes are skipped.
+                    if (IsRowEmpty(worksheet, row))
+                    {
+                        if (IsRowEmpty(worksheet, row + 1) && IsRowEmpty(worksheet, row + 2)) break;
+                        continue;
+                    }
 
                     var sportsman = new Sportsman()
                     {
