@@ -145,7 +145,7 @@ namespace TournamentAssistant.App.Infrastracture.Helpers
 
             double sum = 0;
             for (int i = 0; i < histogram.Length; i++)
-                sum += i * histogram[i];
+                sum += (double)i * histogram[i];
 
             double sumB = 0;
             int wB = 0;
@@ -164,13 +164,13 @@ namespace TournamentAssistant.App.Infrastracture.Helpers
                 // anything.
                 if (wF == 0) break;
 
-                sumB += i * histogram[i];
+                sumB += (double)i * histogram[i];
                 double mB = sumB / wB;
                 double mF = (sum - sumB) / wF;
 
-                // wB * wF is computed in int and can overflow on images above about 2
-                // gigapixel-squared products, for example 100,000 pixels on each side.
-                double varBetween = wB * wF * (mB - mF) * (mB - mF);
+                // wB * wF is computed in double, since the int product overflows from about
+                // 100,000 pixels on (e.g. a 1000x1000 scan).
+                double varBetween = (double)wB * wF * (mB - mF) * (mB - mF);
 
                 if (varBetween > varMax)
                 {
@@ -354,7 +354,7 @@ namespace TournamentAssistant.App.Infrastracture.Helpers
         private static double CalculateOptimalOpacity(double luminance, int threshold, double contrast)
         {
             // Smooth transition based on multiple factors
-            double luminanceFactor = Math.Max(0, 1 - (luminance - threshold) / (255 - threshold));
+            double luminanceFactor = Math.Min(1, Math.Max(0, 1 - (luminance - threshold) / (255 - threshold)));
             double contrastFactor = Math.Min(1, contrast / 3.0); // Normalize contrast factor
 
             return luminanceFactor * contrastFactor;
