@@ -22,8 +22,8 @@ namespace TournamentAssistant.Core.Helpers
         
 
         /// <summary>
-        /// These sizes are static and shared by every renderer instance, so a change made by one
-        /// Render call stays in effect for all later layouts.
+        /// These sizes are static and shared by every renderer instance; each Render call sets the
+        /// spacing for its own tree.
         /// </summary>
         public static double NodeWidth = 150;
         public static double NodeHeight = 38;
@@ -54,8 +54,12 @@ namespace TournamentAssistant.Core.Helpers
             if (root == null) return;
 
             var leafCount = CountLeaves(root);
-            // Leaves stacked with spacing between them but not after the last, e.g. 4 leaves with
-            // the starting sizes give 4 * (38 + 14) - 14 = 194.
+            // Trees with eight or fewer leaves are spaced wider; the spacing is set before any
+            // height is computed.
+            HorizontalSpacing = leafCount <= 8 ? 7 : 8;
+            VerticalSpacing = leafCount <= 8 ? 40 : 14;
+            // Leaves stacked with spacing between them but not after the last, e.g. 12 leaves
+            // give 12 * (38 + 14) - 14 = 610.
             var totalHeight = leafCount * (NodeHeight + VerticalSpacing) - VerticalSpacing;
             var maxDepth = GetMaxDepth(root);
 
@@ -65,11 +69,6 @@ namespace TournamentAssistant.Core.Helpers
             var rootY = totalHeight / 2;
             if (leafCount <= 8)
             {
-                // These assignments overwrite the shared static spacing after totalHeight has been
-                // computed, so this call's root position still uses the earlier spacing while the
-                // subtree heights below use the new one.
-                HorizontalSpacing = 7;
-                VerticalSpacing = 40;
                 RenderSingleNode(bracketsInfo, root, rootX, rootY, totalHeight, 0, maxDepth);
             }
             else
@@ -534,6 +533,9 @@ namespace TournamentAssistant.Core.Helpers
         /// </summary>
         public string CropCanvasToBase64()
         {
+            // The canvas is shown in no window, so it is laid out here before its bounds are read.
+            _canvas.Measure(new Size(_canvas.Width, _canvas.Height));
+            _canvas.Arrange(new Rect(new Size(_canvas.Width, _canvas.Height)));
             Rect bounds = VisualTreeHelper.GetDescendantBounds(_canvas);
         
             // The bitmap takes the full canvas size, while the drawn rectangle only covers the
