@@ -92,7 +92,10 @@ namespace TournamentAssistant.App.Pages
                 {
                     // The target file is created here and overwritten if it exists; any failure in
                     // writing or converting shows one generic error message.
-                    XpsConverter.Convert(memoryStream, new FileStream(dialog.FileName, FileMode.Create, FileAccess.Write), true);
+                    using (var pdfStream = new FileStream(dialog.FileName, FileMode.Create, FileAccess.Write))
+                    {
+                        XpsConverter.Convert(memoryStream, pdfStream, true);
+                    }
                 }
                 catch (Exception)
                 {
