@@ -67,7 +67,10 @@ namespace TournamentAssistant.App.Pages.Stage3
 
                 try
                 {
-                    XpsConverter.Convert(memoryStream, new FileStream(dialog.FileName, FileMode.Create, FileAccess.Write), true);
+                    using (var pdfStream = new FileStream(dialog.FileName, FileMode.Create, FileAccess.Write))
+                    {
+                        XpsConverter.Convert(memoryStream, pdfStream, true);
+                    }
                 }
                 catch (Exception)
                 {
