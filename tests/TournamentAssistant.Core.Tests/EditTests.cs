@@ -89,14 +89,19 @@ namespace TournamentAssistant.Core.Tests
             Assert.Equal("ГС-2 ГСек-1 АЖ0 Р1 Х2 БС3", Titles(model.Id));
             Assert.True(TournamentService.MoveJudgeTitleDown(timer));
             Assert.Equal("ГС-2 ГСек-1 АЖ0 Р1 БС2 Х3", Titles(model.Id));
+            // The last title stays where it is.
+            Assert.True(TournamentService.MoveJudgeTitleDown(timer));
+            Assert.Equal("ГС-2 ГСек-1 АЖ0 Р1 БС2 Х3", Titles(model.Id));
 
             JudgeTitle referee = Title(model, "Р");
             TournamentStaff judge = TournamentService.AddUpdateJury(new TournamentStaff { FirstName = "Семен", LastName = "Семенов", Roles = new[] { referee, timer } }, model.Id);
+            TournamentStaff timekeeper = TournamentService.AddUpdateJury(new TournamentStaff { FirstName = "Олег", LastName = "Олегов", Roles = new[] { timer } }, model.Id);
             Assert.True(TournamentService.DeleteJudgeTitle(timer.Id));
             Assert.Equal("ГС-2 ГСек-1 АЖ0 Р1 БС2", Titles(model.Id));
             using (var context = new TournamentContext())
             {
                 Assert.Equal(referee.Id.ToString(), context.TournamentStaff.Find(judge.Id).Roles);
+                Assert.Equal(string.Empty, context.TournamentStaff.Find(timekeeper.Id).Roles);
             }
         }
 

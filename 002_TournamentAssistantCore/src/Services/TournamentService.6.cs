@@ -213,11 +213,11 @@ namespace TournamentAssistant.Core.Services {
                     var staffMembers = context.TournamentStaff.Where(t => t.Roles.Contains(id.ToString())).ToList();
                     foreach (var staffMember in staffMembers) {
                         var ind = staffMember.Roles.IndexOf(id.ToString());
-                        // When the id is first, its trailing ';' is removed with it. When it is
-                        // later in the list, its leading ';' is removed. This keeps the list
-                        // free of empty entries.
+                        // When the id is first, its trailing ';' is removed with it, and when it is
+                        // the only one, the list becomes empty. When it is later in the list, its
+                        // leading ';' is removed. This keeps the list free of empty entries.
                         if (ind == 0)
-                            staffMember.Roles = staffMember.Roles.Replace($"{id.ToString()};", string.Empty);
+                            staffMember.Roles = staffMember.Roles == id.ToString() ? string.Empty : staffMember.Roles.Replace($"{id.ToString()};", string.Empty);
                         if (ind > 0)
                             staffMember.Roles = staffMember.Roles.Replace($";{id.ToString()}", string.Empty);
                     }
@@ -294,7 +294,8 @@ namespace TournamentAssistant.Core.Services {
 
         /// <summary>
         /// Swaps the title with the nearest higher Order in the same tournament, which is not
-        /// always Order + 1. Every title at that order takes the old order.
+        /// always Order + 1. Every title at that order takes the old order. A title already at the
+        /// bottom stays put and the method still returns true.
         /// </summary>
         public static bool MoveJudgeTitleDown(JudgeTitle title) {
             using (var context = new TournamentContext()) {
@@ -304,7 +305,7 @@ namespace TournamentAssistant.Core.Services {
                         context.JudgeTitles.Where(
                             t =>
                                 t.TournamentId == title.TournamentId && t.Order > title.Order).OrderBy(t => t.Order).ToList
-                            ().FirstOrDefault().Order;
+                            ().FirstOrDefault()?.Order ?? title.Order;
                     foreach (var judgeTitleEntity in context.JudgeTitles.Where(
                         t => t.TournamentId == title.TournamentId && t.Order == nextMinOrder))
                         judgeTitleEntity.Order = title.Order;
