@@ -31,7 +31,8 @@ namespace TournamentAssistant.Core.Tests
             TestTournament.Import(model);
             Assert.Equal(5, TournamentService.GetTournamentCategories(model.Id).Count());
 
-            TournamentService.BatchUpdateSportsmenConfirmation(model.Id, ids, model.SportSettings, FormatAssessment.Combat);
+            Assert.False(TournamentService.BatchUpdateSportsmenConfirmation(Guid.NewGuid(), ids, model.SportSettings, FormatAssessment.Combat));
+            Assert.True(TournamentService.BatchUpdateSportsmenConfirmation(model.Id, ids, model.SportSettings, FormatAssessment.Combat));
 
             Assert.Equal("Волков Лебедев Смирнов|Попов|Орлова|Зайцева", string.Join("|", TournamentService.GetActiveTournamentCategories(model.Id)
                 .OrderByDescending(c => c.Gender).ThenBy(c => c.MaxWeight).Select(c => Names(c.People))));
@@ -92,6 +93,18 @@ namespace TournamentAssistant.Core.Tests
             TournamentService.SetTournamentCategory(lebedev.Id, null);
             Assert.Equal("Попов", Names(Active(model, Gender.Male, 40000).People));
             Assert.False(Stored(model, "Лебедев").IsMovedToCategory);
+        }
+
+        [Fact]
+        public void Withdrawing_an_athlete_from_patterns_in_the_form_resets_the_pattern_category()
+        {
+            Tournament model = TestTournament.Played();
+            Sportsman volkov = Stored(model, "Волков");
+            volkov.TournamentFormatAssessments.Single(a => a.FormatAssessment == FormatAssessment.PatternIndividual).IsActive = false;
+
+            TournamentService.AddUpdateSportsman(volkov);
+
+            Assert.Equal("False 0", $"{ActivePattern(model, "Юноши ФК").Confirmed} {Stored(model, "Смирнов").PlaceInPatternCategory}");
         }
 
         [Fact]

@@ -21,7 +21,7 @@ namespace TournamentAssistant.Core.Services
         /// member's results are reset, so brackets must be rebuilt before the category is confirmed
         /// again.
         /// </summary>
-        public static void BatchUpdateSportsmenConfirmation(Guid id, List<Guid> ids, SportSettings settings, FormatAssessment format, bool confirmed = true)
+        public static bool BatchUpdateSportsmenConfirmation(Guid id, List<Guid> ids, SportSettings settings, FormatAssessment format, bool confirmed = true)
         {
             using (var context = new TournamentContext())
             {
@@ -196,12 +196,13 @@ namespace TournamentAssistant.Core.Services
 
                     tournament.Updated = DateTime.UtcNow;
                     // Everything is saved in one call, so any failure before this leaves the
-                    // database unchanged. Exceptions are swallowed and the caller gets no signal.
+                    // database unchanged. The caller gets false on any exception.
                     context.SaveChanges();
-
+                    return true;
                 }
                 catch (Exception)
                 {
+                    return false;
                 }
             }
         }
@@ -355,10 +356,8 @@ namespace TournamentAssistant.Core.Services
 
 
                         var oldPatternCategoryId = sportsman.TournamentPatternCategoryId;
-                        // This reads the tracked collection after new entries were added and
-                        // edited ones had values set, so it may already reflect the incoming
-                        // state.
-                        bool oldPatternCategoryActive = sportsman.TournamentFormatAssessments.FirstOrDefault(c => c.FormatAssessment == FormatAssessment.PatternIndividual && c.IsActive && c.Confirmed) != null;
+                        // The stored state before this save, as recorded for combat above.
+                        bool oldPatternCategoryActive = trackCategoryFormat.ContainsKey(FormatAssessment.PatternIndividual) && trackCategoryFormat[FormatAssessment.PatternIndividual];
                         bool currentPatternCategoryActive = model.TournamentFormatAssessments.FirstOrDefault(c => c.FormatAssessment == FormatAssessment.PatternIndividual && c.IsActive && c.Confirmed) != null;
 
                         // update pattern
