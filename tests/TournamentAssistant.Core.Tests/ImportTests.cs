@@ -62,6 +62,8 @@ namespace TournamentAssistant.Core.Tests
             TournamentService.UpdateTournamentState(model, 2);
             model.Name = "Кубок области";
             model.WeightCategories[0].WeightRange = "35, 42, 42+";
+            // The ages change too: the dropped divisions are found by the stored ones.
+            model.WeightCategories[0].MaxAge = 14;
             model.WeightCategories.RemoveAt(1);
             model.WeightCategories.Add(new WeightCategory { Id = Guid.NewGuid(), Name = "Кадеты", Gender = Gender.Male, MinAge = 14, MaxAge = 15, AgeCategory = 1, WeightRange = "50, 50+" });
             model.JudgeTitles.RemoveAt(4);
@@ -88,6 +90,18 @@ namespace TournamentAssistant.Core.Tests
                 Assert.Equal(5, withCategories.TournamentCategorys.Count);
                 Assert.Equal(new[] { "Барс", "Дракон", "Тигр" }, TeamService.GetTournamentTeams(model.Id).Select(t => t.ShortName).OrderBy(n => n));
             }
+        }
+
+        [Fact]
+        public void A_failed_update_is_reported_and_saves_nothing()
+        {
+            Tournament model = TestTournament.Import();
+            model.Name = "Кубок области";
+            // A team without a short name cannot be stored.
+            model.Teams.Add(new Team { Id = Guid.NewGuid(), Name = "СК Барс", City = "Тула" });
+
+            Assert.ThrowsAny<Exception>(() => ImportService.UpdateTournament(model, true, true, true, true, true));
+            Assert.Equal("Кубок города", TournamentService.GetTournament(model.Id).Name);
         }
 
         [Fact]

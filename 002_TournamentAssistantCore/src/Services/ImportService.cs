@@ -43,6 +43,7 @@ namespace TournamentAssistant.Core.Services
                 catch (Exception ex)
                 {
                     GetErrorAndRollback(ex);
+                    throw;
                 }
             }
         }
@@ -94,6 +95,7 @@ namespace TournamentAssistant.Core.Services
                 catch (Exception ex)
                 {
                     GetErrorAndRollback(ex);
+                    throw;
                 }
             }
         }
@@ -114,6 +116,7 @@ namespace TournamentAssistant.Core.Services
                 catch (Exception ex)
                 {
                     GetErrorAndRollback(ex);
+                    throw;
                 }
             }
         }
@@ -633,10 +636,10 @@ namespace TournamentAssistant.Core.Services
                         }
                         if (!keepItem)
                         {
-                            // The division is found by its defining fields and bounds rather than
-                            // by id, and only the first match is removed. A duplicate with the
-                            // same bounds would stay in place.
-                            TournamentCategoryEntity categoryToDelete = context.TournamentCategories.Where(c => c.WeightCategoryId == childModel.Id && c.Name == childModel.Name && c.Gender == childModel.Gender && c.MinAge == childModel.MinAge && c.MaxAge == childModel.MaxAge && c.MinWeight == targetItem.Key && c.MaxWeight == targetItem.Value).FirstOrDefault();
+                            // The division is found by the group's stored fields and its bounds
+                            // rather than by id, and only the first match is removed. A duplicate
+                            // with the same bounds would stay in place.
+                            TournamentCategoryEntity categoryToDelete = context.TournamentCategories.Where(c => c.WeightCategoryId == existing.Id && c.Name == existing.Name && c.Gender == existing.Gender && c.MinAge == existing.MinAge && c.MaxAge == existing.MaxAge && c.MinWeight == targetItem.Key && c.MaxWeight == targetItem.Value).FirstOrDefault();
                             if (categoryToDelete != null)
                             {
                                 // Athletes in a removed division lose their placement and fight
@@ -735,7 +738,7 @@ namespace TournamentAssistant.Core.Services
         #endregion
 
         /// <summary>
-        /// Only validation errors are reported and undone. Any other exception is silently dropped.
+        /// Only validation errors are reported and undone; the exception itself is left to the caller.
         /// Added entries are detached, modified ones are restored to their original values, and
         /// deleted ones are marked unchanged.
         /// </summary>
