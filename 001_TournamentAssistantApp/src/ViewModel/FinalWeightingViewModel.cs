@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Data;
+using FirstFloor.ModernUI.Windows.Controls;
 using TournamentAssistant.App.Pages.Popups;
 using TournamentAssistant.App.Views;
 using TournamentAssistant.Core.Enums;
@@ -431,7 +432,8 @@ namespace TournamentAssistant.App.ViewModel
                 // The ids come from the list currently on screen. That may be the result of a
                 // surname search rather than of the filters, and every athlete in it is admitted.
                 // SelectedFormatSource must be set here, because its Format is passed through.
-                TournamentService.BatchUpdateSportsmenConfirmation(_tournament.Id, Sportsmen.Select(s => s.Id).ToList(), App.SportSettings, SelectedFormatSource.Format, true);
+                if (!TournamentService.BatchUpdateSportsmenConfirmation(_tournament.Id, Sportsmen.Select(s => s.Id).ToList(), App.SportSettings, SelectedFormatSource.Format, true))
+                    ModernDialog.ShowMessage("Что-то пошло не так! Информация не сохранена!", "ОШИБКА", MessageBoxButton.OK);
                 // The reload reapplies the filters so the list shows the updated admission flags.
                 ReloadCommandExecute();
             }
@@ -452,7 +454,8 @@ namespace TournamentAssistant.App.ViewModel
             {
                 // This passes false, which withdraws admission from every athlete currently
                 // listed.
-                TournamentService.BatchUpdateSportsmenConfirmation(_tournament.Id, Sportsmen.Select(s => s.Id).ToList(), App.SportSettings, SelectedFormatSource.Format, false);
+                if (!TournamentService.BatchUpdateSportsmenConfirmation(_tournament.Id, Sportsmen.Select(s => s.Id).ToList(), App.SportSettings, SelectedFormatSource.Format, false))
+                    ModernDialog.ShowMessage("Что-то пошло не так! Информация не сохранена!", "ОШИБКА", MessageBoxButton.OK);
                 ReloadCommandExecute();
             }
         }

@@ -193,7 +193,7 @@ namespace TournamentAssistant.App.ViewModel
                 return;
             }
 
-            // The import reports no failure of its own, so the list tells whether it was saved.
+            // A failed import throws and is shown above; the list still tells whether it was saved.
             var downloaded = Tournaments.FirstOrDefault(t => t.Id == ((Tournament)result).Id);
             if (downloaded == null)
             {
