@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using TournamentAssistant.Core.Enums;
 using TournamentAssistant.Core.Models;
 using TournamentAssistant.Core.Reporting;
 using TournamentAssistant.Core.Reporting.Models;
@@ -46,6 +47,11 @@ namespace TournamentAssistant.Core.Tests
             ReportSignsModel signs = ReportService.GetReportSignModel(Id);
             Assert.Equal("Иванов Иван|Петрова Анна|False", $"{signs.Judge1Fio}|{signs.Judge2Fio}|{signs.DisplaySignaturesAndStamp}");
             Assert.Equal("Иванов Иван", ReportManager.GetReportSignsModel(Id).Judge1Fio);
+            // Without the chief judge and secretary titles the signatures stay empty.
+            Tournament untitled = TestTournament.Build();
+            untitled.JudgeTitles.RemoveAll(t => t.Order < 0);
+            ReportSignsModel unsigned = ReportService.GetReportSignModel(TestTournament.Import(untitled).Id);
+            Assert.Equal("|", $"{unsigned.Judge1Fio}|{unsigned.Judge2Fio}");
         }
 
         [Fact]
@@ -165,6 +171,20 @@ namespace TournamentAssistant.Core.Tests
                 Assert.Equal(area, orders.Area);
                 Assert.Equal(bouts, Bouts(orders));
             }
+            // An area with no category to fight in has no bouts.
+            Assert.Empty(ReportManager.GetCategoriesPairOrdersModelTwoAreas(Id, null).Pairs);
+        }
+
+        [Fact]
+        public void Each_third_place_bout_follows_the_semifinals_of_its_own_category()
+        {
+            Tournament model = TestTournament.Build();
+            model.Teams[0].TeamMembers[0].Sportsmen.AddRange(new[] { 32000, 36000, 37000, 39000 }.Select(w =>
+                TestTournament.Athlete("Иван", "Иванов" + w, Gender.Male, new DateTime(2012, 1, 1), w)));
+            AreaCategoriesModel orders = ReportManager.GetCategoriesPairOrdersModelOneArea(TestTournament.Played(model).Id, null);
+
+            // Semifinals 1-2 (35 kg) and 3-4 (40 kg) come first, then the bouts for third place.
+            Assert.Equal("5 1-2, 6 3-4", Rows(orders.Pairs.Where(r => r.Round == -50).SelectMany(r => r.Pairs), p => $"{p.Order} {p.LeftOrder}-{p.RightOrder}"));
         }
     }
 }

@@ -66,17 +66,17 @@ namespace TournamentAssistant.Core.Tests
         }
 
         /// <summary>Imports and admits everyone at the weigh-in, for fights and patterns.</summary>
-        public static Tournament Admitted()
+        public static Tournament Admitted(Tournament model = null)
         {
-            Tournament model = Import();
+            model = Import(model);
             TournamentService.BatchUpdateSportsmenConfirmation(model.Id, People(model).Select(p => p.Id).ToList(), model.SportSettings, FormatAssessment.None);
             return model;
         }
 
         /// <summary>Admits everyone, draws every category on area 1 and saves places by CombatOrder and PatternOrder.</summary>
-        public static Tournament Played()
+        public static Tournament Played(Tournament model = null)
         {
-            Tournament model = Admitted();
+            model = Admitted(model);
             TournamentService.AddUpdateTournamentPatternSettings(new PatternSettings { TournamentId = model.Id });
             foreach (TournamentCategory category in TournamentService.GetActiveTournamentCategories(model.Id))
             {

@@ -1106,8 +1106,7 @@ namespace TournamentAssistant.Core.Reporting
                 }
 
                 int left = 1;
-                int leftOrder = 0;
-                int rightOrder = 0;
+                Dictionary<Guid, Tuple<int, int>> semifinalOrders = new Dictionary<Guid, Tuple<int, int>>();
 
                 // Orders are reassigned across every category collected so far in this area,
                 // deepest rounds first and then in category order. Each new category therefore
@@ -1127,29 +1126,25 @@ namespace TournamentAssistant.Core.Reporting
                     }
 
                     // Marks the semifinal pair by its node names so the third-place bout (depth
-                    // -50) can refer back to the semifinal orders. Only the first category of the
-                    // area whose depth-1 round has exactly these two nodes sets these values;
-                    // later matches overwrite them.
+                    // -50) of the same category can refer back to the semifinal orders.
                     if (round.Depth == 1 && round.Nodes.Count == 2 && round.Nodes[0].Name == "M0_1L" && round.Nodes[1].Name == "M0_1R")
                     {
-                        leftOrder = round.Nodes[0].Order;
-                        rightOrder = round.Nodes[1].Order;
+                        semifinalOrders[round.CategoryId] = Tuple.Create(round.Nodes[0].Order, round.Nodes[1].Order);
                     }
 
                     // A single-node depth -50 round takes the left and right orders saved from the
-                    // semifinal. If no semifinal matched above, both stay 0.
+                    // semifinal of its category. If no semifinal matched above, both stay 0.
                     if (round.Depth == -50 && round.Nodes.Count == 1)
                     {
-                        round.Nodes[0].LeftOrder = leftOrder;
-                        round.Nodes[0].RightOrder = rightOrder;
+                        semifinalOrders.TryGetValue(round.CategoryId, out Tuple<int, int> orders);
+                        round.Nodes[0].LeftOrder = orders?.Item1 ?? 0;
+                        round.Nodes[0].RightOrder = orders?.Item2 ?? 0;
                     }
                 }
             }
             List<CategoriesPairOrdersModel> roundOrder = new List<CategoriesPairOrdersModel>();
 
-            // If no category with more than one person exists for this area, the key is missing
-            // and this indexer throws.
-            foreach (var round in rounds[area].OrderByDescending(r => r.Depth).ThenBy(r => r.CategoryOrder))
+            foreach (var round in (rounds.ContainsKey(area) ? rounds[area] : new List<Round>()).OrderByDescending(r => r.Depth).ThenBy(r => r.CategoryOrder))
             {
                 int roundNumber = round.Depth;
 

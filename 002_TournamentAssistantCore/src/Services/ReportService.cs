@@ -448,7 +448,7 @@ namespace TournamentAssistant.Core.Services
                     // A new team block opens whenever the name differs, ignoring case, from the
                     // previous row's name. itemCounter then restarts, so numbering starts at 1 in
                     // every team.
-                    if (model.Team.ToLower() != team.ToLower())
+                    if (model.Team?.ToLower() != team?.ToLower())
                     {
                         team = model.Team;
                         curTeam = new TeamsFinalProtocolModel()
@@ -495,8 +495,8 @@ namespace TournamentAssistant.Core.Services
                     List<JudgeTitleEntity> titles = context.JudgeTitles.Where(t => t.TournamentId == tournamentId).ToList();
                     // The chief judge and chief secretary titles are found by their Order value
                     // matching SpecialRole. Their Ids are then matched against staff roles.
-                    Guid mainJudgeId = titles.FirstOrDefault(t => t.Order == (int)SpecialRole.Main).Id;
-                    Guid chiefSecretaryId = titles.FirstOrDefault(t => t.Order == (int)SpecialRole.Sec).Id;
+                    Guid mainJudgeId = titles.FirstOrDefault(t => t.Order == (int)SpecialRole.Main)?.Id ?? Guid.Empty;
+                    Guid chiefSecretaryId = titles.FirstOrDefault(t => t.Order == (int)SpecialRole.Sec)?.Id ?? Guid.Empty;
 
                     // Roles is searched as text for the role id, so this is a substring match on
                     // the Guid string. The first matching staff member wins.
