@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using TournamentAssistant.Core.Converters;
+using TournamentAssistant.Core.Entities;
 using TournamentAssistant.Core.Enums;
 using TournamentAssistant.Core.Models;
 using TournamentAssistant.Core.Services;
@@ -106,6 +108,23 @@ namespace TournamentAssistant.Core.Tests
             Assert.Equal(3, TeamService.GetTournamentTeams(model.Id).Count());
             TournamentService.BatchUpdateSportsmenConfirmation(model.Id, new List<Guid> { athlete.Id }, model.SportSettings, FormatAssessment.Combat);
             Assert.Equal("Барсов", TournamentService.GetActiveTournamentCategories(model.Id).Single(c => c.MaxWeight == 40000).People.Single().LastName);
+        }
+
+        [Fact]
+        public void A_team_without_statuses_or_formats_is_imported_and_statuses_belong_to_their_member()
+        {
+            Tournament model = TestTournament.Import();
+            Sportsman athlete = TestTournament.Athlete("Павел", "Барсов", Gender.Male, new DateTime(2012, 1, 1), 36000);
+            athlete.TournamentFormatAssessments = null;
+            TeamRepresentitive coach = TestTournament.Coach("Борис", "Барсов");
+            coach.Statuses = null;
+            Team team = TestTournament.Team("Барс", "Тула", coach, athlete);
+            team.TournamentId = model.Id;
+
+            Assert.Equal("Барсов", ImportService.ImportTeam(team).TeamMembers.Single().Sportsmen.Single().LastName);
+            Assert.Empty(TeamConverter.ToClient(new TeamEntity { TeamMembers = new List<TeamRepresentitiveEntity> { new TeamRepresentitiveEntity() } }).TeamMembers.Single().Statuses);
+            coach.Statuses = new List<MemberStatus> { MemberStatus.Coach };
+            Assert.Equal(coach.Id, TeamMemberConverter.ToServer(coach).Statuses.Single().CoachId);
         }
     }
 }

@@ -53,8 +53,7 @@ namespace TournamentAssistant.Core.Converters
                         }
 
                     team_member.Statuses = new List<Enums.MemberStatus>();
-                    // Has no null guard, unlike the athlete list above; a representative loaded
-                    // without statuses throws here.
+                    if (item.Statuses != null)
                     foreach (var item_status in item?.Statuses)
                     {
                         team_member.Statuses.Add((Enums.MemberStatus)item_status.Status);
@@ -91,6 +90,7 @@ namespace TournamentAssistant.Core.Converters
                 team_member.TeamId = toReturn.Id;
                 
                 team_member.Statuses = new List<MemberStatusEntity>();
+                if (item.Statuses != null)
                 foreach (var itemStatus in item.Statuses)
                 {
                     // Status rows always get new ids, and here CoachId is the member's own Id.
@@ -111,7 +111,7 @@ namespace TournamentAssistant.Core.Converters
 
                         sportsman.TournamentFormatAssessments = new List<TournamentFormatAssessmentEntity>();
 
-                        // Has no null guard; every athlete must carry an assessment list.
+                        if (item_sport.TournamentFormatAssessments != null)
                         foreach (var item_assessment in item_sport.TournamentFormatAssessments)
                         {
                             var assessment = new TournamentFormatAssessmentEntity();

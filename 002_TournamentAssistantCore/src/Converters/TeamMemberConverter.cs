@@ -72,11 +72,11 @@ namespace TournamentAssistant.Core.Converters
             {
                 foreach (var item in from.Statuses)
                 {
-                    // Every save creates status rows with new random ids, and the coach key is
-                    // random rather than this representative's Id.
+                    // Every save creates status rows with new random ids, linked to this
+                    // representative's Id.
                     var item_st = new MemberStatusEntity() { 
                         Id = Guid.NewGuid(),
-                        CoachId = Guid.NewGuid(),
+                        CoachId = toReturn.Id,
                         Status = item                       
                     };
 
