@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using TournamentAssistant.Core.Converters;
+using TournamentAssistant.Core.Entities;
 using TournamentAssistant.Core.Enums;
 using TournamentAssistant.Core.Models;
 using TournamentAssistant.Core.Services;
@@ -157,6 +159,13 @@ namespace TournamentAssistant.Core.Tests
             boys35.BracketsInfo.Main.Order = 42;
             TournamentService.SaveCategoryBracketsOrders(new List<TournamentCategory> { boys35 });
             Assert.Equal(42, Active(model, Gender.Male, 35000).BracketsInfo.Main.Order);
+        }
+
+        [Fact]
+        public void Categories_read_without_their_people_keep_the_brackets_and_one_empty_round()
+        {
+            Assert.Equal(ExecutionSchema.RoundRobin, TournamentCategoryConverter.ToExtendedClient(new TournamentCategoryEntity { ExecutionSchema = ExecutionSchema.RoundRobin }).BracketsInfo.ExecutionSchema);
+            Assert.Empty(TournamentPatternCategoryConverter.ToExtendedClient(new TournamentPatternCategoryEntity()).TableFormatInfo.Rounds.Single().Athletes);
         }
 
         private static IEnumerable<Guid> Leaves(TournamentPair node) =>

@@ -102,8 +102,7 @@ namespace TournamentAssistant.Core.Converters
                 RoundRobin = BracketsHelper.GetDeSerializedRoundRobin(from.RoundRobin)
             };
 
-            // When the record has no people, BracketsInfo stays unset on the model, so callers
-            // must allow a null BracketsInfo.
+            // When the record has no people, BracketsInfo keeps the brackets with no athlete rows.
             if (from.People != null)
             {
                 bracketsInfo.SportsmenInfo = new List<ShortSportsmanInfo>();
@@ -124,9 +123,9 @@ namespace TournamentAssistant.Core.Converters
 
                     bracketsInfo.SportsmenInfo.Add(sportsmanInfo);
                 }
-
-                to.BracketsInfo = bracketsInfo;
             }
+
+            to.BracketsInfo = bracketsInfo;
 
             to.People = new List<Sportsman>();
 

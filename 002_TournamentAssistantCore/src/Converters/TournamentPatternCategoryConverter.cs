@@ -68,8 +68,7 @@ namespace TournamentAssistant.Core.Converters
                     ExtraRounds = BracketsHelper.GetDeSerializedExtraRounds(from.ExtraRounds)
                 };
 
-                // Without people, BracketsInfo stays unset even though the brackets were
-                // deserialized.
+                // Without people, BracketsInfo keeps the brackets with no athlete rows.
                 if(from.People!=null)
                 {
                     bracketsInfo.SportsmenInfo = new List<ShortSportsmanInfo>();
@@ -94,9 +93,9 @@ namespace TournamentAssistant.Core.Converters
                         };
                         bracketsInfo.SportsmenInfo.Add(shortInfo);
                     }                    
-
-                    toReturn.BracketsInfo = bracketsInfo;
                 }
+
+                toReturn.BracketsInfo = bracketsInfo;
             }
             else
             {
@@ -138,6 +137,7 @@ namespace TournamentAssistant.Core.Converters
                 else
                 {
                     var competitionRound = new CompetitionRound() { RoundNumber = 1, Athletes = new List<ShortSportsmanInfo>() };
+                    if (from.People != null)
                     foreach (var athlete in from.People)
                     {
                         competitionRound.Athletes.Add(new ShortSportsmanInfo()
