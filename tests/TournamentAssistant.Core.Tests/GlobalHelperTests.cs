@@ -67,5 +67,11 @@ namespace TournamentAssistant.Core.Tests
             Assert.Equal("5 участников", new PatternCategory { People = { new Sportsman(), new Sportsman(), new Sportsman(), new Sportsman(), new Sportsman() } }.PeopleCountLegend);
             Assert.Equal("года", GlobalHelper.GetAgeString(22));
         }
+
+        [Fact]
+        public void A_qualification_without_a_name_is_found_by_its_value()
+        {
+            Assert.Equal(2, new SportSettings { SportQualificationRange = "КМС, МС" }.GetSportQualificationKey("МС"));
+        }
     }
 }

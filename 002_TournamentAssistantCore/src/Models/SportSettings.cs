@@ -59,9 +59,8 @@ namespace TournamentAssistant.Core.Models
 
             foreach (var pair in dictionary)
             {
-                // Matching always appends " name". When the name is blank, dictionary values carry
-                // no suffix, so a value like "3" is compared against "3 " and never matches.
-                if (pair.Value.Equals($"{value} {name}", StringComparison.OrdinalIgnoreCase))
+                // Matching appends " name" as the dictionary does, and nothing when the name is blank.
+                if (pair.Value.Equals(string.IsNullOrWhiteSpace(name) ? value : $"{value} {name}", StringComparison.OrdinalIgnoreCase))
                 {
                     return pair.Key;
                 }
