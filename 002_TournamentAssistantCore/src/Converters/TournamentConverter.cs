@@ -106,8 +106,8 @@ namespace TournamentAssistant.Core.Converters
             if (from.Staff != null)
             {
                 to.Staff = new List<TournamentStaff>();
-                // Assumes JudgeTitles is loaded whenever Staff is; a null JudgeTitles throws here.
-                var judgeTitles = System.Array.ConvertAll(from.JudgeTitles.OrderBy(s => s.Order).ToArray(), JudgeTitleConverter.ToClient);
+                // Without loaded JudgeTitles the staff get no roles.
+                var judgeTitles = System.Array.ConvertAll((from.JudgeTitles ?? new List<JudgeTitleEntity>()).OrderBy(s => s.Order).ToArray(), JudgeTitleConverter.ToClient);
 
                 foreach (var item in from.Staff)
                 {

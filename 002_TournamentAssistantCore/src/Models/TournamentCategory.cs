@@ -58,13 +58,13 @@ namespace TournamentAssistant.Core.Models
             if (MaxWeight >= 1000000)
             {
                 if (MinWeight % 1000 != 0)
-                    return $"{Math.Truncate((double) (MinWeight / 1000))}.{MinWeight % 1000} + кг.";
+                    return $"{Math.Truncate((double) (MinWeight / 1000))}.{MinWeight % 1000:000} + кг.";
                 return $"{Math.Truncate((double) (MinWeight / 1000))} + кг.";
             }
 
-            // A remainder is printed after a dot as is, e.g. 52500 gives "52.500 кг.".
+            // A remainder is printed after a dot in three digits, e.g. 52050 gives "52.050 кг.".
             if (MaxWeight % 1000 != 0)
-                return $"{Math.Truncate((double) (MaxWeight / 1000))}.{MaxWeight % 1000} кг.";
+                return $"{Math.Truncate((double) (MaxWeight / 1000))}.{MaxWeight % 1000:000} кг.";
             return $"{Math.Truncate((double) (MaxWeight / 1000))} кг.";
         }
 

@@ -121,9 +121,8 @@ namespace TournamentAssistant.Core.Helpers.Extensions
             FixedPage fixedPage = pageContent.Child;
             if (fixedPage == null) return;
 
-            // Uses the current culture's number format, so a fractional width may be written with
-            // a comma in some cultures.
-            processedTemplate = processedTemplate.Replace("#grid-width#", width.ToString());
+            // XAML reads numbers with a dot, whatever the current culture.
+            processedTemplate = processedTemplate.Replace("#grid-width#", width.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
             // A parse failure throws rather than returning null, so one bad template stops all
             // later pages.
