@@ -95,6 +95,16 @@ namespace TournamentAssistant.Core.Tests
         }
 
         [Fact]
+        public void A_tournament_without_judge_titles_is_imported()
+        {
+            Tournament model = TestTournament.Build();
+            model.JudgeTitles.Clear();
+            TestTournament.Import(model);
+
+            Assert.Empty(TournamentService.GetTournamentWithExtraInfo(model.Id).JudgeTitles);
+        }
+
+        [Fact]
         public void A_failed_update_is_reported_and_saves_nothing()
         {
             Tournament model = TestTournament.Import();

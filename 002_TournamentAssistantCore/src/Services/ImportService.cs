@@ -347,9 +347,9 @@ namespace TournamentAssistant.Core.Services
 
         private static void AddJudgeTitles(Tournament model, TournamentEntity tournament)
         {
+            if (tournament.JudgeTitles == null) { tournament.JudgeTitles = new List<JudgeTitleEntity>(); }
             foreach (JudgeTitle jt in model.JudgeTitles)
             {
-                if (tournament.JudgeTitles == null) { tournament.JudgeTitles = new List<JudgeTitleEntity>(); }
                 JudgeTitleEntity judgeTitle = JudgeTitleConverter.ToServer(jt);
                 judgeTitle.Id = jt.Id;
                 judgeTitle.TournamentId = tournament.Id;
