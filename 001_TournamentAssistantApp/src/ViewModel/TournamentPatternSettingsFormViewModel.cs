@@ -51,9 +51,8 @@ namespace TournamentAssistant.App.ViewModel
                 // caller holds.
                 _tournament = TournamentService.GetTournamentSettings(value.Id);
                 RaisePropertyChanged(() => Tournament);
-                // PatternSettings is read without a null check here, while
-                // TrySaveTournamentSettings allows for a null one. The assigned tournament has to
-                // carry stored settings.
+                // PatternSettings is never null here: a tournament without stored settings gets
+                // empty ones (Id Guid.Empty) from the converter.
                 PatternSettings ps = Tournament.PatternSettings;
                 UseBracketsExecutionType = ps.UseBracketsExecutionType;
                 UseIndividualSequence = ps.UseIndividualSequence;
