@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using TournamentAssistant.Core.Enums;
 using TournamentAssistant.App.Views;
-using TournamentAssistant.App.ViewModels;
 using TournamentAssistant.App.Infrastracture.Helpers;
 using TournamentAssistant.Core.Helpers;
 using TournamentAssistant.Core.Models;

@@ -3,7 +3,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using System;
 using System.Windows;
-using TournamentAssistant.App.Pages.Helpers;
 using TournamentAssistant.App.Pages.Popups;
 using TournamentAssistant.Core.Enums;
 using TournamentAssistant.Core.Helpers;

@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
 using Microsoft.Win32;
 using TournamentAssistant.App.Infrastracture.Helpers;
-using TournamentAssistant.App.Models;
 using TournamentAssistant.App.Pages.Popups;
 using TournamentAssistant.Core.Models;
 using TournamentAssistant.Core.Services;
