@@ -242,9 +242,9 @@ namespace TournamentAssistant.Core.Services
             // Staff roles are stored as semicolon-separated title ids, picked out by the Order
             // value: -2 for the main judge, -1 for the head secretary and 0 for the appeal jury. A
             // title that is missing adds an empty segment, for example ";abc".
-            Guid? judgeTitleId = tournament.JudgeTitles.FirstOrDefault(t => t.Order == -2)?.Id;
+            Guid? judgeTitleId = tournament.JudgeTitles.FirstOrDefault(t => t.Order == (int)SpecialRole.Main)?.Id;
             Guid? appellationJudgeTitleId = tournament.JudgeTitles.FirstOrDefault(t => t.Order == 0)?.Id;
-            Guid? headSecretaryTitleId = tournament.JudgeTitles.FirstOrDefault(t => t.Order == -1)?.Id;
+            Guid? headSecretaryTitleId = tournament.JudgeTitles.FirstOrDefault(t => t.Order == (int)SpecialRole.Sec)?.Id;
 
             if (!string.IsNullOrEmpty(model.MainJudge))
             {
