@@ -63,7 +63,7 @@ namespace TournamentAssistant.Core.Services
                     {
                         // Only sportsmen with an active, confirmed combat assessment are listed.
                         // Numbering starts at 1 after sorting by last name and then first name.
-                        PersonWeightingProtocolModel[] people = cat.People.Where(p => p.TournamentFormatAssessments.Any(f => (byte)f.FormatAssessment == (byte)FormatAssessment.Combat && f.IsActive && f.Confirmed))
+                        PersonWeightingProtocolModel[] people = cat.People.Where(p => p.TournamentFormatAssessments.Any(f => f.FormatAssessment == FormatAssessment.Combat && f.IsActive && f.Confirmed))
                             .OrderBy(p => p.LastName).ThenBy(p => p.FirstName)
                             .Select((p, i) => new PersonWeightingProtocolModel
                             {
@@ -127,7 +127,6 @@ namespace TournamentAssistant.Core.Services
 
                 if (team != null)
                 {
-                    var teamMembers = team.TeamMembers;
                     // The list holds at most one item. It is empty when the team is not found.
                     TeamSportsmenModel item = new TeamSportsmenModel
                     {
@@ -142,7 +141,7 @@ namespace TournamentAssistant.Core.Services
                                 City = p.City,
                                 Rang = p.Rang,
                                 Team = team?.ShortName,
-                                Coach = teamMembers.FirstOrDefault(m => m.Id == p.CoachId)?.ShortName,
+                                Coach = team.TeamMembers.FirstOrDefault(m => m.Id == p.CoachId)?.ShortName,
                                 Confirmed = p.Confirmed ? "да" : String.Empty
                             }).ToList()
                     };
@@ -226,7 +225,7 @@ namespace TournamentAssistant.Core.Services
                         // Int32.MaxValue keeps everyone. Within a place, more fights, then more
                         // wins, come first, and the name breaks any remaining tie.
                         PersonPlaceInCategoryModel[] people = cat.People
-                            .Where(p => p.TournamentFormatAssessments.Any(f => (byte)f.FormatAssessment == (byte)FormatAssessment.Combat && f.IsActive && f.Confirmed) && p.PlaceInCategory <= placeLimit)
+                            .Where(p => p.TournamentFormatAssessments.Any(f => f.FormatAssessment == FormatAssessment.Combat && f.IsActive && f.Confirmed) && p.PlaceInCategory <= placeLimit)
                             .OrderBy(p => p.PlaceInCategory)
                             .ThenByDescending(p => p.Fights)
                             .ThenByDescending(p => p.Wins)
@@ -268,7 +267,7 @@ namespace TournamentAssistant.Core.Services
                         PlacesInCategoryModel item =
                             new PlacesInCategoryModel
                             {
-                                CategoryName = $"№ {counter}. {name} Участников: {cat.People.Count(p => p.TournamentFormatAssessments.Any(f => (byte)f.FormatAssessment == (byte)FormatAssessment.Combat && f.IsActive && f.Confirmed))} {executionSchema}",
+                                CategoryName = $"№ {counter}. {name} Участников: {cat.People.Count(p => p.TournamentFormatAssessments.Any(f => f.FormatAssessment == FormatAssessment.Combat && f.IsActive && f.Confirmed))} {executionSchema}",
                                 Order = counter
                             };
                         item.People.AddRange(people);
@@ -543,7 +542,7 @@ namespace TournamentAssistant.Core.Services
                 {
                     // Numbering and order follow the same rules as the team protocol, but region
                     // and coach come from the coach record.
-                    foreach (SportsmanEntity sporsman in cat.People.Where(s => s.TournamentFormatAssessments.Any(f => (byte)f.FormatAssessment == (byte)FormatAssessment.Combat && f.IsActive && f.Confirmed)).OrderBy(s => s.PlaceInCategory))
+                    foreach (SportsmanEntity sporsman in cat.People.Where(s => s.TournamentFormatAssessments.Any(f => f.FormatAssessment == FormatAssessment.Combat && f.IsActive && f.Confirmed)).OrderBy(s => s.PlaceInCategory))
                     {
                         sporsman.LastName = sporsman.LastName.TrimStart(new[] { '.' }).Trim();
                         result.Add(new TournamentPeopleModel
@@ -580,7 +579,7 @@ namespace TournamentAssistant.Core.Services
             public IEnumerable<SportsmanEntity> FilteredSportsmen { get; set; }
         }
 
-        public static List<TournamentTeamResult> GetTournamentTeamsResults(Guid id, Guid id2, int goldFactor, int silverFactor, int bronzeFactor, string lang = "ru")
+        public static List<TournamentTeamResult> GetTournamentTeamsResults(Guid id, Guid structureId, int goldFactor, int silverFactor, int bronzeFactor, string lang = "ru")
         {
             using (var context = new TournamentContext())
             {
@@ -595,9 +594,9 @@ namespace TournamentAssistant.Core.Services
                     }
 
                     List<TeamData> teams;
-                    if (id2 != Guid.Empty)
+                    if (structureId != Guid.Empty)
                     {
-                        var structure = context.TournamentStructures.FirstOrDefault(s => s.Id == id2);
+                        var structure = context.TournamentStructures.FirstOrDefault(s => s.Id == structureId);
                         if (structure == null)
                         {
                             return new List<TournamentTeamResult>();
@@ -661,7 +660,7 @@ namespace TournamentAssistant.Core.Services
             }
         }
 
-        public static List<TournamentCoactRating> GetTournamentCoachesRating(Guid id, Guid id2, int goldFactor, int silverFactor, int bronzeFactor, string lang = "ru")
+        public static List<TournamentCoactRating> GetTournamentCoachesRating(Guid id, Guid structureId, int goldFactor, int silverFactor, int bronzeFactor, string lang = "ru")
         {
             using (var context = new TournamentContext())
             {
@@ -674,9 +673,9 @@ namespace TournamentAssistant.Core.Services
                     }
 
                     List<CoachData> coaches;
-                    if (id2 != Guid.Empty)
+                    if (structureId != Guid.Empty)
                     {
-                        var structure = context.TournamentStructures.FirstOrDefault(s => s.Id == id2);
+                        var structure = context.TournamentStructures.FirstOrDefault(s => s.Id == structureId);
                         if (structure == null)
                         {
                             return new List<TournamentCoactRating>();
