@@ -23,13 +23,12 @@ namespace TournamentAssistant.Core.Services {
                 try {
                     // The query runs here with ToArray, while the context is still open.
                     // Conversion to client models happens after that, in memory.
-                    var tournaments1 = context.Tournaments
+                    var tournaments = context.Tournaments
                         .OrderByDescending(t => t.StartDate)
                         .ToArray();
 
-                    var tournaments2 = tournaments1.Select(TournamentConverter.ToClient)
+                    return tournaments.Select(TournamentConverter.ToClient)
                         .ToArray();
-                    return tournaments2;
                 }
                 catch(MigrationsException e) {
                     // Migration failures are written to the console, down to two levels of inner
@@ -307,9 +306,7 @@ namespace TournamentAssistant.Core.Services {
                     .Include(t => t.TournamentPatternCategories)
                     .SingleOrDefault();
                 if(model != null) {
-                    var category = TournamentConverter.ToClient(model);
-
-                    return category;
+                    return TournamentConverter.ToClient(model);
                 }
                 return null;
             }
