@@ -20,23 +20,23 @@ namespace TournamentAssistant.Core.Services
         /// Writes each athlete's running number from the map keyed by athlete id and saves once.
         /// Ids with no matching athlete are skipped; the same map is returned unchanged.
         /// </summary>
-        public static Dictionary<Guid, int> SetContiniousAthleteNumbers(Dictionary<Guid, int> kvp)
+        public static Dictionary<Guid, int> SetContiniousAthleteNumbers(Dictionary<Guid, int> athleteNumbers)
         {
-            using (var _context = new TournamentContext())
+            using (var context = new TournamentContext())
             {
-                var guids = kvp.Keys.ToList();
-                var athletes = _context.Sportsmen.Where(s => guids.Contains(s.Id));
+                var guids = athleteNumbers.Keys.ToList();
+                var athletes = context.Sportsmen.Where(s => guids.Contains(s.Id));
                 foreach (var athlete in athletes)
                 {
                     // The query results are already tracked by this context, so the new number is
                     // picked up by SaveChanges.
-                    _context.Sportsmen.Attach(athlete);
-                    athlete.ContiniousNumber = kvp[athlete.Id];
+                    context.Sportsmen.Attach(athlete);
+                    athlete.ContiniousNumber = athleteNumbers[athlete.Id];
                 }
-                _context.SaveChanges();
+                context.SaveChanges();
             }
 
-            return kvp;
+            return athleteNumbers;
         }
 
         /// <summary>
@@ -61,10 +61,10 @@ namespace TournamentAssistant.Core.Services
 
             // Categories with no athletes left are excluded here, so they never reach brackets or
             // results.
-            var _categories = Array.ConvertAll(entities.Where(c => c.People.Count > 0).ToArray(), TournamentCategoryConverter.ToExtendedClient);
+            var categories = Array.ConvertAll(entities.Where(c => c.People.Count > 0).ToArray(), TournamentCategoryConverter.ToExtendedClient);
             var teams = context.Teams.Where(t => t.TournamentId == id).Include(t => t.TeamMembers).ToArray();
 
-            foreach (var cat in _categories)
+            foreach (var cat in categories)
             {
                 foreach (var sportsman in cat.People)
                 {
@@ -99,7 +99,7 @@ namespace TournamentAssistant.Core.Services
                 }
             }
 
-            return _categories;
+            return categories;
         }
         /// <summary>
         /// Same filtering and filling as for regular categories, but results live in either
@@ -118,10 +118,10 @@ namespace TournamentAssistant.Core.Services
                 }
             }
 
-            var _categories = Array.ConvertAll(entities.Where(c => c.People.Count > 0).ToArray(), TournamentPatternCategoryConverter.ToExtendedClient);
+            var categories = Array.ConvertAll(entities.Where(c => c.People.Count > 0).ToArray(), TournamentPatternCategoryConverter.ToExtendedClient);
             var teams = context.Teams.Where(t => t.TournamentId == id).Include(t => t.TeamMembers).ToArray();
 
-            foreach (var cat in _categories)
+            foreach (var cat in categories)
             {
                 foreach (var sportsman in cat.People)
                 {
@@ -179,7 +179,7 @@ namespace TournamentAssistant.Core.Services
                 }
             }
 
-            return _categories;
+            return categories;
         }
     }
 }
