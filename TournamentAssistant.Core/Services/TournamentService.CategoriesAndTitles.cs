@@ -384,12 +384,12 @@ namespace TournamentAssistant.Core.Services {
         public static void ReAssignSportsmen(List<SportsmanTmp> sportsmen) {
             using (var context = new TournamentContext()) {
                 foreach (var sportsman in sportsmen) {
-                    var serverSportsmen =
+                    var serverSportsman =
                         context.Sportsmen.Where(t => t.Id == sportsman.Id)
                             .SingleOrDefault();
-                    if (serverSportsmen != null) {
-                        context.Sportsmen.Attach(serverSportsmen);
-                        serverSportsmen.CoachId = sportsman.NewCoachId;
+                    if (serverSportsman != null) {
+                        context.Sportsmen.Attach(serverSportsman);
+                        serverSportsman.CoachId = sportsman.NewCoachId;
                     }
                 }
 

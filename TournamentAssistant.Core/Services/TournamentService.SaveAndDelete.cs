@@ -96,8 +96,8 @@ namespace TournamentAssistant.Core.Services
                     var tournament = ctx.Tournaments.Include(t => t.JudgeTitles).SingleOrDefault(t => t.Id == model.TournamentId);
                     if (tournament != null)
                     {
-                        var staff = JudgeTitleConverter.ToServer(model);
-                        tournament.JudgeTitles.Add(staff);
+                        var judgeTitle = JudgeTitleConverter.ToServer(model);
+                        tournament.JudgeTitles.Add(judgeTitle);
                     }
                 }
                 else
@@ -147,8 +147,8 @@ namespace TournamentAssistant.Core.Services
                     var tournament = ctx.Tournaments.Include(t => t.TournamentStructures).SingleOrDefault(t => t.Id == model.TournamentId);
                     if (tournament != null)
                     {
-                        var staff = TournamentStructureConverter.ToServer(model);
-                        tournament.TournamentStructures.Add(staff);
+                        var structure = TournamentStructureConverter.ToServer(model);
+                        tournament.TournamentStructures.Add(structure);
                     }
                 }
                 else
@@ -196,22 +196,22 @@ namespace TournamentAssistant.Core.Services
                     var tournament = ctx.Tournaments.Include(t => t.TerminationReasons).SingleOrDefault(t => t.Id == model.TournamentId);
                     if (tournament != null)
                     {
-                        var staff = TerminationReasonConverter.ToServer(model);
-                        tournament.TerminationReasons.Add(staff);
+                        var terminationReason = TerminationReasonConverter.ToServer(model);
+                        tournament.TerminationReasons.Add(terminationReason);
                     }
                 }
                 else
                 {
                     newId = model.Id;
-                    var judgeTitle = ctx.TerminationReasons.Where(t => t.Id == model.Id).SingleOrDefault();
-                    if (judgeTitle != null)
+                    var terminationReason = ctx.TerminationReasons.Where(t => t.Id == model.Id).SingleOrDefault();
+                    if (terminationReason != null)
                     {
-                        ctx.TerminationReasons.Attach(judgeTitle);
-                        judgeTitle.Name = model.Name;
-                        judgeTitle.ShortName = model.ShortName;
-                        judgeTitle.Code = model.Code;
-                        judgeTitle.Score = model.Score;
-                        judgeTitle.Order = model.Order;
+                        ctx.TerminationReasons.Attach(terminationReason);
+                        terminationReason.Name = model.Name;
+                        terminationReason.ShortName = model.ShortName;
+                        terminationReason.Code = model.Code;
+                        terminationReason.Score = model.Score;
+                        terminationReason.Order = model.Order;
                     }
                 }
 

@@ -134,7 +134,7 @@ namespace TournamentAssistant.Core.Services
                                 {
                                     // Candidates are filtered by gender and age only. Weight plays
                                     // no part in pattern categories.
-                                    var cat = patternCategories.Where(c => (c.Gender == Gender.Mixed || c.Gender == sportsman.Gender) && c.MaxAge >= sportsmanAge && c.MinAge <= sportsmanAge).ToList();
+                                    var candidates = patternCategories.Where(c => (c.Gender == Gender.Mixed || c.Gender == sportsman.Gender) && c.MaxAge >= sportsmanAge && c.MinAge <= sportsmanAge).ToList();
                                     var orderQual = new List<PatternCategory>();
                                     // A value of -1 or below means no qualification of that kind,
                                     // so that kind of category is never matched.
@@ -143,20 +143,20 @@ namespace TournamentAssistant.Core.Services
                                         // Rank bounds are inclusive at both ends. Tech matches are
                                         // listed before sport matches, so a tech category wins
                                         // when both fit.
-                                        orderQual.AddRange(cat.Where(c => (c.QualificationType == QualificationType.Tech && (sportsman.TechQualificationValue >= c.MinValue && sportsman.TechQualificationValue <= c.MaxValue))).ToList());
+                                        orderQual.AddRange(candidates.Where(c => (c.QualificationType == QualificationType.Tech && (sportsman.TechQualificationValue >= c.MinValue && sportsman.TechQualificationValue <= c.MaxValue))).ToList());
                                     }
                                     if (sportsman.SportQualificationValue > -1)
                                     {
-                                        orderQual.AddRange(cat.Where(c => (c.QualificationType == QualificationType.Sport && (sportsman.SportQualificationValue >= c.MinValue && sportsman.SportQualificationValue <= c.MaxValue))).ToList());
+                                        orderQual.AddRange(candidates.Where(c => (c.QualificationType == QualificationType.Sport && (sportsman.SportQualificationValue >= c.MinValue && sportsman.SportQualificationValue <= c.MaxValue))).ToList());
                                     }
                                     // If no category matches on rank, the list is emptied and the
                                     // sportsman stays unassigned rather than falling back to an
                                     // age-only match.
-                                    cat.Clear();
+                                    candidates.Clear();
                                     if (orderQual.Count() > 0)
-                                        cat.AddRange(orderQual);
+                                        candidates.AddRange(orderQual);
 
-                                    sportsman.TournamentPatternCategoryId = cat.FirstOrDefault()?.Id;
+                                    sportsman.TournamentPatternCategoryId = candidates.FirstOrDefault()?.Id;
                                 }
 
                                 var category = patternCategories.FirstOrDefault(c => c.Id == sportsman.TournamentPatternCategoryId);
