@@ -1302,13 +1302,13 @@ namespace TournamentAssistant.Core.Helpers
 				rowDefinitions.Append("<RowDefinition Height=\"Auto\"></RowDefinition>");
 			}
 
-			var сolumnDefinitions = new StringBuilder();
+			var columnDefinitions = new StringBuilder();
 			for (int i = 0; i < CalculateColumns(root); i++)
 			{
-				сolumnDefinitions.Append("<ColumnDefinition Width=\"100\"></ColumnDefinition>");
+				columnDefinitions.Append("<ColumnDefinition Width=\"100\"></ColumnDefinition>");
 			}
 
-			sb.Append($"<Grid Margin=\"0\" VerticalAlignment=\"Stretch\"><Grid.ColumnDefinitions>{сolumnDefinitions}</Grid.ColumnDefinitions><Grid.RowDefinitions>{rowDefinitions}</Grid.RowDefinitions>");
+			sb.Append($"<Grid Margin=\"0\" VerticalAlignment=\"Stretch\"><Grid.ColumnDefinitions>{columnDefinitions}</Grid.ColumnDefinitions><Grid.RowDefinitions>{rowDefinitions}</Grid.RowDefinitions>");
 
 			StringBuilder brackeInfo = new StringBuilder();
 			VisualizeNode(info, brackets, (CalculateRows(root) + 1) / 2, CalculateColumns(root) - 1, root, false, brackeInfo, 0, areaLetter, useAllAreasContiniousOrder, showPairsOrder);
