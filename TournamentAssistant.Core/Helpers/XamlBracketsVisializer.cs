@@ -209,8 +209,8 @@ namespace TournamentAssistant.Core.Helpers
 				// Pads the area letter with three spaces before two-digit orders and one space
 				// before single digits. For example, area "A" with order 7 gives "A 7" and with
 				// order 12 gives "A   12".
-				var order = thdPlacePair.Order > 9 ? "   " : " ";
-				grid = grid.Replace("Th0#Ord", areaLetter.ToUpper() + order + thdPlacePair.Order.ToString());
+				var orderPadding = thdPlacePair.Order > 9 ? "   " : " ";
+				grid = grid.Replace("Th0#Ord", areaLetter.ToUpper() + orderPadding + thdPlacePair.Order.ToString());
 					if (winner != null)
 					{
 						grid = grid.Replace("Th0#FIO", EscapeMarkup(winner.Name));
@@ -284,8 +284,8 @@ namespace TournamentAssistant.Core.Helpers
 			}
 			else
 				grid = grid.Replace("64-Final#Width", "30");
-			var order = winnerPair.Order > 9 ? "   " : " ";
-			grid = grid.Replace("64-Final#Ord", areaLetter.ToUpper() + order + winnerPair.Order.ToString());
+			var orderPadding = winnerPair.Order > 9 ? "   " : " ";
+			grid = grid.Replace("64-Final#Ord", areaLetter.ToUpper() + orderPadding + winnerPair.Order.ToString());
 				if (winner != null)
 				{
 					grid = grid.Replace("64-Final#FIO", EscapeMarkup(winner.Name));
@@ -639,8 +639,8 @@ namespace TournamentAssistant.Core.Helpers
 					}
 					else
 					{
-						var order = node.Order > 9 ? "   " : " ";
-						var str = string.IsNullOrEmpty(area) ? node.Order.ToString() : area.ToUpper() + order + node.Order.ToString();
+						var orderPadding = node.Order > 9 ? "   " : " ";
+						var str = string.IsNullOrEmpty(area) ? node.Order.ToString() : area.ToUpper() + orderPadding + node.Order.ToString();
 						grid = grid.Replace(node.NodeName + "#Ord", str);
 					}
 				}
@@ -723,8 +723,8 @@ namespace TournamentAssistant.Core.Helpers
 					}
 					else
 					{
-						var order = node.Order > 9 ? "   " : " ";
-						var str = string.IsNullOrEmpty(area) ? node.Order.ToString() : area.ToUpper() + order + node.Order.ToString();
+						var orderPadding = node.Order > 9 ? "   " : " ";
+						var str = string.IsNullOrEmpty(area) ? node.Order.ToString() : area.ToUpper() + orderPadding + node.Order.ToString();
 						grid = grid.Replace(node.NodeName + "#Ord", str);
 					}
 				}
@@ -1346,8 +1346,8 @@ namespace TournamentAssistant.Core.Helpers
 				node.Order = 0;
 			}
 
-			var order = node.Order > 9 ? "   " : " ";
-			var str = string.IsNullOrWhiteSpace(area) ? node.Order.ToString() : area.ToUpper() + order + node.Order.ToString();
+			var orderPadding = node.Order > 9 ? "   " : " ";
+			var str = string.IsNullOrWhiteSpace(area) ? node.Order.ToString() : area.ToUpper() + orderPadding + node.Order.ToString();
 			currentNode.Append($"<Border Grid.Row=\"{row}\" Grid.Column=\"{col - 1}\" Grid.ColumnSpan=\"2\"  Margin=\"{margin}\" BorderThickness=\"1,1,1,1\" BorderBrush=\"#FF778899\"  VerticalAlignment=\"Center\" HorizontalAlignment=\"Stretch\">");
 			currentNode.Append("<Grid Margin=\"0\" VerticalAlignment=\"Stretch\">");
 			currentNode.Append("<Grid.ColumnDefinitions><ColumnDefinition Width=\"Auto\" /><ColumnDefinition Width=\"Auto\" /><ColumnDefinition Width=\"*\" /></Grid.ColumnDefinitions>");
