@@ -760,29 +760,29 @@ namespace TournamentAssistant.Core.Helpers
 
 			// The marker text is kept in the replacement, so a second call on the same string
 			// inserts the content again.
-			string normalized = $"Tag=\"{node.NodeName}\">";
+			string marker = $"Tag=\"{node.NodeName}\">";
 
 			string fio;
 			if (currentDepth == 0 || currentDepth == finalDepth)
 			{
-				fio = $"{normalized}{GetFullPersonInfo(bracketsInfo, node.PersonId)}";
+				fio = $"{marker}{GetFullPersonInfo(bracketsInfo, node.PersonId)}";
 			}
 			else
 			{
 				if (useSortitionNumbers && currentDepth > 1)
 				{
-					fio = $"{normalized}{GetSportsmanSortitionInfo(bracketsInfo, node.PersonId)}";
+					fio = $"{marker}{GetSportsmanSortitionInfo(bracketsInfo, node.PersonId)}";
 				}
 				else
 				{
-					fio = $"{normalized}{GetFullPersonInfo(bracketsInfo, node.PersonId)}";
+					fio = $"{marker}{GetFullPersonInfo(bracketsInfo, node.PersonId)}";
 				}
 			}
 			if (node.Normalized)
 			{
-				fio = $"{normalized}{GetFullPersonInfo(bracketsInfo, node.PersonId)}";
+				fio = $"{marker}{GetFullPersonInfo(bracketsInfo, node.PersonId)}";
 			}
-			grid = grid.Replace(normalized, fio);
+			grid = grid.Replace(marker, fio);
 
 			FillBracketsNew(bracketsInfo, node.Left, finalDepth, currentDepth + 1, useSortitionNumbers, ref grid);
 			FillBracketsNew(bracketsInfo, node.Right, finalDepth, currentDepth + 1, useSortitionNumbers, ref grid);
