@@ -1247,14 +1247,12 @@ namespace TournamentAssistant.Core.Helpers
 			var str = "<Border Grid.Column =\"#COLUMN#\" Grid.Row=\"#ROW#\" BorderBrush=\"Black\" BorderThickness=\"0.5\"><TextBlock TextAlignment=\"Center\" VerticalAlignment=\"Center\"  Foreground=\"DarkGray\">#FIO#</TextBlock></Border>";
 			foreach (var round in bracketsInfo.RoundRobin.Rounds)
 			{
-				string strPair = str;
 				var fio = EscapeMarkup(GetFullName(bracketsInfo.SportsmenInfo, round.Pair.PersonId, 18));
 				// Cells are placed by draw number, so draw numbers must run 1..N to match the
 				// attendee rows, which are placed by list index.
-				result.Append(strPair.Replace("#ROW#", round.Pair.Left.SortitionNumber.ToString()).Replace("#COLUMN#", round.Pair.Right.SortitionNumber.ToString()).Replace("#FIO#", fio));
+				result.Append(str.Replace("#ROW#", round.Pair.Left.SortitionNumber.ToString()).Replace("#COLUMN#", round.Pair.Right.SortitionNumber.ToString()).Replace("#FIO#", fio));
 
-				strPair = str;
-				result.Append(strPair.Replace("#COLUMN#", round.Pair.Left.SortitionNumber.ToString()).Replace("#ROW#", round.Pair.Right.SortitionNumber.ToString()).Replace("#FIO#", fio));
+				result.Append(str.Replace("#COLUMN#", round.Pair.Left.SortitionNumber.ToString()).Replace("#ROW#", round.Pair.Right.SortitionNumber.ToString()).Replace("#FIO#", fio));
 			}
 
 			result.Append("</Grid>");
