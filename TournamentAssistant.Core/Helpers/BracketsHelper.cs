@@ -132,7 +132,7 @@ namespace TournamentAssistant.Core.Helpers
             var queue = new Queue<TournamentPair>();
             var pairs = new List<TournamentPair>();
 
-            var keyValuePairs = new Dictionary<int, Guid>();
+            var personBySortitionNumber = new Dictionary<int, Guid>();
 
             for (var i = 0; i < array.Count; i++)
             {
@@ -148,7 +148,7 @@ namespace TournamentAssistant.Core.Helpers
 
                 if (item.PersonId != Guid.Empty)
                 {
-                    keyValuePairs.Add(item.SortitionNumber, item.PersonId);
+                    personBySortitionNumber.Add(item.SortitionNumber, item.PersonId);
                 }
 
             }
@@ -200,7 +200,7 @@ namespace TournamentAssistant.Core.Helpers
             if (reorder)
             {
                 var currentNumber = 0;
-                ReorderForSimplifiedBrakets(brackets, keyValuePairs, ref currentNumber);
+                ReorderForSimplifiedBrakets(brackets, personBySortitionNumber, ref currentNumber);
             }
             if (mapped != null) TournamentTreeOptimizer.OptimizeTree(brackets, mapped);
 
@@ -211,19 +211,19 @@ namespace TournamentAssistant.Core.Helpers
             return brackets;
         }
 
-        private static void ReorderForSimplifiedBrakets(TournamentPair node, Dictionary<int, Guid> keyValuePairs, ref int currentNumber)
+        private static void ReorderForSimplifiedBrakets(TournamentPair node, Dictionary<int, Guid> personBySortitionNumber, ref int currentNumber)
         {
             if (node == null)
                 return;
 
-            ReorderForSimplifiedBrakets(node.Left, keyValuePairs, ref currentNumber);
-            ReorderForSimplifiedBrakets(node.Right, keyValuePairs, ref currentNumber);
+            ReorderForSimplifiedBrakets(node.Left, personBySortitionNumber, ref currentNumber);
+            ReorderForSimplifiedBrakets(node.Right, personBySortitionNumber, ref currentNumber);
 
             if (node.Left == null && node.Right == null)
             {
                 currentNumber += 1;
                 node.SortitionNumber = currentNumber;
-                node.PersonId = keyValuePairs[currentNumber];
+                node.PersonId = personBySortitionNumber[currentNumber];
             }
         }
 
