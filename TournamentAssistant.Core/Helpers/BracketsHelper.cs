@@ -857,8 +857,7 @@ namespace TournamentAssistant.Core.Helpers
             var nodeTraverseOption = new Dictionary<TournamentPair, NodeTraverseOption>();
             for (var i = 0; i < persons.Length; i++)
             {
-                var node = brackets;
-                TraverseNodes(i, persons[i], node, ref nodeTraverseOption);
+                TraverseNodes(i, persons[i], brackets, ref nodeTraverseOption);
             }
         }
 
