@@ -866,14 +866,14 @@ namespace TournamentAssistant.Core.Helpers
             if (node == null)
                 return;
 
-            var isTheParentOfLeaves = node.Left == null && node.Right == null && node.SortitionNumber > 0;
+            var isNumberedLeaf = node.Left == null && node.Right == null && node.SortitionNumber > 0;
 
             if (!nodeTraverseOption.ContainsKey(node))
             {
                 nodeTraverseOption.Add(node, new NodeTraverseOption
                 {
                     Direction = "up",
-                    IsLocked = isTheParentOfLeaves
+                    IsLocked = isNumberedLeaf
                 });
             }
 
@@ -911,7 +911,7 @@ namespace TournamentAssistant.Core.Helpers
                     opt.Direction = "down";
                 }
 
-                opt.IsLocked = isTheParentOfLeaves;
+                opt.IsLocked = isNumberedLeaf;
                 nodeTraverseOption[node] = opt;
             }
             else if (opt.Direction == "down")
@@ -929,7 +929,7 @@ namespace TournamentAssistant.Core.Helpers
                     opt.Direction = "up";
                 }
 
-                opt.IsLocked = isTheParentOfLeaves;
+                opt.IsLocked = isNumberedLeaf;
                 nodeTraverseOption[node] = opt;
             }
 
