@@ -15,9 +15,7 @@ namespace TournamentAssistant.Core.Helpers
             {
                 return string.Empty;
             }
-            var template = string.Empty;
-
-            return template;
+            return string.Empty;
         }
     }
 }
