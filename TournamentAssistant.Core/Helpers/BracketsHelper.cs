@@ -132,7 +132,7 @@ namespace TournamentAssistant.Core.Helpers
             var queue = new Queue<TournamentPair>();
             var pairs = new List<TournamentPair>();
 
-            var keyValuePairs = new Dictionary<int, Guid>();
+            var personBySortitionNumber = new Dictionary<int, Guid>();
 
             for (var i = 0; i < array.Count; i++)
             {
@@ -148,7 +148,7 @@ namespace TournamentAssistant.Core.Helpers
 
                 if (item.PersonId != Guid.Empty)
                 {
-                    keyValuePairs.Add(item.SortitionNumber, item.PersonId);
+                    personBySortitionNumber.Add(item.SortitionNumber, item.PersonId);
                 }
 
             }
@@ -200,7 +200,7 @@ namespace TournamentAssistant.Core.Helpers
             if (reorder)
             {
                 var currentNumber = 0;
-                ReorderForSimplifiedBrakets(brackets, keyValuePairs, ref currentNumber);
+                ReorderForSimplifiedBrakets(brackets, personBySortitionNumber, ref currentNumber);
             }
             if (mapped != null) TournamentTreeOptimizer.OptimizeTree(brackets, mapped);
 
@@ -211,19 +211,19 @@ namespace TournamentAssistant.Core.Helpers
             return brackets;
         }
 
-        private static void ReorderForSimplifiedBrakets(TournamentPair node, Dictionary<int, Guid> keyValuePairs, ref int currentNumber)
+        private static void ReorderForSimplifiedBrakets(TournamentPair node, Dictionary<int, Guid> personBySortitionNumber, ref int currentNumber)
         {
             if (node == null)
                 return;
 
-            ReorderForSimplifiedBrakets(node.Left, keyValuePairs, ref currentNumber);
-            ReorderForSimplifiedBrakets(node.Right, keyValuePairs, ref currentNumber);
+            ReorderForSimplifiedBrakets(node.Left, personBySortitionNumber, ref currentNumber);
+            ReorderForSimplifiedBrakets(node.Right, personBySortitionNumber, ref currentNumber);
 
             if (node.Left == null && node.Right == null)
             {
                 currentNumber += 1;
                 node.SortitionNumber = currentNumber;
-                node.PersonId = keyValuePairs[currentNumber];
+                node.PersonId = personBySortitionNumber[currentNumber];
             }
         }
 
@@ -857,8 +857,7 @@ namespace TournamentAssistant.Core.Helpers
             var nodeTraverseOption = new Dictionary<TournamentPair, NodeTraverseOption>();
             for (var i = 0; i < persons.Length; i++)
             {
-                var node = brackets;
-                TraverseNodes(i, persons[i], node, ref nodeTraverseOption);
+                TraverseNodes(i, persons[i], brackets, ref nodeTraverseOption);
             }
         }
 
@@ -867,14 +866,14 @@ namespace TournamentAssistant.Core.Helpers
             if (node == null)
                 return;
 
-            var isTheParentOfLeaves = node.Left == null && node.Right == null && node.SortitionNumber > 0;
+            var isNumberedLeaf = node.Left == null && node.Right == null && node.SortitionNumber > 0;
 
             if (!nodeTraverseOption.ContainsKey(node))
             {
                 nodeTraverseOption.Add(node, new NodeTraverseOption
                 {
                     Direction = "up",
-                    IsLocked = isTheParentOfLeaves
+                    IsLocked = isNumberedLeaf
                 });
             }
 
@@ -912,7 +911,7 @@ namespace TournamentAssistant.Core.Helpers
                     opt.Direction = "down";
                 }
 
-                opt.IsLocked = isTheParentOfLeaves;
+                opt.IsLocked = isNumberedLeaf;
                 nodeTraverseOption[node] = opt;
             }
             else if (opt.Direction == "down")
@@ -930,7 +929,7 @@ namespace TournamentAssistant.Core.Helpers
                     opt.Direction = "up";
                 }
 
-                opt.IsLocked = isTheParentOfLeaves;
+                opt.IsLocked = isNumberedLeaf;
                 nodeTraverseOption[node] = opt;
             }
 

@@ -209,8 +209,8 @@ namespace TournamentAssistant.Core.Helpers
 				// Pads the area letter with three spaces before two-digit orders and one space
 				// before single digits. For example, area "A" with order 7 gives "A 7" and with
 				// order 12 gives "A   12".
-				var order = thdPlacePair.Order > 9 ? "   " : " ";
-				grid = grid.Replace("Th0#Ord", areaLetter.ToUpper() + order + thdPlacePair.Order.ToString());
+				var orderPadding = thdPlacePair.Order > 9 ? "   " : " ";
+				grid = grid.Replace("Th0#Ord", areaLetter.ToUpper() + orderPadding + thdPlacePair.Order.ToString());
 					if (winner != null)
 					{
 						grid = grid.Replace("Th0#FIO", EscapeMarkup(winner.Name));
@@ -284,8 +284,8 @@ namespace TournamentAssistant.Core.Helpers
 			}
 			else
 				grid = grid.Replace("64-Final#Width", "30");
-			var order = winnerPair.Order > 9 ? "   " : " ";
-			grid = grid.Replace("64-Final#Ord", areaLetter.ToUpper() + order + winnerPair.Order.ToString());
+			var orderPadding = winnerPair.Order > 9 ? "   " : " ";
+			grid = grid.Replace("64-Final#Ord", areaLetter.ToUpper() + orderPadding + winnerPair.Order.ToString());
 				if (winner != null)
 				{
 					grid = grid.Replace("64-Final#FIO", EscapeMarkup(winner.Name));
@@ -639,8 +639,8 @@ namespace TournamentAssistant.Core.Helpers
 					}
 					else
 					{
-						var order = node.Order > 9 ? "   " : " ";
-						var str = string.IsNullOrEmpty(area) ? node.Order.ToString() : area.ToUpper() + order + node.Order.ToString();
+						var orderPadding = node.Order > 9 ? "   " : " ";
+						var str = string.IsNullOrEmpty(area) ? node.Order.ToString() : area.ToUpper() + orderPadding + node.Order.ToString();
 						grid = grid.Replace(node.NodeName + "#Ord", str);
 					}
 				}
@@ -723,8 +723,8 @@ namespace TournamentAssistant.Core.Helpers
 					}
 					else
 					{
-						var order = node.Order > 9 ? "   " : " ";
-						var str = string.IsNullOrEmpty(area) ? node.Order.ToString() : area.ToUpper() + order + node.Order.ToString();
+						var orderPadding = node.Order > 9 ? "   " : " ";
+						var str = string.IsNullOrEmpty(area) ? node.Order.ToString() : area.ToUpper() + orderPadding + node.Order.ToString();
 						grid = grid.Replace(node.NodeName + "#Ord", str);
 					}
 				}
@@ -760,29 +760,29 @@ namespace TournamentAssistant.Core.Helpers
 
 			// The marker text is kept in the replacement, so a second call on the same string
 			// inserts the content again.
-			string normalized = $"Tag=\"{node.NodeName}\">";
+			string marker = $"Tag=\"{node.NodeName}\">";
 
 			string fio;
 			if (currentDepth == 0 || currentDepth == finalDepth)
 			{
-				fio = $"{normalized}{GetFullPersonInfo(bracketsInfo, node.PersonId)}";
+				fio = $"{marker}{GetFullPersonInfo(bracketsInfo, node.PersonId)}";
 			}
 			else
 			{
 				if (useSortitionNumbers && currentDepth > 1)
 				{
-					fio = $"{normalized}{GetSportsmanSortitionInfo(bracketsInfo, node.PersonId)}";
+					fio = $"{marker}{GetSportsmanSortitionInfo(bracketsInfo, node.PersonId)}";
 				}
 				else
 				{
-					fio = $"{normalized}{GetFullPersonInfo(bracketsInfo, node.PersonId)}";
+					fio = $"{marker}{GetFullPersonInfo(bracketsInfo, node.PersonId)}";
 				}
 			}
 			if (node.Normalized)
 			{
-				fio = $"{normalized}{GetFullPersonInfo(bracketsInfo, node.PersonId)}";
+				fio = $"{marker}{GetFullPersonInfo(bracketsInfo, node.PersonId)}";
 			}
-			grid = grid.Replace(normalized, fio);
+			grid = grid.Replace(marker, fio);
 
 			FillBracketsNew(bracketsInfo, node.Left, finalDepth, currentDepth + 1, useSortitionNumbers, ref grid);
 			FillBracketsNew(bracketsInfo, node.Right, finalDepth, currentDepth + 1, useSortitionNumbers, ref grid);
@@ -1247,14 +1247,12 @@ namespace TournamentAssistant.Core.Helpers
 			var str = "<Border Grid.Column =\"#COLUMN#\" Grid.Row=\"#ROW#\" BorderBrush=\"Black\" BorderThickness=\"0.5\"><TextBlock TextAlignment=\"Center\" VerticalAlignment=\"Center\"  Foreground=\"DarkGray\">#FIO#</TextBlock></Border>";
 			foreach (var round in bracketsInfo.RoundRobin.Rounds)
 			{
-				string strPair = str;
 				var fio = EscapeMarkup(GetFullName(bracketsInfo.SportsmenInfo, round.Pair.PersonId, 18));
 				// Cells are placed by draw number, so draw numbers must run 1..N to match the
 				// attendee rows, which are placed by list index.
-				result.Append(strPair.Replace("#ROW#", round.Pair.Left.SortitionNumber.ToString()).Replace("#COLUMN#", round.Pair.Right.SortitionNumber.ToString()).Replace("#FIO#", fio));
+				result.Append(str.Replace("#ROW#", round.Pair.Left.SortitionNumber.ToString()).Replace("#COLUMN#", round.Pair.Right.SortitionNumber.ToString()).Replace("#FIO#", fio));
 
-				strPair = str;
-				result.Append(strPair.Replace("#COLUMN#", round.Pair.Left.SortitionNumber.ToString()).Replace("#ROW#", round.Pair.Right.SortitionNumber.ToString()).Replace("#FIO#", fio));
+				result.Append(str.Replace("#COLUMN#", round.Pair.Left.SortitionNumber.ToString()).Replace("#ROW#", round.Pair.Right.SortitionNumber.ToString()).Replace("#FIO#", fio));
 			}
 
 			result.Append("</Grid>");
@@ -1302,13 +1300,13 @@ namespace TournamentAssistant.Core.Helpers
 				rowDefinitions.Append("<RowDefinition Height=\"Auto\"></RowDefinition>");
 			}
 
-			var сolumnDefinitions = new StringBuilder();
+			var columnDefinitions = new StringBuilder();
 			for (int i = 0; i < CalculateColumns(root); i++)
 			{
-				сolumnDefinitions.Append("<ColumnDefinition Width=\"100\"></ColumnDefinition>");
+				columnDefinitions.Append("<ColumnDefinition Width=\"100\"></ColumnDefinition>");
 			}
 
-			sb.Append($"<Grid Margin=\"0\" VerticalAlignment=\"Stretch\"><Grid.ColumnDefinitions>{сolumnDefinitions}</Grid.ColumnDefinitions><Grid.RowDefinitions>{rowDefinitions}</Grid.RowDefinitions>");
+			sb.Append($"<Grid Margin=\"0\" VerticalAlignment=\"Stretch\"><Grid.ColumnDefinitions>{columnDefinitions}</Grid.ColumnDefinitions><Grid.RowDefinitions>{rowDefinitions}</Grid.RowDefinitions>");
 
 			StringBuilder brackeInfo = new StringBuilder();
 			VisualizeNode(info, brackets, (CalculateRows(root) + 1) / 2, CalculateColumns(root) - 1, root, false, brackeInfo, 0, areaLetter, useAllAreasContiniousOrder, showPairsOrder);
@@ -1346,8 +1344,8 @@ namespace TournamentAssistant.Core.Helpers
 				node.Order = 0;
 			}
 
-			var order = node.Order > 9 ? "   " : " ";
-			var str = string.IsNullOrWhiteSpace(area) ? node.Order.ToString() : area.ToUpper() + order + node.Order.ToString();
+			var orderPadding = node.Order > 9 ? "   " : " ";
+			var str = string.IsNullOrWhiteSpace(area) ? node.Order.ToString() : area.ToUpper() + orderPadding + node.Order.ToString();
 			currentNode.Append($"<Border Grid.Row=\"{row}\" Grid.Column=\"{col - 1}\" Grid.ColumnSpan=\"2\"  Margin=\"{margin}\" BorderThickness=\"1,1,1,1\" BorderBrush=\"#FF778899\"  VerticalAlignment=\"Center\" HorizontalAlignment=\"Stretch\">");
 			currentNode.Append("<Grid Margin=\"0\" VerticalAlignment=\"Stretch\">");
 			currentNode.Append("<Grid.ColumnDefinitions><ColumnDefinition Width=\"Auto\" /><ColumnDefinition Width=\"Auto\" /><ColumnDefinition Width=\"*\" /></Grid.ColumnDefinitions>");
