@@ -56,7 +56,7 @@ namespace TournamentAssistant.Core.Converters
                     if (item.Statuses != null)
                     foreach (var item_status in item?.Statuses)
                     {
-                        team_member.Statuses.Add((Enums.MemberStatus)item_status.Status);
+                        team_member.Statuses.Add(item_status.Status);
                     }
 
                 }
