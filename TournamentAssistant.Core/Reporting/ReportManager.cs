@@ -226,61 +226,61 @@ namespace TournamentAssistant.Core.Reporting
 
         private static PageItemSettings ReadContentItemSection(XmlNode node)
         {
-            PageItemSettings contactItemSettings = new PageItemSettings();
+            PageItemSettings contentItemSettings = new PageItemSettings();
 
             if (node.Attributes != null)
             {
-                contactItemSettings.Title = node.Attributes["title"]?.Value;
-                contactItemSettings.TitleAlignment = node.Attributes["titlealignment"]?.Value;
-                contactItemSettings.TitleFontSize = Convert.ToInt32(node.Attributes["titlefontsize"]?.Value);
-                contactItemSettings.TitleHeight = Convert.ToInt32(node.Attributes["titleheight"]?.Value);
+                contentItemSettings.Title = node.Attributes["title"]?.Value;
+                contentItemSettings.TitleAlignment = node.Attributes["titlealignment"]?.Value;
+                contentItemSettings.TitleFontSize = Convert.ToInt32(node.Attributes["titlefontsize"]?.Value);
+                contentItemSettings.TitleHeight = Convert.ToInt32(node.Attributes["titleheight"]?.Value);
                 // Order is kept as text, unlike the page Order, which is an int.
-                contactItemSettings.Order = node.Attributes["order"]?.Value;
-                contactItemSettings.PageBreakBefore = Convert.ToBoolean(node.Attributes?["pagebreakbefore"]?.Value);
+                contentItemSettings.Order = node.Attributes["order"]?.Value;
+                contentItemSettings.PageBreakBefore = Convert.ToBoolean(node.Attributes?["pagebreakbefore"]?.Value);
             }
 
             foreach (XmlNode childNode in node.ChildNodes)
             {
                 if (childNode.Name.ToLower() == "data")
                 {
-                    contactItemSettings.MethodName = childNode.Attributes?["methodname"]?.Value;
-                    contactItemSettings.OneItemPerPage = Convert.ToBoolean(childNode.Attributes?["oneitemperpage"]?.Value);
+                    contentItemSettings.MethodName = childNode.Attributes?["methodname"]?.Value;
+                    contentItemSettings.OneItemPerPage = Convert.ToBoolean(childNode.Attributes?["oneitemperpage"]?.Value);
                 }
 
                 if (childNode.Name.ToLower() == "header")
                 {
-                    contactItemSettings.HeaderHeight = Convert.ToInt32(childNode.Attributes?["height"]?.Value);
+                    contentItemSettings.HeaderHeight = Convert.ToInt32(childNode.Attributes?["height"]?.Value);
 
                     if (childNode.HasChildNodes)
                     {
                         // Only the first child's InnerXml is used as the template. Any other
                         // children are ignored.
-                        contactItemSettings.HeaderTemplate = childNode.ChildNodes[0].InnerXml;
+                        contentItemSettings.HeaderTemplate = childNode.ChildNodes[0].InnerXml;
                     }
                 }
 
                 if (childNode.Name.ToLower() == "footer")
                 {
-                    contactItemSettings.FooterHeight = Convert.ToInt32(childNode.Attributes?["height"]?.Value);
+                    contentItemSettings.FooterHeight = Convert.ToInt32(childNode.Attributes?["height"]?.Value);
 
                     if (childNode.HasChildNodes)
                     {
-                        contactItemSettings.FooterTemplate = childNode.ChildNodes[0].InnerXml;
+                        contentItemSettings.FooterTemplate = childNode.ChildNodes[0].InnerXml;
                     }
                 }
 
                 if (childNode.Name.ToLower() == "row")
                 {
-                    contactItemSettings.RowHeight = Convert.ToInt32(childNode.Attributes?["height"]?.Value);
+                    contentItemSettings.RowHeight = Convert.ToInt32(childNode.Attributes?["height"]?.Value);
 
                     if (childNode.HasChildNodes)
                     {
-                        contactItemSettings.RowTemplate = childNode.ChildNodes[0].InnerXml;
+                        contentItemSettings.RowTemplate = childNode.ChildNodes[0].InnerXml;
                     }
                 }
             }
 
-            return contactItemSettings;
+            return contentItemSettings;
         }
 
         public static CoverPageModel GetCoverPageModel(object tournamentid, object structureId)
