@@ -552,7 +552,7 @@ namespace TournamentAssistant.Core.Reporting
 
             GlobalHelper.IsGuid(structureId?.ToString(), out Guid curStructureId);
 
-            Tournament tournaments = TournamentService.GetTournament(id);
+            Tournament tournament = TournamentService.GetTournament(id);
 
             IEnumerable<TournamentCategory> categories;
 
@@ -582,7 +582,7 @@ namespace TournamentAssistant.Core.Reporting
                 .OrderBy(r => r.MaxAge)
                 .ThenBy(r => r.MaxWeight)
                 .ThenByDescending(r => r.Gender)
-                .ThenBy(r => r.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year))
+                .ThenBy(r => r.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year))
                 .ToList();
 
             BracketsModel brackettsModel = new BracketsModel();
@@ -594,15 +594,15 @@ namespace TournamentAssistant.Core.Reporting
                 var bracketModel = new BracketModel
                 {
                     Order = order + 1,
-                    Category = category.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year),
+                    Category = category.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year),
                     SportsmenCount = category.PeopleCount,
                     Letter = ((char)(64 + category.Area)).ToString().ToUpper()
                 };
 
                 if (category.BracketsInfo.ExecutionSchema == ExecutionSchema.RoundRobin)
                 {
-                    bracketModel.CategoryBracket = XamlBracketsVisializer.VisualizeRoundRobinBrackets(category.BracketsInfo, tournaments.AllAreasContiniousOrder, category.Area, tournaments.UseAreaLetter, showPairsOrder);
-                    bracketModel.Category = category.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year);
+                    bracketModel.CategoryBracket = XamlBracketsVisializer.VisualizeRoundRobinBrackets(category.BracketsInfo, tournament.AllAreasContiniousOrder, category.Area, tournament.UseAreaLetter, showPairsOrder);
+                    bracketModel.Category = category.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year);
                     brackettsModel.Brackets.Add(bracketModel);
                     order++;
                 }
@@ -610,7 +610,7 @@ namespace TournamentAssistant.Core.Reporting
                 {
                     // Single elimination with one third place passes false for the fourth flag.
                     // Every other schema passes true.
-                    var populatedBrackets = XamlBracketsVisializer.GetPopulatedBrackets(category.BracketsInfo, tournaments.AllAreasContiniousOrder, true, category.BracketsInfo.ExecutionSchema != ExecutionSchema.SingleEliminationOneThirdPlace, category.Area, tournaments.UseAreaLetter, showPairsOrder, false);
+                    var populatedBrackets = XamlBracketsVisializer.GetPopulatedBrackets(category.BracketsInfo, tournament.AllAreasContiniousOrder, true, category.BracketsInfo.ExecutionSchema != ExecutionSchema.SingleEliminationOneThirdPlace, category.Area, tournament.UseAreaLetter, showPairsOrder, false);
 
                     for (int i = 0; i < populatedBrackets.Count; i++)
                     {
@@ -619,7 +619,7 @@ namespace TournamentAssistant.Core.Reporting
                         bracketModel = new BracketModel
                         {
                             Order = order + 1,
-                            Category = category.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year),
+                            Category = category.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year),
                             SportsmenCount = category.PeopleCount,
                             CategoryBracket = bracket,
                             Letter = ((char)(64 + category.Area)).ToString().ToUpper()
@@ -694,7 +694,7 @@ namespace TournamentAssistant.Core.Reporting
 
             GlobalHelper.IsGuid(structureId?.ToString(), out Guid curStructureId);
 
-            Tournament tournaments = TournamentService.GetTournament(id);
+            Tournament tournament = TournamentService.GetTournament(id);
 
             IEnumerable<PatternCategory> categories;
 
@@ -722,7 +722,7 @@ namespace TournamentAssistant.Core.Reporting
                 .OrderBy(r => r.MaxAge)
                 .ThenBy(r => r.ExtraInfo)
                 .ThenByDescending(r => r.Gender)
-                .ThenBy(r => r.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year))
+                .ThenBy(r => r.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year))
                 .ToList();
 
             BracketsModel brackettsModel = new BracketsModel();
@@ -734,15 +734,15 @@ namespace TournamentAssistant.Core.Reporting
                 var bracketModel = new BracketModel
                 {
                     Order = order + 1,
-                    Category = category.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year),
+                    Category = category.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year),
                     SportsmenCount = category.PeopleCount,
                     Letter = ((char)(64 + category.Area)).ToString().ToUpper()
                 };
 
                 if (category.BracketsInfo.ExecutionSchema == ExecutionSchema.RoundRobin)
                 {
-                    bracketModel.CategoryBracket = XamlBracketsVisializer.VisualizeRoundRobinBrackets(category.BracketsInfo, tournaments.AllAreasContiniousOrder, category.Area, tournaments.UseAreaLetter, showPairsOrder);
-                    bracketModel.Category = category.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year);
+                    bracketModel.CategoryBracket = XamlBracketsVisializer.VisualizeRoundRobinBrackets(category.BracketsInfo, tournament.AllAreasContiniousOrder, category.Area, tournament.UseAreaLetter, showPairsOrder);
+                    bracketModel.Category = category.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year);
                     brackettsModel.Brackets.Add(bracketModel);
                     order++;
                 }
@@ -750,8 +750,8 @@ namespace TournamentAssistant.Core.Reporting
                 {
                     // The same as the regular brackets, except the last flag is true for pattern
                     // categories.
-                    var populatedBrackets = XamlBracketsVisializer.GetPopulatedBrackets(category.BracketsInfo, tournaments.AllAreasContiniousOrder, true,
-                        category.BracketsInfo.ExecutionSchema != ExecutionSchema.SingleEliminationOneThirdPlace, category.Area, tournaments.UseAreaLetter, showPairsOrder, true);
+                    var populatedBrackets = XamlBracketsVisializer.GetPopulatedBrackets(category.BracketsInfo, tournament.AllAreasContiniousOrder, true,
+                        category.BracketsInfo.ExecutionSchema != ExecutionSchema.SingleEliminationOneThirdPlace, category.Area, tournament.UseAreaLetter, showPairsOrder, true);
 
                     for (int i = 0; i < populatedBrackets.Count; i++)
                     {
@@ -760,7 +760,7 @@ namespace TournamentAssistant.Core.Reporting
                         bracketModel = new BracketModel
                         {
                             Order = order + 1,
-                            Category = category.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year),
+                            Category = category.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year),
                             SportsmenCount = category.PeopleCount,
                             CategoryBracket = bracket,
                             Letter = ((char)(64 + category.Area)).ToString().ToUpper()
@@ -907,13 +907,13 @@ namespace TournamentAssistant.Core.Reporting
             {
             }
 
-            Tournament tournaments = TournamentService.GetTournament(id);
+            Tournament tournament = TournamentService.GetTournament(id);
 
             AreaCategoriesModel areaModel = new AreaCategoriesModel
             {
                 Area = lArea,
                 Letter = ((char)(64 + lArea)).ToString().ToUpper(),
-                UseLetterInPairsOrder = tournaments.UseAreaLetter
+                UseLetterInPairsOrder = tournament.UseAreaLetter
             };
 
             List<CategoriesPairOrdersModel> returnResult = new List<CategoriesPairOrdersModel>();
@@ -936,7 +936,7 @@ namespace TournamentAssistant.Core.Reporting
                     .OrderBy(r => r.MaxAge)
                     .ThenBy(r => r.MaxWeight)
                     .ThenByDescending(r => (byte)r.Gender)
-                    .ThenBy(r => r.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year))
+                    .ThenBy(r => r.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year))
                     .ThenBy(r => r.Area)
                     .ThenBy(r => r.GroupLetter ?? string.Empty)
                     .ToList())
@@ -965,7 +965,7 @@ namespace TournamentAssistant.Core.Reporting
                     CollectExternalRoundsNodes(nodes, category);
                 }
 
-                returnResult.AddRange(GetNewPairsOrders(nodes, category, category.People.ToArray(), isExtraFirstSecondThreefood, tournaments.YearBasedAge, tournaments.AllAreasContiniousOrder, tournaments.UseAreaLetter, lArea, tournaments.StartDate.Year));
+                returnResult.AddRange(GetNewPairsOrders(nodes, category, category.People.ToArray(), isExtraFirstSecondThreefood, tournament.YearBasedAge, tournament.AllAreasContiniousOrder, tournament.UseAreaLetter, lArea, tournament.StartDate.Year));
             }
 
             var roundOrder = new List<CategoriesPairOrdersModel>();
@@ -1045,7 +1045,7 @@ namespace TournamentAssistant.Core.Reporting
                 return null;
             }
 
-            var tournaments = TournamentService.GetTournament(id);
+            var tournament = TournamentService.GetTournament(id);
 
             Dictionary<int, List<Round>> rounds = new Dictionary<int, List<Round>>();
 
@@ -1056,7 +1056,7 @@ namespace TournamentAssistant.Core.Reporting
                 .OrderBy(r => r.MaxAge)
                 .ThenBy(r => r.MaxWeight)
                 .ThenByDescending(r => (byte)r.Gender)
-                .ThenBy(r => r.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year))
+                .ThenBy(r => r.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year))
                 .ThenBy(r => r.Area)
                 .ThenBy(r => r.GroupLetter ?? string.Empty)
                 .ToList())
@@ -1078,7 +1078,7 @@ namespace TournamentAssistant.Core.Reporting
                 {
                     Round round = new Round
                     {
-                        CategoryName = category.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year) ?? string.Empty,
+                        CategoryName = category.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year) ?? string.Empty,
                         CategoryId = category.Id,
                         CategoryOrder = order,
                         CategoryGender = category.Gender,
@@ -1205,7 +1205,7 @@ namespace TournamentAssistant.Core.Reporting
                     Round = round.Depth,
                     IsRoundRobin = round.IsRoundRobin,
                     RoundName = round.RoundName,
-                    Pairs = round.Nodes.Where(r => r.IsEmpty).OrderBy(n => n.Order).Select(pair => new PairModel(pair.Order, pair.Left, pair.Right, pair.LeftOrder, pair.RightOrder, round.CategoryName, roundNumber, pair.PersonId, tournaments.YearBasedAge, tournaments.AllAreasContiniousOrder, tournaments.UseAreaLetter, result.Area)).ToList()
+                    Pairs = round.Nodes.Where(r => r.IsEmpty).OrderBy(n => n.Order).Select(pair => new PairModel(pair.Order, pair.Left, pair.Right, pair.LeftOrder, pair.RightOrder, round.CategoryName, roundNumber, pair.PersonId, tournament.YearBasedAge, tournament.AllAreasContiniousOrder, tournament.UseAreaLetter, result.Area)).ToList()
                 };
 
                 roundOrder.Add(roundModel);
