@@ -942,7 +942,7 @@ namespace TournamentAssistant.Core.Reporting
                     .ToList())
             {
                 // Passed to GetNewPairsOrders as isOlimpic, a parameter that body never reads.
-                var isExtraFirstSecondThreefood = category.BracketsInfo.ExecutionSchema == ExecutionSchema.SingleEliminationTwoThirdPlaces;
+                var hasTwoThirdPlaces = category.BracketsInfo.ExecutionSchema == ExecutionSchema.SingleEliminationTwoThirdPlaces;
                 // The dictionary is reused for every category, so it must be cleared before a new
                 // category's rounds are added.
                 nodes.Clear();
@@ -965,7 +965,7 @@ namespace TournamentAssistant.Core.Reporting
                     CollectExternalRoundsNodes(nodes, category);
                 }
 
-                returnResult.AddRange(GetNewPairsOrders(nodes, category, category.People.ToArray(), isExtraFirstSecondThreefood, tournament.YearBasedAge, tournament.AllAreasContiniousOrder, tournament.UseAreaLetter, lArea, tournament.StartDate.Year));
+                returnResult.AddRange(GetNewPairsOrders(nodes, category, category.People.ToArray(), hasTwoThirdPlaces, tournament.YearBasedAge, tournament.AllAreasContiniousOrder, tournament.UseAreaLetter, lArea, tournament.StartDate.Year));
             }
 
             var roundOrder = new List<CategoriesPairOrdersModel>();
