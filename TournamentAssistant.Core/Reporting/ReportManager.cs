@@ -1105,7 +1105,7 @@ namespace TournamentAssistant.Core.Reporting
                     order++;
                 }
 
-                int left = 1;
+                int pairOrder = 1;
                 Dictionary<Guid, Tuple<int, int>> semifinalOrders = new Dictionary<Guid, Tuple<int, int>>();
 
                 // Orders are reassigned across every category collected so far in this area,
@@ -1120,9 +1120,9 @@ namespace TournamentAssistant.Core.Reporting
                         // Numbering runs without a break across categories, so pair numbers are
                         // unique within the area. For example, two categories with 2 and 3 pairs
                         // at the deepest depth get 1-2 and 3-5.
-                        node.Order = left;
+                        node.Order = pairOrder;
 
-                        left = left + 1;
+                        pairOrder = pairOrder + 1;
                     }
 
                     // Marks the semifinal pair by its node names so the third-place bout (depth
