@@ -501,9 +501,7 @@ namespace TournamentAssistant.Core.Reporting
                 return null;
             }
 
-            var model = ReportService.GetTournamentPeople(id, "ru").ToList();
-
-            protocolModel.People = model;
+            protocolModel.People = ReportService.GetTournamentPeople(id, "ru").ToList();
 
             return protocolModel;
         }
@@ -1148,8 +1146,6 @@ namespace TournamentAssistant.Core.Reporting
             {
                 int roundNumber = round.Depth;
 
-                string roundName;
-
                 if (round.IsRoundRobin)
                 {
                     // Round-robin depths are mapped to circle numbers in reverse: depth 2 becomes
@@ -1169,8 +1165,7 @@ namespace TournamentAssistant.Core.Reporting
                         roundNumber = 2;
                     }
 
-                    roundName = $"Круговая система (Круг № {roundNumber})";
-                    round.RoundName = roundName;
+                    round.RoundName = $"Круговая система (Круг № {roundNumber})";
                 }
                 else
                 {
