@@ -226,61 +226,61 @@ namespace TournamentAssistant.Core.Reporting
 
         private static PageItemSettings ReadContentItemSection(XmlNode node)
         {
-            PageItemSettings contactItemSettings = new PageItemSettings();
+            PageItemSettings contentItemSettings = new PageItemSettings();
 
             if (node.Attributes != null)
             {
-                contactItemSettings.Title = node.Attributes["title"]?.Value;
-                contactItemSettings.TitleAlignment = node.Attributes["titlealignment"]?.Value;
-                contactItemSettings.TitleFontSize = Convert.ToInt32(node.Attributes["titlefontsize"]?.Value);
-                contactItemSettings.TitleHeight = Convert.ToInt32(node.Attributes["titleheight"]?.Value);
+                contentItemSettings.Title = node.Attributes["title"]?.Value;
+                contentItemSettings.TitleAlignment = node.Attributes["titlealignment"]?.Value;
+                contentItemSettings.TitleFontSize = Convert.ToInt32(node.Attributes["titlefontsize"]?.Value);
+                contentItemSettings.TitleHeight = Convert.ToInt32(node.Attributes["titleheight"]?.Value);
                 // Order is kept as text, unlike the page Order, which is an int.
-                contactItemSettings.Order = node.Attributes["order"]?.Value;
-                contactItemSettings.PageBreakBefore = Convert.ToBoolean(node.Attributes?["pagebreakbefore"]?.Value);
+                contentItemSettings.Order = node.Attributes["order"]?.Value;
+                contentItemSettings.PageBreakBefore = Convert.ToBoolean(node.Attributes?["pagebreakbefore"]?.Value);
             }
 
             foreach (XmlNode childNode in node.ChildNodes)
             {
                 if (childNode.Name.ToLower() == "data")
                 {
-                    contactItemSettings.MethodName = childNode.Attributes?["methodname"]?.Value;
-                    contactItemSettings.OneItemPerPage = Convert.ToBoolean(childNode.Attributes?["oneitemperpage"]?.Value);
+                    contentItemSettings.MethodName = childNode.Attributes?["methodname"]?.Value;
+                    contentItemSettings.OneItemPerPage = Convert.ToBoolean(childNode.Attributes?["oneitemperpage"]?.Value);
                 }
 
                 if (childNode.Name.ToLower() == "header")
                 {
-                    contactItemSettings.HeaderHeight = Convert.ToInt32(childNode.Attributes?["height"]?.Value);
+                    contentItemSettings.HeaderHeight = Convert.ToInt32(childNode.Attributes?["height"]?.Value);
 
                     if (childNode.HasChildNodes)
                     {
                         // Only the first child's InnerXml is used as the template. Any other
                         // children are ignored.
-                        contactItemSettings.HeaderTemplate = childNode.ChildNodes[0].InnerXml;
+                        contentItemSettings.HeaderTemplate = childNode.ChildNodes[0].InnerXml;
                     }
                 }
 
                 if (childNode.Name.ToLower() == "footer")
                 {
-                    contactItemSettings.FooterHeight = Convert.ToInt32(childNode.Attributes?["height"]?.Value);
+                    contentItemSettings.FooterHeight = Convert.ToInt32(childNode.Attributes?["height"]?.Value);
 
                     if (childNode.HasChildNodes)
                     {
-                        contactItemSettings.FooterTemplate = childNode.ChildNodes[0].InnerXml;
+                        contentItemSettings.FooterTemplate = childNode.ChildNodes[0].InnerXml;
                     }
                 }
 
                 if (childNode.Name.ToLower() == "row")
                 {
-                    contactItemSettings.RowHeight = Convert.ToInt32(childNode.Attributes?["height"]?.Value);
+                    contentItemSettings.RowHeight = Convert.ToInt32(childNode.Attributes?["height"]?.Value);
 
                     if (childNode.HasChildNodes)
                     {
-                        contactItemSettings.RowTemplate = childNode.ChildNodes[0].InnerXml;
+                        contentItemSettings.RowTemplate = childNode.ChildNodes[0].InnerXml;
                     }
                 }
             }
 
-            return contactItemSettings;
+            return contentItemSettings;
         }
 
         public static CoverPageModel GetCoverPageModel(object tournamentid, object structureId)
@@ -501,9 +501,7 @@ namespace TournamentAssistant.Core.Reporting
                 return null;
             }
 
-            var model = ReportService.GetTournamentPeople(id, "ru").ToList();
-
-            protocolModel.People = model;
+            protocolModel.People = ReportService.GetTournamentPeople(id, "ru").ToList();
 
             return protocolModel;
         }
@@ -552,7 +550,7 @@ namespace TournamentAssistant.Core.Reporting
 
             GlobalHelper.IsGuid(structureId?.ToString(), out Guid curStructureId);
 
-            Tournament tournaments = TournamentService.GetTournament(id);
+            Tournament tournament = TournamentService.GetTournament(id);
 
             IEnumerable<TournamentCategory> categories;
 
@@ -582,7 +580,7 @@ namespace TournamentAssistant.Core.Reporting
                 .OrderBy(r => r.MaxAge)
                 .ThenBy(r => r.MaxWeight)
                 .ThenByDescending(r => r.Gender)
-                .ThenBy(r => r.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year))
+                .ThenBy(r => r.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year))
                 .ToList();
 
             BracketsModel brackettsModel = new BracketsModel();
@@ -594,15 +592,15 @@ namespace TournamentAssistant.Core.Reporting
                 var bracketModel = new BracketModel
                 {
                     Order = order + 1,
-                    Category = category.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year),
+                    Category = category.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year),
                     SportsmenCount = category.PeopleCount,
                     Letter = ((char)(64 + category.Area)).ToString().ToUpper()
                 };
 
                 if (category.BracketsInfo.ExecutionSchema == ExecutionSchema.RoundRobin)
                 {
-                    bracketModel.CategoryBracket = XamlBracketsVisializer.VisualizeRoundRobinBrackets(category.BracketsInfo, tournaments.AllAreasContiniousOrder, category.Area, tournaments.UseAreaLetter, showPairsOrder);
-                    bracketModel.Category = category.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year);
+                    bracketModel.CategoryBracket = XamlBracketsVisializer.VisualizeRoundRobinBrackets(category.BracketsInfo, tournament.AllAreasContiniousOrder, category.Area, tournament.UseAreaLetter, showPairsOrder);
+                    bracketModel.Category = category.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year);
                     brackettsModel.Brackets.Add(bracketModel);
                     order++;
                 }
@@ -610,7 +608,7 @@ namespace TournamentAssistant.Core.Reporting
                 {
                     // Single elimination with one third place passes false for the fourth flag.
                     // Every other schema passes true.
-                    var populatedBrackets = XamlBracketsVisializer.GetPopulatedBrackets(category.BracketsInfo, tournaments.AllAreasContiniousOrder, true, category.BracketsInfo.ExecutionSchema != ExecutionSchema.SingleEliminationOneThirdPlace, category.Area, tournaments.UseAreaLetter, showPairsOrder, false);
+                    var populatedBrackets = XamlBracketsVisializer.GetPopulatedBrackets(category.BracketsInfo, tournament.AllAreasContiniousOrder, true, category.BracketsInfo.ExecutionSchema != ExecutionSchema.SingleEliminationOneThirdPlace, category.Area, tournament.UseAreaLetter, showPairsOrder, false);
 
                     for (int i = 0; i < populatedBrackets.Count; i++)
                     {
@@ -619,7 +617,7 @@ namespace TournamentAssistant.Core.Reporting
                         bracketModel = new BracketModel
                         {
                             Order = order + 1,
-                            Category = category.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year),
+                            Category = category.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year),
                             SportsmenCount = category.PeopleCount,
                             CategoryBracket = bracket,
                             Letter = ((char)(64 + category.Area)).ToString().ToUpper()
@@ -694,7 +692,7 @@ namespace TournamentAssistant.Core.Reporting
 
             GlobalHelper.IsGuid(structureId?.ToString(), out Guid curStructureId);
 
-            Tournament tournaments = TournamentService.GetTournament(id);
+            Tournament tournament = TournamentService.GetTournament(id);
 
             IEnumerable<PatternCategory> categories;
 
@@ -722,7 +720,7 @@ namespace TournamentAssistant.Core.Reporting
                 .OrderBy(r => r.MaxAge)
                 .ThenBy(r => r.ExtraInfo)
                 .ThenByDescending(r => r.Gender)
-                .ThenBy(r => r.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year))
+                .ThenBy(r => r.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year))
                 .ToList();
 
             BracketsModel brackettsModel = new BracketsModel();
@@ -734,15 +732,15 @@ namespace TournamentAssistant.Core.Reporting
                 var bracketModel = new BracketModel
                 {
                     Order = order + 1,
-                    Category = category.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year),
+                    Category = category.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year),
                     SportsmenCount = category.PeopleCount,
                     Letter = ((char)(64 + category.Area)).ToString().ToUpper()
                 };
 
                 if (category.BracketsInfo.ExecutionSchema == ExecutionSchema.RoundRobin)
                 {
-                    bracketModel.CategoryBracket = XamlBracketsVisializer.VisualizeRoundRobinBrackets(category.BracketsInfo, tournaments.AllAreasContiniousOrder, category.Area, tournaments.UseAreaLetter, showPairsOrder);
-                    bracketModel.Category = category.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year);
+                    bracketModel.CategoryBracket = XamlBracketsVisializer.VisualizeRoundRobinBrackets(category.BracketsInfo, tournament.AllAreasContiniousOrder, category.Area, tournament.UseAreaLetter, showPairsOrder);
+                    bracketModel.Category = category.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year);
                     brackettsModel.Brackets.Add(bracketModel);
                     order++;
                 }
@@ -750,8 +748,8 @@ namespace TournamentAssistant.Core.Reporting
                 {
                     // The same as the regular brackets, except the last flag is true for pattern
                     // categories.
-                    var populatedBrackets = XamlBracketsVisializer.GetPopulatedBrackets(category.BracketsInfo, tournaments.AllAreasContiniousOrder, true,
-                        category.BracketsInfo.ExecutionSchema != ExecutionSchema.SingleEliminationOneThirdPlace, category.Area, tournaments.UseAreaLetter, showPairsOrder, true);
+                    var populatedBrackets = XamlBracketsVisializer.GetPopulatedBrackets(category.BracketsInfo, tournament.AllAreasContiniousOrder, true,
+                        category.BracketsInfo.ExecutionSchema != ExecutionSchema.SingleEliminationOneThirdPlace, category.Area, tournament.UseAreaLetter, showPairsOrder, true);
 
                     for (int i = 0; i < populatedBrackets.Count; i++)
                     {
@@ -760,7 +758,7 @@ namespace TournamentAssistant.Core.Reporting
                         bracketModel = new BracketModel
                         {
                             Order = order + 1,
-                            Category = category.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year),
+                            Category = category.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year),
                             SportsmenCount = category.PeopleCount,
                             CategoryBracket = bracket,
                             Letter = ((char)(64 + category.Area)).ToString().ToUpper()
@@ -907,13 +905,13 @@ namespace TournamentAssistant.Core.Reporting
             {
             }
 
-            Tournament tournaments = TournamentService.GetTournament(id);
+            Tournament tournament = TournamentService.GetTournament(id);
 
             AreaCategoriesModel areaModel = new AreaCategoriesModel
             {
                 Area = lArea,
                 Letter = ((char)(64 + lArea)).ToString().ToUpper(),
-                UseLetterInPairsOrder = tournaments.UseAreaLetter
+                UseLetterInPairsOrder = tournament.UseAreaLetter
             };
 
             List<CategoriesPairOrdersModel> returnResult = new List<CategoriesPairOrdersModel>();
@@ -936,13 +934,13 @@ namespace TournamentAssistant.Core.Reporting
                     .OrderBy(r => r.MaxAge)
                     .ThenBy(r => r.MaxWeight)
                     .ThenByDescending(r => (byte)r.Gender)
-                    .ThenBy(r => r.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year))
+                    .ThenBy(r => r.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year))
                     .ThenBy(r => r.Area)
                     .ThenBy(r => r.GroupLetter ?? string.Empty)
                     .ToList())
             {
                 // Passed to GetNewPairsOrders as isOlimpic, a parameter that body never reads.
-                var isExtraFirstSecondThreefood = category.BracketsInfo.ExecutionSchema == ExecutionSchema.SingleEliminationTwoThirdPlaces;
+                var hasTwoThirdPlaces = category.BracketsInfo.ExecutionSchema == ExecutionSchema.SingleEliminationTwoThirdPlaces;
                 // The dictionary is reused for every category, so it must be cleared before a new
                 // category's rounds are added.
                 nodes.Clear();
@@ -965,7 +963,7 @@ namespace TournamentAssistant.Core.Reporting
                     CollectExternalRoundsNodes(nodes, category);
                 }
 
-                returnResult.AddRange(GetNewPairsOrders(nodes, category, category.People.ToArray(), isExtraFirstSecondThreefood, tournaments.YearBasedAge, tournaments.AllAreasContiniousOrder, tournaments.UseAreaLetter, lArea, tournaments.StartDate.Year));
+                returnResult.AddRange(GetNewPairsOrders(nodes, category, category.People.ToArray(), hasTwoThirdPlaces, tournament.YearBasedAge, tournament.AllAreasContiniousOrder, tournament.UseAreaLetter, lArea, tournament.StartDate.Year));
             }
 
             var roundOrder = new List<CategoriesPairOrdersModel>();
@@ -1045,7 +1043,7 @@ namespace TournamentAssistant.Core.Reporting
                 return null;
             }
 
-            var tournaments = TournamentService.GetTournament(id);
+            var tournament = TournamentService.GetTournament(id);
 
             Dictionary<int, List<Round>> rounds = new Dictionary<int, List<Round>>();
 
@@ -1056,7 +1054,7 @@ namespace TournamentAssistant.Core.Reporting
                 .OrderBy(r => r.MaxAge)
                 .ThenBy(r => r.MaxWeight)
                 .ThenByDescending(r => (byte)r.Gender)
-                .ThenBy(r => r.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year))
+                .ThenBy(r => r.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year))
                 .ThenBy(r => r.Area)
                 .ThenBy(r => r.GroupLetter ?? string.Empty)
                 .ToList())
@@ -1078,7 +1076,7 @@ namespace TournamentAssistant.Core.Reporting
                 {
                     Round round = new Round
                     {
-                        CategoryName = category.DisplayName(tournaments.YearBasedAge, tournaments.StartDate.Year) ?? string.Empty,
+                        CategoryName = category.DisplayName(tournament.YearBasedAge, tournament.StartDate.Year) ?? string.Empty,
                         CategoryId = category.Id,
                         CategoryOrder = order,
                         CategoryGender = category.Gender,
@@ -1105,7 +1103,7 @@ namespace TournamentAssistant.Core.Reporting
                     order++;
                 }
 
-                int left = 1;
+                int pairOrder = 1;
                 Dictionary<Guid, Tuple<int, int>> semifinalOrders = new Dictionary<Guid, Tuple<int, int>>();
 
                 // Orders are reassigned across every category collected so far in this area,
@@ -1120,9 +1118,9 @@ namespace TournamentAssistant.Core.Reporting
                         // Numbering runs without a break across categories, so pair numbers are
                         // unique within the area. For example, two categories with 2 and 3 pairs
                         // at the deepest depth get 1-2 and 3-5.
-                        node.Order = left;
+                        node.Order = pairOrder;
 
-                        left = left + 1;
+                        pairOrder = pairOrder + 1;
                     }
 
                     // Marks the semifinal pair by its node names so the third-place bout (depth
@@ -1148,8 +1146,6 @@ namespace TournamentAssistant.Core.Reporting
             {
                 int roundNumber = round.Depth;
 
-                string roundName;
-
                 if (round.IsRoundRobin)
                 {
                     // Round-robin depths are mapped to circle numbers in reverse: depth 2 becomes
@@ -1169,8 +1165,7 @@ namespace TournamentAssistant.Core.Reporting
                         roundNumber = 2;
                     }
 
-                    roundName = $"Круговая система (Круг № {roundNumber})";
-                    round.RoundName = roundName;
+                    round.RoundName = $"Круговая система (Круг № {roundNumber})";
                 }
                 else
                 {
@@ -1205,7 +1200,7 @@ namespace TournamentAssistant.Core.Reporting
                     Round = round.Depth,
                     IsRoundRobin = round.IsRoundRobin,
                     RoundName = round.RoundName,
-                    Pairs = round.Nodes.Where(r => r.IsEmpty).OrderBy(n => n.Order).Select(pair => new PairModel(pair.Order, pair.Left, pair.Right, pair.LeftOrder, pair.RightOrder, round.CategoryName, roundNumber, pair.PersonId, tournaments.YearBasedAge, tournaments.AllAreasContiniousOrder, tournaments.UseAreaLetter, result.Area)).ToList()
+                    Pairs = round.Nodes.Where(r => r.IsEmpty).OrderBy(n => n.Order).Select(pair => new PairModel(pair.Order, pair.Left, pair.Right, pair.LeftOrder, pair.RightOrder, round.CategoryName, roundNumber, pair.PersonId, tournament.YearBasedAge, tournament.AllAreasContiniousOrder, tournament.UseAreaLetter, result.Area)).ToList()
                 };
 
                 roundOrder.Add(roundModel);
