@@ -70,8 +70,8 @@ namespace TournamentAssistant.App.ViewModel
                 // Category must be set before the view reads ExecutionSchemas.
                 if (_category.People.Count < 3 || _category.People.Count > 5)
                 {
-                    var KnockOutOption = ExecutionSchemas.FirstOrDefault(s => s == ExecutionSchema.RoundRobin);
-                    ExecutionSchemas.Remove(KnockOutOption);
+                    var roundRobinOption = ExecutionSchemas.FirstOrDefault(s => s == ExecutionSchema.RoundRobin);
+                    ExecutionSchemas.Remove(roundRobinOption);
                 }
             }
         }
@@ -137,7 +137,7 @@ namespace TournamentAssistant.App.ViewModel
             Loading = false;
             // Lists every ExecutionSchema value, sorted by its byte value, to fill the scheme
             // picker.
-            ExecutionSchemas = ((ExecutionSchema[])System.Enum.GetValues(typeof(ExecutionSchema))).Cast<ExecutionSchema>().OrderBy(s => (byte)s).ToList();
+            ExecutionSchemas = ((ExecutionSchema[])System.Enum.GetValues(typeof(ExecutionSchema))).OrderBy(s => (byte)s).ToList();
             YesCommand = new RelayCommand(YesCommandExecute, () => { return true; });
             Areas = new List<int>();
             // Fight areas are fixed at 1 to 5, and area 1 is the default until a category is set.
@@ -154,7 +154,6 @@ namespace TournamentAssistant.App.ViewModel
         /// </summary>
         private void YesCommandExecute()
         {
-            var main = App.Current.MainWindow;
             foreach (var window in App.Current.Windows)
             {
                 if (window is CategorySettings)
