@@ -71,7 +71,6 @@ namespace TournamentAssistant.App.ViewModel
         /// </summary>
         private void YesCommandExecute()
         {
-            var main = App.Current.MainWindow;
             foreach (var window in App.Current.Windows)
             {
                 if (window is Confirmation)
