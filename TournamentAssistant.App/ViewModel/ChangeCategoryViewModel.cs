@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using System;
-using System.Linq.Expressions;
 using System.Windows;
 
 namespace TournamentAssistant.App.ViewModel
@@ -21,7 +20,7 @@ namespace TournamentAssistant.App.ViewModel
             set
             {
                 this._showNotification = value;
-                this.RaisePropertyChanged<bool>((Expression<Func<bool>>)(() => this.ShowNotification));
+                this.RaisePropertyChanged<bool>(() => this.ShowNotification);
             }
         }
 
@@ -32,7 +31,7 @@ namespace TournamentAssistant.App.ViewModel
             set
             {
                 this._sportsman = value;
-                this.RaisePropertyChanged<string>((Expression<Func<string>>)(() => this.Sportsman));
+                this.RaisePropertyChanged<string>(() => this.Sportsman);
             }
         }
 
@@ -43,7 +42,7 @@ namespace TournamentAssistant.App.ViewModel
             set
             {
                 this._sourceCategory = value;
-                this.RaisePropertyChanged<string>((Expression<Func<string>>)(() => this.SourceCategory));
+                this.RaisePropertyChanged<string>(() => this.SourceCategory);
             }
         }
 
@@ -54,7 +53,7 @@ namespace TournamentAssistant.App.ViewModel
             set
             {
                 this._destinationCategory = value;
-                this.RaisePropertyChanged<string>((Expression<Func<string>>)(() => this.DestinationCategory));
+                this.RaisePropertyChanged<string>(() => this.DestinationCategory);
             }
         }
         
