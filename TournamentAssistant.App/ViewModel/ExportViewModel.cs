@@ -146,7 +146,7 @@ namespace TournamentAssistant.App.ViewModel
             // is cleared in every case.
             if (eventArgs.Result is Tournament tournament)
             {
-                tournament.State = 1;
+                tournament.State = TournamentState.Stage1;
                 OpenExportedTournament(tournament);
             }
             else if (eventArgs.Result is bool exported)
