@@ -148,12 +148,12 @@ namespace TournamentAssistant.App.ViewModel
             RaisePropertyChanged(() => IsReady);
         }
 
-        private IEnumerable<CheckedListItem<JudgeTitle>> GetCheckedLIstItems(IEnumerable<JudgeTitle> jury)
+        private IEnumerable<CheckedListItem<JudgeTitle>> GetCheckedLIstItems(IEnumerable<JudgeTitle> titles)
         {
-            return jury.Select(tmp => new CheckedListItem<JudgeTitle>()
+            return titles.Select(title => new CheckedListItem<JudgeTitle>()
             {
                 IsChecked = false,
-                Item = tmp
+                Item = title
             }).ToList();
         }
         private void SaveCommandExecute()
@@ -176,8 +176,7 @@ namespace TournamentAssistant.App.ViewModel
                 {
                     // Runs on a worker thread; any exception is stored as the result so the
                     // completed handler treats it like any other non-staff answer.
-                    var response = TournamentService.AddUpdateJury(Model, TournamentId);
-                    ea.Result = response;
+                    ea.Result = TournamentService.AddUpdateJury(Model, TournamentId);
                 }
                 catch (Exception e)
                 {
@@ -193,7 +192,6 @@ namespace TournamentAssistant.App.ViewModel
                     // Assigning the saved staff re-runs the Model setter, re-ticking boxes from
                     // the returned roles.
                     Model = result;
-                    _ = System.Windows.Application.Current.MainWindow;
                     foreach (System.Windows.Window window in System.Windows.Application.Current.Windows)
                     {
                         // Closes the first open JuryForm with DialogResult true; setting

@@ -95,8 +95,7 @@ namespace TournamentAssistant.App.ViewModel
                 {
                     // Exceptions from the service are caught and stored as the result, so they
                     // surface as the generic error message rather than crashing the worker.
-                    var response = TournamentService.AddUpdateJudgeTitle(JudgeTitle);
-                    ea.Result = response;
+                    ea.Result = TournamentService.AddUpdateJudgeTitle(JudgeTitle);
                 }
                 catch (Exception e)
                 {
@@ -110,7 +109,6 @@ namespace TournamentAssistant.App.ViewModel
                 if (ea.Result is JudgeTitle result)
                 {
                     JudgeTitle = result;
-                    _ = System.Windows.Application.Current.MainWindow;
                     foreach (System.Windows.Window window in System.Windows.Application.Current.Windows)
                     {
                         // Closes the first open JuryTitleForm with DialogResult true, which the
