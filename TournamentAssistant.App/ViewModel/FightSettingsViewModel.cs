@@ -221,11 +221,11 @@ namespace TournamentAssistant.App.ViewModel
         {
             // The new reason goes one past the highest existing Order, for example orders 1, 2 and
             // 5 give 6; an empty list starts at 1.
-            var maxOrderIndex = TerminationReasons.Count > 0 ? TerminationReasons.Max(t => t.Order) + 1 : 1;
+            var newOrder = TerminationReasons.Count > 0 ? TerminationReasons.Max(t => t.Order) + 1 : 1;
             var editForm = new TerminationReasonForm
             {
                 Owner = Application.Current.MainWindow,
-                DataContext = new TerminationReasonFormViewModel() { TerminationReason = new TerminationReason { TournamentId = _tournament.Id, Order = maxOrderIndex } }
+                DataContext = new TerminationReasonFormViewModel() { TerminationReason = new TerminationReason { TournamentId = _tournament.Id, Order = newOrder } }
             };
 
             // Only a dialog closed with true is taken; cancelling or closing the window leaves the
@@ -260,15 +260,15 @@ namespace TournamentAssistant.App.ViewModel
             if (result.HasValue && result.Value)
             {
                 var vm = (TerminationReasonFormViewModel)editTerminationReasonForm.DataContext;
-                var updatedTeam = vm.TerminationReason;
+                var updatedReason = vm.TerminationReason;
 
                 // Values are copied back onto the existing instance rather than replacing it, so
                 // the object already in the list keeps its identity.
-                SelectedReason.Name = updatedTeam.Name;
-                SelectedReason.ShortName = updatedTeam.ShortName;
-                SelectedReason.Code = updatedTeam.Code;
-                SelectedReason.Score = updatedTeam.Score;
-                SelectedReason.Order = updatedTeam.Order;
+                SelectedReason.Name = updatedReason.Name;
+                SelectedReason.ShortName = updatedReason.ShortName;
+                SelectedReason.Code = updatedReason.Code;
+                SelectedReason.Score = updatedReason.Score;
+                SelectedReason.Order = updatedReason.Order;
 
                 var tempReasons = TerminationReasons.ToList();
 
@@ -279,7 +279,7 @@ namespace TournamentAssistant.App.ViewModel
 
                 // The new list holds the same instances, so the edited reason is found again by
                 // Id; a duplicate Id would make SingleOrDefault throw.
-                SelectedReason = TerminationReasons.SingleOrDefault(t => t.Id == updatedTeam.Id);
+                SelectedReason = TerminationReasons.SingleOrDefault(t => t.Id == updatedReason.Id);
             }
         }
 
