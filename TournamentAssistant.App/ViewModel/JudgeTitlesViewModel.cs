@@ -178,12 +178,12 @@ namespace TournamentAssistant.App.ViewModel
                 SelectedTitle.Required = updatedTitle.Required;
                 SelectedTitle.Order = updatedTitle.Order;
 
-                var judgesList = JudgeTitles.ToList();
+                var titleList = JudgeTitles.ToList();
                 // The collection is rebuilt from a sorted copy so a changed Order moves the title
                 // to its new place. Passing null first selects nothing. The new collection's
                 // setter selects the first item, which the next step replaces.
                 JudgeTitles = null;
-                JudgeTitles = new ObservableCollection<JudgeTitle>(judgesList.OrderBy(r => r.Order));
+                JudgeTitles = new ObservableCollection<JudgeTitle>(titleList.OrderBy(r => r.Order));
 
                 // select edited one
                 SelectedTitle = JudgeTitles.SingleOrDefault(t => t.Id == updatedTitle.Id);
