@@ -16,9 +16,7 @@ namespace TournamentAssistant.App.ViewModel
         {
             get
             {
-                string res = GetDisplayName();
-
-                return res;
+                return GetDisplayName();
             }
         }
 
