@@ -553,7 +553,7 @@ namespace TournamentAssistant.App.ViewModel
             // A notice is shown once the tournament has moved past Stage1.
             ShowNotification = _tournament.State > TournamentState.Stage1;
 
-            bool[] array =
+            bool[] selectedFormats =
             {
                 _tournament.IsFightFormatSelected,
                 _tournament.IsPatternFormatSelected,
@@ -563,7 +563,7 @@ namespace TournamentAssistant.App.ViewModel
 
             // More than one of the four formats enabled makes the format selector offer fights and
             // patterns next to the catch-all.
-            IsNotOnlyOneFormatSelected = array.Count(x => x) > 1;
+            IsNotOnlyOneFormatSelected = selectedFormats.Count(x => x) > 1;
 
             // This must run after IsNotOnlyOneFormatSelected and the category lists are set. Its
             // setters read both and start filtering.
@@ -575,10 +575,9 @@ namespace TournamentAssistant.App.ViewModel
 
         private void OnSearch(String searchString)
         {
-            var tmpSearchString = searchString;
             // The search ignores the format, age, weight and team filters and looks at every
             // cached athlete. It is a case-insensitive substring match on the surname.
-            var source = PopulatedExtendedInfo(_localTeamSource).Where(c => c.LastName.ToLower().Contains(tmpSearchString?.ToLower()));
+            var source = PopulatedExtendedInfo(_localTeamSource).Where(c => c.LastName.ToLower().Contains(searchString?.ToLower()));
 
             // This is the same ordering as every other list build: age, then current weight, then
             // full name.
@@ -605,8 +604,7 @@ namespace TournamentAssistant.App.ViewModel
             {
                 try
                 {
-                    var result = TeamService.GetTournamentTeams(id);
-                    ea.Result = result;
+                    ea.Result = TeamService.GetTournamentTeams(id);
                 }
                 catch (Exception e)
                 {
