@@ -381,9 +381,9 @@ namespace TournamentAssistant.App.ViewModel
             {
                 // Takes the highest number rather than the count, so the new subgroup goes after
                 // the last one. For example, max 3 gives number 4 and letter Г.
-                var firstCategory = tmpCategories.Max(c => c.GroupNumber);
+                var maxGroupNumber = tmpCategories.Max(c => c.GroupNumber);
 
-                TournamentCategory t = new TournamentCategory
+                TournamentCategory newCategory = new TournamentCategory
                 {
                     Id = Guid.NewGuid(),
                     TournamentId = _selectedCategory.TournamentId,
@@ -397,19 +397,18 @@ namespace TournamentAssistant.App.ViewModel
                     Name = _selectedCategory.Name,
                     ParentCategoryId = _selectedCategory.Id
                 };
-                t.BracketsInfo = new BracketsInfo()
+                newCategory.BracketsInfo = new BracketsInfo()
                 {
                     TournamentCategoryId = _selectedCategory.Id,
                     ExecutionSchema = _selectedCategory.BracketsInfo.ExecutionSchema
                 };
 
 
-                t.GroupNumber = firstCategory == null ? null : firstCategory + 1;
+                newCategory.GroupNumber = maxGroupNumber == null ? null : maxGroupNumber + 1;
                 // This letter is provisional. It is overwritten two lines below once GroupNumber
                 // is known.
-                t.GroupLetter = Convert.ToChar(_groupLetters[0]).ToString().ToUpper();
-                t.People = new List<Sportsman>();
-                var newCategory = t;
+                newCategory.GroupLetter = Convert.ToChar(_groupLetters[0]).ToString().ToUpper();
+                newCategory.People = new List<Sportsman>();
                 newCategory.GroupLetter = Convert.ToChar(_groupLetters[(int)newCategory.GroupNumber - 1]).ToString().ToUpper();
 
                 tmpCategories.Add(newCategory);
@@ -566,9 +565,7 @@ namespace TournamentAssistant.App.ViewModel
                 try
                 {
                     // Saves the categories changed in this form (IsDirty), whose draw is reset.
-                    var saveStatus = TournamentService.SaveCategoriesWithSubgroups(Categories.Where(c => c.IsDirty).ToList());
-
-                    ea.Result = saveStatus;
+                    ea.Result = TournamentService.SaveCategoriesWithSubgroups(Categories.Where(c => c.IsDirty).ToList());
                 }
                 catch (Exception e)
                 {
@@ -619,9 +616,7 @@ namespace TournamentAssistant.App.ViewModel
             {
                 try
                 {
-                    var result = TournamentService.GetCategoriesWithSubGroups(TournamentId);
-
-                    ea.Result = result;
+                    ea.Result = TournamentService.GetCategoriesWithSubGroups(TournamentId);
                 }
                 catch (Exception e)
                 {
