@@ -289,9 +289,7 @@ namespace TournamentAssistant.App.ViewModel
 
                     // Blocking call on the worker thread; its string result is parsed back on the
                     // UI thread.
-                    var result = TournamentDocsManager.GenerateReportFromFileWithParams(Path, Id, parameters.ToArray());
-                    
-                    ea.Result = result;
+                    ea.Result = TournamentDocsManager.GenerateReportFromFileWithParams(Path, Id, parameters.ToArray());
                 }
                 catch (Exception ex)
                 {

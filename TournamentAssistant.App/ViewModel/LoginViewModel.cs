@@ -129,8 +129,7 @@ namespace TournamentAssistant.App.ViewModel
         {
             try
             {
-                var user = SendAuthenticationRequest(password);
-                eventArgs.Result = user;
+                eventArgs.Result = SendAuthenticationRequest(password);
             }
             catch (Exception e)
             {
