@@ -330,24 +330,24 @@ namespace TournamentAssistant.App.ViewModel
 
                 if (firstPerson != null && secondPerson != null)
                 {
-                    var message = ModernDialog.ShowMessage("Вы действительно хотите поменять спортсменов местами?", "Подтвердите действие", MessageBoxButton.YesNo, null);
+                    var answer = ModernDialog.ShowMessage("Вы действительно хотите поменять спортсменов местами?", "Подтвердите действие", MessageBoxButton.YesNo, null);
 
-                    if (message == MessageBoxResult.Yes)
+                    if (answer == MessageBoxResult.Yes)
                     {
-                        var tmp = SelectedCategory.BracketsInfo;
-                        var root = tmp.Main;
+                        var bracketsInfo = SelectedCategory.BracketsInfo;
+                        var root = bracketsInfo.Main;
 
                         BracketsHelper.SwapNodes(root, ids);
 
                         // Draw and continuous numbers move with the bracket positions so printed
                         // numbers stay with the slot, not the athlete.
-                        var tmp1 = firstPerson.SortitionNumber;
+                        var firstSortitionNumber = firstPerson.SortitionNumber;
                         firstPerson.SortitionNumber = secondPerson.SortitionNumber;
-                        secondPerson.SortitionNumber = tmp1;
+                        secondPerson.SortitionNumber = firstSortitionNumber;
 
-                        var tmp2 = firstPerson.ContinuousNumber;
+                        var firstContinuousNumber = firstPerson.ContinuousNumber;
                         firstPerson.ContinuousNumber = secondPerson.ContinuousNumber;
-                        secondPerson.ContinuousNumber = tmp2;
+                        secondPerson.ContinuousNumber = firstContinuousNumber;
 
                         // A changed bracket has to be saved again before the tournament can
                         // advance.
@@ -373,12 +373,12 @@ namespace TournamentAssistant.App.ViewModel
                             ShowNodesOrderNotification = false;
                         }
 
-                        tmp.Main = root;
+                        bracketsInfo.Main = root;
 
                         // Setting null then the same object forces a property change so bound
                         // bracket views redraw; assigning the same reference alone may not notify.
                         SelectedCategory.BracketsInfo = null;
-                        SelectedCategory.BracketsInfo = tmp;
+                        SelectedCategory.BracketsInfo = bracketsInfo;
                     }
                 }
             }
@@ -392,9 +392,9 @@ namespace TournamentAssistant.App.ViewModel
             sb.AppendLine("Все внесенные ранее изменения будут потеряны");
             sb.AppendLine("Продолжить?");
 
-            var window = ModernDialog.ShowMessage(sb.ToString(), "Подтвердите действие", MessageBoxButton.YesNo, null);
+            var answer = ModernDialog.ShowMessage(sb.ToString(), "Подтвердите действие", MessageBoxButton.YesNo, null);
 
-            if (window == MessageBoxResult.Yes)
+            if (answer == MessageBoxResult.Yes)
             {
                 if (SelectedCategory != null)
                 {
@@ -421,11 +421,11 @@ namespace TournamentAssistant.App.ViewModel
                     {
                         SortSportsmenList(SelectedCategory, _tournament.PatternSettings.DefaultBracketGenerationType, _tournament.PatternSettings.UseExtraRound ? ExecutionSchema.SingleEliminationOneThirdPlace : ExecutionSchema.SingleEliminationTwoThirdPlaces);
 
-                        var tmp = SelectedCategory.BracketsInfo;
+                        var bracketsInfo = SelectedCategory.BracketsInfo;
 
                         var numbers = CollectOrderedAthletes();
 
-                        foreach (var s in tmp.SportsmenInfo)
+                        foreach (var s in bracketsInfo.SportsmenInfo)
                         {
                             // Indexes directly, so every athlete of the regenerated category must
                             // have been numbered by CollectOrderedAthletes or a
@@ -452,7 +452,7 @@ namespace TournamentAssistant.App.ViewModel
                         }
 
                         SelectedCategory.BracketsInfo = null;
-                        SelectedCategory.BracketsInfo = tmp;
+                        SelectedCategory.BracketsInfo = bracketsInfo;
                     }
                     else
                     {
@@ -621,10 +621,10 @@ namespace TournamentAssistant.App.ViewModel
 
                 if (SelectedCategory != null)
                 {
-                    var tmp = SelectedCategory.BracketsInfo;
+                    var bracketsInfo = SelectedCategory.BracketsInfo;
 
                     SelectedCategory.BracketsInfo = null;
-                    SelectedCategory.BracketsInfo = tmp;
+                    SelectedCategory.BracketsInfo = bracketsInfo;
                 }
             }
         }
@@ -893,10 +893,10 @@ namespace TournamentAssistant.App.ViewModel
 
                     if (SelectedCategory != null)
                     {
-                        var tmp = SelectedCategory.BracketsInfo;
+                        var bracketsInfo = SelectedCategory.BracketsInfo;
 
                         SelectedCategory.BracketsInfo = null;
-                        SelectedCategory.BracketsInfo = tmp;
+                        SelectedCategory.BracketsInfo = bracketsInfo;
                     }
                 }
 
@@ -1088,7 +1088,7 @@ namespace TournamentAssistant.App.ViewModel
 
             var worker = new BackgroundWorker();
 
-            var tmpCat = SelectedCategory;
+            var selectedCategory = SelectedCategory;
 
             worker.DoWork += (object o, DoWorkEventArgs ea) =>
             {
@@ -1136,7 +1136,7 @@ namespace TournamentAssistant.App.ViewModel
                 {
                     // Reload keeps the same category selected by Id, because the reloaded list
                     // holds new instances.
-                    LoadTournamentCategories(tmpCat?.Id);
+                    LoadTournamentCategories(selectedCategory?.Id);
                 }
 
                 worker.Dispose();
@@ -1150,7 +1150,7 @@ namespace TournamentAssistant.App.ViewModel
             // Collect people numbers
             // Сортировка весовых категорий будет влиять на нумерацию
             int continuousNumber = 1;
-            Dictionary<Guid, int> keyValuePairs = new Dictionary<Guid, int>();
+            Dictionary<Guid, int> athleteNumbers = new Dictionary<Guid, int>();
 
             // The numbering order here is gender descending, then MaxAge, then display name, which
             // differs from the list order used on screen, so changing either sort changes printed
@@ -1161,7 +1161,7 @@ namespace TournamentAssistant.App.ViewModel
                 // numbers, so their athletes are absent from the returned dictionary.
                 if (brackets.Main != null && brackets.ExecutionSchema != ExecutionSchema.RoundRobin)
                 {
-                    FillDictionary(brackets.Main, ref keyValuePairs, ref continuousNumber);
+                    FillDictionary(brackets.Main, ref athleteNumbers, ref continuousNumber);
                 }
 
                 if (brackets.ExecutionSchema == ExecutionSchema.RoundRobin && brackets.RoundRobin != null)
@@ -1170,16 +1170,16 @@ namespace TournamentAssistant.App.ViewModel
                     {
                         // Round-robin attendees are numbered in list order; a person already
                         // numbered elsewhere makes Add throw.
-                        keyValuePairs.Add(a.TournamentPersonId, continuousNumber);
+                        athleteNumbers.Add(a.TournamentPersonId, continuousNumber);
                         continuousNumber += 1;
                     }
                 }
             }
 
-            return keyValuePairs;
+            return athleteNumbers;
         }
 
-        private void FillDictionary(TournamentPair node, ref Dictionary<Guid, int> keyValuePairs, ref int currentNumber)
+        private void FillDictionary(TournamentPair node, ref Dictionary<Guid, int> athleteNumbers, ref int currentNumber)
         {
             if (node == null)
             {
@@ -1188,15 +1188,15 @@ namespace TournamentAssistant.App.ViewModel
 
             // Left subtree before right, so numbering follows the bracket's visual top-to-bottom
             // leaf order; e.g. leaves A,B under left and C,D under right get 1,2,3,4.
-            FillDictionary(node.Left, ref keyValuePairs, ref currentNumber);
-            FillDictionary(node.Right, ref keyValuePairs, ref currentNumber);
+            FillDictionary(node.Left, ref athleteNumbers, ref currentNumber);
+            FillDictionary(node.Right, ref athleteNumbers, ref currentNumber);
 
             if (node.Left == null && node.Right == null)
             {
                 // Only leaves (nodes with no children) carry an athlete; Add throws if the same
                 // PersonId appears twice across all categories, including two empty leaves sharing
                 // Guid.Empty.
-                keyValuePairs.Add(node.PersonId, currentNumber);
+                athleteNumbers.Add(node.PersonId, currentNumber);
                 currentNumber += 1;
             }
         }
