@@ -267,7 +267,7 @@ namespace TournamentAssistant.App.ViewModel
         {
             var tournamentId = (Guid)Application.Current.Properties["TournamentId"];
 
-            ExecutionSchemas = ((ExecutionSchema[])System.Enum.GetValues(typeof(ExecutionSchema))).Cast<ExecutionSchema>().OrderBy(s=>(byte)s).ToList();
+            ExecutionSchemas = ((ExecutionSchema[])System.Enum.GetValues(typeof(ExecutionSchema))).OrderBy(s=>(byte)s).ToList();
 
 
             SaveCommand = new RelayCommand(SaveCommandExecute, () => SelectedCategory != null && !SelectedCategory.Confirmed);
@@ -822,14 +822,12 @@ namespace TournamentAssistant.App.ViewModel
 
                     if (list != null)
                     {
-                        var res = list
+                        ea.Result = list
                                     .OrderBy(r => r.MaxAge)
                                     .ThenByDescending(r => (int)r.Gender)
                                     .ThenBy(r => r.Name)
                                     .ThenBy(r => r.Area)
                                     .ToList();
-
-                        ea.Result = res;
                     }
                     else
                     {
@@ -915,9 +913,7 @@ namespace TournamentAssistant.App.ViewModel
                 foreach (var round in category.TableFormatInfo.Rounds)
                 {
                     // Athletes are shown in draw order; only the last round is left expanded.
-                    var items = round.Athletes.OrderBy(c => c.SortitionNumber).ToList();
-
-                    round.Athletes = items;
+                    round.Athletes = round.Athletes.OrderBy(c => c.SortitionNumber).ToList();
                     round.IsCollapsed = true;
                 }
 
@@ -938,9 +934,7 @@ namespace TournamentAssistant.App.ViewModel
                     {
                         if (isBracketsGenerated)
                         {
-                            var list = category.BracketsInfo.SportsmenInfo.OrderBy(c => c.SortitionNumber).ToList();
-
-                            category.BracketsInfo.SportsmenInfo = list;
+                            category.BracketsInfo.SportsmenInfo = category.BracketsInfo.SportsmenInfo.OrderBy(c => c.SortitionNumber).ToList();
                         }
                         else
                         {
@@ -1052,8 +1046,7 @@ namespace TournamentAssistant.App.ViewModel
             {
                 try
                 {
-                    var result = TournamentService.SaveTournamentPatternCategory(selectedCategory);
-                    ea.Result = result;
+                    ea.Result = TournamentService.SaveTournamentPatternCategory(selectedCategory);
                 }
                 catch (Exception ex)
                 {
