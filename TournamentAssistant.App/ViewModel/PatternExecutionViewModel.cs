@@ -490,9 +490,9 @@ namespace TournamentAssistant.App.ViewModel
                 {
                     // The tournament state is only raised to 3, never lowered, so going back and
                     // forward keeps a later stage.
-                    if (_tournament.State < 3)
+                    if (_tournament.State < TournamentState.Stage3)
                     {
-                        TournamentService.UpdateTournamentState(_tournament, 3);
+                        TournamentService.UpdateTournamentState(_tournament, TournamentState.Stage3);
                     }
                     MainWindow parentWindow = Application.Current.MainWindow as MainWindow;
                     if (parentWindow != null)
