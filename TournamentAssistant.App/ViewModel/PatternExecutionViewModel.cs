@@ -855,17 +855,17 @@ namespace TournamentAssistant.App.ViewModel
         /// Post-order walk where only leaves (no Left and no Right) get a number. For example, a
         /// tree of four leaves A, B, C, D is numbered 1 to 4 left to right.
         /// </summary>
-        private void FillDictionary(TournamentPair node, ref Dictionary<Guid, int> keyValuePairs, ref int currentNumber)
+        private void FillDictionary(TournamentPair node, ref Dictionary<Guid, int> athleteNumbers, ref int currentNumber)
         {
             if (node == null)
             {
                 return;
             }
-            FillDictionary(node.Left, ref keyValuePairs, ref currentNumber);
-            FillDictionary(node.Right, ref keyValuePairs, ref currentNumber);
+            FillDictionary(node.Left, ref athleteNumbers, ref currentNumber);
+            FillDictionary(node.Right, ref athleteNumbers, ref currentNumber);
             if (node.Left == null && node.Right == null)
             {
-                keyValuePairs.Add(node.PersonId, currentNumber);
+                athleteNumbers.Add(node.PersonId, currentNumber);
                 currentNumber++;
             }
         }
