@@ -460,8 +460,7 @@ namespace TournamentAssistant.App.ViewModel
             {
                 try
                 {
-                    IEnumerable<PatternCategory> categories = TournamentService.GetActiveTournamentPatternCategories(_tournament.Id);
-                    ea.Result = categories;
+                    ea.Result = TournamentService.GetActiveTournamentPatternCategories(_tournament.Id);
                 }
                 catch (Exception ex)
                 {
@@ -471,9 +470,7 @@ namespace TournamentAssistant.App.ViewModel
 
             worker.RunWorkerCompleted += delegate (object o, RunWorkerCompletedEventArgs ea)
             {
-                var result = ea.Result;
-
-                var categories = result as IEnumerable<PatternCategory>;
+                var categories = ea.Result as IEnumerable<PatternCategory>;
                 bool isReadyForNextStage = false;
 
                 if (categories != null)
@@ -576,8 +573,7 @@ namespace TournamentAssistant.App.ViewModel
                 {
                     // Filtering by area also happens again in the completed handler. Keep both
                     // filters equal if either one changes.
-                    var categories = TournamentService.GetActiveTournamentPatternCategories(_tournament.Id).Where(c => c.Area == areaNumber);
-                    ea.Result = categories;
+                    ea.Result = TournamentService.GetActiveTournamentPatternCategories(_tournament.Id).Where(c => c.Area == areaNumber);
                 }
                 catch (Exception ex)
                 {
@@ -586,8 +582,7 @@ namespace TournamentAssistant.App.ViewModel
             };
             worker.RunWorkerCompleted += delegate (object o, RunWorkerCompletedEventArgs ea)
             {
-                var result = ea.Result;
-                var categories = result as IEnumerable<PatternCategory>;
+                var categories = ea.Result as IEnumerable<PatternCategory>;
                 if (categories != null)
                 {
                     // This sort (gender descending, then max age, then display name) matches
@@ -664,8 +659,7 @@ namespace TournamentAssistant.App.ViewModel
             {
                 try
                 {
-                    bool result = TournamentService.SaveTournamentPatternCategory(selectedCategory, false);
-                    ea.Result = result;
+                    ea.Result = TournamentService.SaveTournamentPatternCategory(selectedCategory, false);
                 }
                 catch (Exception ex)
                 {
@@ -687,8 +681,7 @@ namespace TournamentAssistant.App.ViewModel
             {
                 foreach (var r in category.TableFormatInfo.Rounds)
                 {
-                    var originalSortedAthletes = r.Athletes.OrderBy(c => c.SortitionNumber).ToList();
-                    r.Athletes = originalSortedAthletes;
+                    r.Athletes = r.Athletes.OrderBy(c => c.SortitionNumber).ToList();
                     r.IsCollapsed = true;
                 }
                 category.TableFormatInfo.Rounds.Last().IsCollapsed = false;
