@@ -272,20 +272,20 @@ namespace TournamentAssistant.App.ViewModel
 
                 if (category != null && category.Id != SelectedSportsman.TournamentPatternCategoryId)
                 {
-                    var newcategory = GlobalHelper.CompositePatternCategoryName(
+                    var newCategoryName = GlobalHelper.CompositePatternCategoryName(
                                         category, _tournament.YearBasedAge,
                                         _tournament.StartDate.Year, false);
 
                     var message = new System.Text.StringBuilder();
                     message.AppendLine("Вы собираетесь переместить участника : '" + SelectedSportsman.FullName +
-                                        "' в весовую категорию : '" + newcategory + "'");
+                                        "' в весовую категорию : '" + newCategoryName + "'");
                     message.AppendLine();
 
                     // The warning lists both categories because a move affects the brackets
                     // already formed for each.
                     message.AppendLine("Будут потеряны данные сформированных турнирных таблиц для категорий:");
                     message.AppendLine("1. " + SelectedSportsman.CategoryName);
-                    message.AppendLine("2. " + newcategory);
+                    message.AppendLine("2. " + newCategoryName);
 
                     message.AppendLine();
                     message.AppendLine("Вы действительно хотите переместить спортсмена?");
@@ -305,12 +305,12 @@ namespace TournamentAssistant.App.ViewModel
         {
             // Keeps the current collection, because the property is cleared below before the new
             // one is built.
-            var tmpCollection = _sportsmen;
+            var currentSportsmen = _sportsmen;
 
-            var person = tmpCollection[tmpCollection.IndexOf(SelectedSportsman)];
+            var person = currentSportsmen[currentSportsmen.IndexOf(SelectedSportsman)];
             // This lookup has no null guard. It relies on MoveSportsman having already found this
             // category.
-            var category = _tournamentCategories.FirstOrDefault(t => t.Id == tmpCollection[index].TournamentPatternCategoryId);
+            var category = _tournamentCategories.FirstOrDefault(t => t.Id == currentSportsmen[index].TournamentPatternCategoryId);
 
             TournamentService.SetTournamentPatternCategory(person.Id, category.Id);
 
@@ -328,7 +328,7 @@ namespace TournamentAssistant.App.ViewModel
             Sportsmen = null;
             // This order differs from LoadSportsmen: gender comes first and OrderAgeCategory is
             // added.
-            Sportsmen = new ObservableCollection<ExtandedSportsman>(tmpCollection
+            Sportsmen = new ObservableCollection<ExtandedSportsman>(currentSportsmen
                         .OrderByDescending(r => r.CategoryOrderGender)
                         .ThenBy(r => r.OrderAgeCategory)
                         .ThenBy(r => r.CategoryOrderAge)
