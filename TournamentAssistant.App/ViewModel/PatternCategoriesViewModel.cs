@@ -96,8 +96,7 @@ namespace TournamentAssistant.App.ViewModel
                 {
                     // Assessment format Pattern limits the teams to the form-demonstration entries
                     // this screen shows.
-                    var list = TeamService.GetTournamentTeams(tournamentId, FormatAssessment.PatternIndividual);
-                    ea.Result = list;
+                    ea.Result = TeamService.GetTournamentTeams(tournamentId, FormatAssessment.PatternIndividual);
                 }
                 catch (Exception ex)
                 {
