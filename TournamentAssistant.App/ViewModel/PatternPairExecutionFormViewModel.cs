@@ -333,7 +333,7 @@ namespace TournamentAssistant.App.ViewModel
 			if (TabIndex == 0 )
 			{
 				// чтобы не допустить ошибок когда один самбист уже поднялся в следующий раунд (в где финалисты дерутся за первое и второе места)
-				var enableConInTheMain = true;
+				var canRevertInMain = true;
 				if (Category != null && Category.BracketsInfo?.ExtraRounds != null && Category.BracketsInfo.ExtraRounds.Count > 0)
 				{
 					var looserTp = Pair.PairExecutionResult.WinnerId == Pair.Left.PersonId ? Pair.Right : Pair.Left;
@@ -347,17 +347,17 @@ namespace TournamentAssistant.App.ViewModel
 							{
 								if (pairInExtraRound.Parent != null && pairInExtraRound.Parent.PersonId != Guid.Empty)
 								{
-									enableConInTheMain = false;
+									canRevertInMain = false;
 								}
 								else if (pairInExtraRound.Left != null && pairInExtraRound.Right != null)
 								{
-									enableConInTheMain = false;
+									canRevertInMain = false;
 								}
 							}
 						}
 					}
 				}
-				canRevert &= enableConInTheMain;
+				canRevert &= canRevertInMain;
 			}
 			
 			// Round-robin results are never reverted, because wins were merged into group
@@ -578,7 +578,7 @@ namespace TournamentAssistant.App.ViewModel
 				 */
 				var maxOrder = GetPreviousMaxOrderForPair(Category.BracketsInfo.Main) + 1;
 				// Keeps the starting order to detect whether any extra node was numbered.
-				var _maxOrder = maxOrder;
+				var initialMaxOrder = maxOrder;
 								
 				if (Pair.Parent?.Left?.PersonId != Guid.Empty && Pair.Parent?.Right?.PersonId != Guid.Empty)
 				{
@@ -637,9 +637,9 @@ namespace TournamentAssistant.App.ViewModel
 					
 					// If no extra bracket took an order, the main root keeps the starting value;
 					// otherwise it follows after the last extra node.
-					if(_maxOrder >= maxOrder)
+					if(initialMaxOrder >= maxOrder)
 					{
-						maxOrder = _maxOrder; // без доп деревьев
+						maxOrder = initialMaxOrder; // без доп деревьев
 					}else{
 						maxOrder = maxOrder + 1;
 					}
@@ -656,7 +656,7 @@ namespace TournamentAssistant.App.ViewModel
 			if (TabIndex == 0 && nodeDepth == 1 && Category.BracketsInfo.ExecutionSchema == ExecutionSchema.СonsolationFromFinalists)
 			{				
 				var maxOrder = GetPreviousMaxOrderForPair(Category.BracketsInfo.Main) + 1;
-				var _maxOrder = maxOrder;
+				var initialMaxOrder = maxOrder;
 				if (Pair.Parent?.Left?.PersonId != Guid.Empty && Pair.Parent?.Right?.PersonId != Guid.Empty)
 				{
 					var lTp = Pair.Parent.Left;
@@ -726,9 +726,9 @@ namespace TournamentAssistant.App.ViewModel
 						maxOrder = Category.BracketsInfo.ExtraRounds[1].Brackets.Order;
 					}
 					
-					if(_maxOrder >= maxOrder)
+					if(initialMaxOrder >= maxOrder)
 					{
-						maxOrder = _maxOrder; // без доп деревьев
+						maxOrder = initialMaxOrder; // без доп деревьев
 					}else{
 						maxOrder = maxOrder + 1;
 					}
@@ -912,9 +912,9 @@ namespace TournamentAssistant.App.ViewModel
 				
 				// распределяем спортсменов по результату круговой системы
 				foreach (var attendie in Category.BracketsInfo.RoundRobin.Attendies) {
-					var sportsmen = Category.BracketsInfo.SportsmenInfo.FirstOrDefault( s => s.Id == attendie.TournamentPersonId);
-					sportsmen.PlaceInPatternCategory = attendie.Place;
-					sportsmen.PatternWins = attendie.Wins;
+					var sportsman = Category.BracketsInfo.SportsmenInfo.FirstOrDefault( s => s.Id == attendie.TournamentPersonId);
+					sportsman.PlaceInPatternCategory = attendie.Place;
+					sportsman.PatternWins = attendie.Wins;
 				}
 				
 			}						
@@ -1078,17 +1078,17 @@ namespace TournamentAssistant.App.ViewModel
 		/// </summary>
 		CornerInfo GetPersonInfo(TournamentPair node)
 		{	
-			var sportsmen = Category?.BracketsInfo?.SportsmenInfo?.FirstOrDefault( s => s.Id == node.PersonId);
+			var sportsman = Category?.BracketsInfo?.SportsmenInfo?.FirstOrDefault( s => s.Id == node.PersonId);
 			
-			if (sportsmen != null) {
+			if (sportsman != null) {
 				return new CornerInfo {
 					Id = node.PersonId,
-					Name = sportsmen.Name,
-					Team = sportsmen.Team,
-					Age = sportsmen.Age,
-					Weight = sportsmen.Weight,							
+					Name = sportsman.Name,
+					Team = sportsman.Team,
+					Age = sportsman.Age,
+					Weight = sportsman.Weight,							
 					Score = node.Score,
-					Qualification = !string.IsNullOrEmpty(sportsmen.Rang) ? sportsmen.Rang : !string.IsNullOrEmpty(sportsmen.SubRang) ? sportsmen.SubRang : "-"
+					Qualification = !string.IsNullOrEmpty(sportsman.Rang) ? sportsman.Rang : !string.IsNullOrEmpty(sportsman.SubRang) ? sportsman.SubRang : "-"
 				};
 			}
 			
