@@ -422,8 +422,7 @@ namespace TournamentAssistant.App.ViewModel
 						ProceedRoundRobin(winnerId, winnerIsChanged, looserTp, _initialPersonId);
 						
 						// сохраним категорию в форме
-				        var res = TournamentService.SaveTournamentPatternCategory(Category, true);
-						ea.Result = res;
+				        ea.Result = TournamentService.SaveTournamentPatternCategory(Category, true);
 						
 					}
 					catch(Exception ex)
@@ -438,7 +437,6 @@ namespace TournamentAssistant.App.ViewModel
 					// true result closes the form, anything else reaches the error branch.
 					if (ea.Result is bool && (bool)ea.Result)
 					{
-						var mainWindow = Application.Current.MainWindow;
 						// Closes the first PatternExecutionForm found with DialogResult true so
 						// the caller knows the category changed.
 						foreach (var win in Application.Current.Windows)
@@ -526,8 +524,7 @@ namespace TournamentAssistant.App.ViewModel
 					
 						
 					// сохраним категорию в форме
-			        var res = TournamentService.SaveTournamentPatternCategory(Category, true);
-					ea.Result = res;
+			        ea.Result = TournamentService.SaveTournamentPatternCategory(Category, true);
 					
 				}
 				catch(Exception ex)
@@ -540,7 +537,6 @@ namespace TournamentAssistant.App.ViewModel
 			{
 				if (ea.Result is bool && (bool)ea.Result)
 				{
-					var mainWindow = Application.Current.MainWindow;
 					foreach (var win in Application.Current.Windows)
 					{
 						if (win is PatternExecutionForm)
@@ -898,8 +894,7 @@ namespace TournamentAssistant.App.ViewModel
 				var place = 1;
 				for (int i = maxWins; i >= 0; i--)
 				{
-					var b = i;
-					var attendies = Category.BracketsInfo.RoundRobin.Attendies.Where(s => s.Wins == b).ToArray();
+					var attendies = Category.BracketsInfo.RoundRobin.Attendies.Where(s => s.Wins == i).ToArray();
 					if (attendies.Any())
 					{
 						foreach(var attendie in attendies)
