@@ -147,13 +147,12 @@ namespace TournamentAssistant.App.ViewModel
             {
                 try
                 {
-                    var strVar = TournamentDocsManager.GenerateReportFromFile(Path, Id, Dict);
-                    ea.Result = strVar;
+                    ea.Result = TournamentDocsManager.GenerateReportFromFile(Path, Id, Dict);
                 }
-                catch (Exception ok)
+                catch (Exception ex)
                 {
-                    Console.WriteLine(ok.Message);
-                    ea.Result = ok;
+                    Console.WriteLine(ex.Message);
+                    ea.Result = ex;
                 }
             };
             worker.RunWorkerCompleted += (o, ea) =>
