@@ -105,8 +105,7 @@ namespace TournamentAssistant.App.ViewModel
             {
                 try
                 {
-                    var addedStructure = TournamentService.AddUpdateTournamentStructure(Structure);
-                    ea.Result = addedStructure;
+                    ea.Result = TournamentService.AddUpdateTournamentStructure(Structure);
                 }
                 catch (Exception e)
                 {

@@ -98,8 +98,7 @@ namespace TournamentAssistant.App.ViewModel
                     // worker thread.
                     Team.ShortName = Team.ShortName.Replace("<", "\"").Replace(">", "\"");
 
-                    var newTeam = TournamentService.AddUpdateTournamentTeam(Team);
-                    ea.Result = newTeam;
+                    ea.Result = TournamentService.AddUpdateTournamentTeam(Team);
                 }
                 catch (Exception ex)
                 {

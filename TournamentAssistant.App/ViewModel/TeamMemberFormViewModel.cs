@@ -172,8 +172,7 @@ namespace TournamentAssistant.App.ViewModel
 
                 try
                 {
-                    var newMember = TournamentService.AddUpdateTeamMember(TeamMember);
-                    ea.Result = newMember;
+                    ea.Result = TournamentService.AddUpdateTeamMember(TeamMember);
                 }
                 catch (Exception ex)
                 {

@@ -106,8 +106,7 @@ namespace TournamentAssistant.App.ViewModel
                 {
                     // The saved entity that the service returns replaces the form's copy on
                     // success.
-                    var category = TournamentService.AddUpdateTerminationReason(TerminationReason);
-                    ea.Result = category;
+                    ea.Result = TournamentService.AddUpdateTerminationReason(TerminationReason);
                 }
                 catch (Exception ex)
                 {

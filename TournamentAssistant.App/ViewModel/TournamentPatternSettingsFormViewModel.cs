@@ -381,9 +381,7 @@ namespace TournamentAssistant.App.ViewModel
 
                 // The boolean outcome is handed to the completion handler through Result. A false
                 // return is shown the same way as an exception.
-                bool success = TournamentService.AddUpdateTournamentPatternSettings(_tournament.PatternSettings);
-
-                eventArgs.Result = success;
+                eventArgs.Result = TournamentService.AddUpdateTournamentPatternSettings(_tournament.PatternSettings);
             }
             catch (Exception ex)
             {

@@ -109,8 +109,7 @@ namespace TournamentAssistant.App.ViewModel
             {
                 try
                 {
-                    var tournamentStatistics = TournamentService.GetTournamentStatistics(id);
-                    ea.Result = tournamentStatistics;
+                    ea.Result = TournamentService.GetTournamentStatistics(id);
                 }
                 catch (Exception exp)
                 {
