@@ -113,7 +113,6 @@ namespace TournamentAssistant.App.ViewModel
                 if (newTeam != null)
                 {
                     Team = newTeam;
-                    var window = Application.Current.MainWindow;
                     // Closes the first open TeamForm with a positive dialog result so the caller
                     // can tell a save happened.
                     foreach (Window w in Application.Current.Windows)

@@ -189,7 +189,6 @@ namespace TournamentAssistant.App.ViewModel
                     // The saved member replaces the edited one, which also reruns SyncStatuses on
                     // it.
                     TeamMember = newMember;
-                    var window = Application.Current.MainWindow;
                     // The open form is found by type among the application windows; only the first
                     // TeamMemberForm is closed with a positive dialog result.
                     foreach (Window w in Application.Current.Windows)

@@ -402,8 +402,6 @@ namespace TournamentAssistant.App.ViewModel
             // take the error branch.
             if (eventArgs.Result is bool && (bool)eventArgs.Result)
             {
-                // mainWindow is assigned but not read afterwards.
-                Window mainWindow = Application.Current.MainWindow;
                 // The open settings form is found by type. Setting DialogResult closes the modal
                 // dialog and makes ShowDialog return true to the caller. The break stops after the
                 // first match.
