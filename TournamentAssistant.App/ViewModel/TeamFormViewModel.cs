@@ -98,8 +98,7 @@ namespace TournamentAssistant.App.ViewModel
                     // worker thread.
                     Team.ShortName = Team.ShortName.Replace("<", "\"").Replace(">", "\"");
 
-                    var newTeam = TournamentService.AddUpdateTournamentTeam(Team);
-                    ea.Result = newTeam;
+                    ea.Result = TournamentService.AddUpdateTournamentTeam(Team);
                 }
                 catch (Exception ex)
                 {
@@ -114,7 +113,6 @@ namespace TournamentAssistant.App.ViewModel
                 if (newTeam != null)
                 {
                     Team = newTeam;
-                    var window = Application.Current.MainWindow;
                     // Closes the first open TeamForm with a positive dialog result so the caller
                     // can tell a save happened.
                     foreach (Window w in Application.Current.Windows)
