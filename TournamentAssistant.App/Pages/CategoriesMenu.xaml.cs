@@ -31,9 +31,9 @@ namespace TournamentAssistant.App.Pages
 
         public void OnNavigatedTo(NavigationEventArgs e)
         {
-            var prodm = (IViewModel)DataContext;
+            var viewModel = (IViewModel)DataContext;
             // Reload happens before selecting, so the first tab opens against refreshed data.
-            prodm?.ReloadViewModel();
+            viewModel?.ReloadViewModel();
             this.menuTab.SelectedSource = this.menuTab.Links.FirstOrDefault()?.Source;
         }
 

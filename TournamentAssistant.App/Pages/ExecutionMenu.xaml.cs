@@ -47,8 +47,8 @@ namespace TournamentAssistant.App.Pages
             // model is reloaded and the first tab selected only on a plain visit.
             if (!e.Source.ToString().Contains('#'))
             {
-                var prodm = (IViewModel)DataContext;
-                prodm?.ReloadViewModel();
+                var viewModel = (IViewModel)DataContext;
+                viewModel?.ReloadViewModel();
                 this.menuTab.SelectedSource = this.menuTab.Links.FirstOrDefault()?.Source;
             }
         }

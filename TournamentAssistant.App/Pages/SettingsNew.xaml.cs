@@ -37,40 +37,40 @@ namespace TournamentAssistant.App.Pages
         {
             // A direct cast: a DataContext of another type throws here, while a null DataContext
             // skips the rebuild and leaves the menu empty.
-            var prodm = (NewSettingsViewModel)DataContext;
-            if (prodm != null)
+            var viewModel = (NewSettingsViewModel)DataContext;
+            if (viewModel != null)
             {
                 // Reloaded first, because AllFormatsVisible, TournamentAllowedFormats, IsPattern
                 // and IsFight are all read after this call and must reflect the current
                 // tournament.
-                prodm.ReloadViewModel();
+                viewModel.ReloadViewModel();
                 // The menu stays collapsed while its links are swapped, so the emptied strip is
                 // not drawn.
                 InternalMenu.Visibility = Visibility.Collapsed;
                 InternalMenu.Links.Clear();
                 var links = new FirstFloor.ModernUI.Presentation.LinkCollection();
-                if (prodm.AllFormatsVisible)
+                if (viewModel.AllFormatsVisible)
                 {
                     // Indexing the allowed-formats lookup assumes every format checked here has an
                     // entry; a missing key would throw out of the navigation handler.
-                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.Fights])
+                    if (viewModel.TournamentAllowedFormats[Core.Enums.TournamentFormats.Fights])
                     {
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
                         { DisplayName = "Поединки", Source = new Uri("/Pages/Stage1/Info/FightsSettings.xaml", UriKind.Relative) });
                     }
                     // Pattern, Breaking and SpecialTechnique all point at the same PatternSettings
                     // page, so these tabs differ only by caption.
-                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.Patterns])
+                    if (viewModel.TournamentAllowedFormats[Core.Enums.TournamentFormats.Patterns])
                     {
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
                         { DisplayName = "Формальные комплексы", Source = new Uri("/Pages/Stage1/Info/PatternSettings.xaml", UriKind.Relative) });
                     }
-                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.PowerBreaking])
+                    if (viewModel.TournamentAllowedFormats[Core.Enums.TournamentFormats.PowerBreaking])
                     {
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
                         { DisplayName = "Разбивание предметов", Source = new Uri("/Pages/Stage1/Info/PatternSettings.xaml", UriKind.Relative) });
                     }
-                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.SpecialTechnique])
+                    if (viewModel.TournamentAllowedFormats[Core.Enums.TournamentFormats.SpecialTechnique])
                     {
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
                         { DisplayName = "Специальная техника", Source = new Uri("/Pages/Stage1/Info/PatternSettings.xaml", UriKind.Relative) });
@@ -80,14 +80,14 @@ namespace TournamentAssistant.App.Pages
                 {
                     // IsPattern is tested before IsFight, so a model with both set gets the
                     // pattern tabs only; with neither set the strip is empty.
-                    if (prodm.IsPattern)
+                    if (viewModel.IsPattern)
                     {
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
                         { DisplayName = "Настройки формальных комплексов", Source = new Uri("/Pages/Stage1/Info/PatternProperties.xaml", UriKind.Relative) });
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
                         { DisplayName = "Категории для выступлений", Source = new Uri("/Pages/Stage1/Info/PatternCategories.xaml", UriKind.Relative) });
                     }
-                    else if (prodm.IsFight)
+                    else if (viewModel.IsFight)
                     {
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
                         { DisplayName = "турнирные сетки", Source = new Uri("/Pages/Stage1/Info/BracketsSettings.xaml", UriKind.Relative) });
@@ -116,7 +116,7 @@ namespace TournamentAssistant.App.Pages
         /// </summary>
         private void OnLoaded(object sender, System.EventArgs e)
         {
-            var prodm = (NewSettingsViewModel)DataContext;
+            var viewModel = (NewSettingsViewModel)DataContext;
             // Queued on the dispatcher so it runs after the current layout pass, once the
             // DataContext and the named tab control are ready.
             Dispatcher.BeginInvoke(new Action(() =>
@@ -124,24 +124,24 @@ namespace TournamentAssistant.App.Pages
                 InternalMenu.Visibility = Visibility.Collapsed;
                 InternalMenu.Links.Clear();
                 var links = new FirstFloor.ModernUI.Presentation.LinkCollection();
-                if (prodm.AllFormatsVisible)
+                if (viewModel.AllFormatsVisible)
                 {
-                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.Fights])
+                    if (viewModel.TournamentAllowedFormats[Core.Enums.TournamentFormats.Fights])
                     {
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
                         { DisplayName = "Поединки", Source = new Uri("/Pages/Stage1/Info/FightsSettings.xaml", UriKind.Relative) });
                     }
-                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.Patterns])
+                    if (viewModel.TournamentAllowedFormats[Core.Enums.TournamentFormats.Patterns])
                     {
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
                         { DisplayName = "Формальные комплексы", Source = new Uri("/Pages/Stage1/Info/PatternSettings.xaml", UriKind.Relative) });
                     }
-                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.PowerBreaking])
+                    if (viewModel.TournamentAllowedFormats[Core.Enums.TournamentFormats.PowerBreaking])
                     {
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
                         { DisplayName = "Разбивание предметов", Source = new Uri("/Pages/Stage1/Info/PatternSettings.xaml", UriKind.Relative) });
                     }
-                    if (prodm.TournamentAllowedFormats[Core.Enums.TournamentFormats.SpecialTechnique])
+                    if (viewModel.TournamentAllowedFormats[Core.Enums.TournamentFormats.SpecialTechnique])
                     {
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
                         { DisplayName = "Специальная техника", Source = new Uri("/Pages/Stage1/Info/PatternSettings.xaml", UriKind.Relative) });
@@ -151,7 +151,7 @@ namespace TournamentAssistant.App.Pages
                 {
                     // Pattern-only gets the pattern tabs, as in OnNavigatedTo (this rebuild runs after
                     // it, so its links are the ones shown); any other case gets the fight tabs.
-                    if (prodm.IsPattern)
+                    if (viewModel.IsPattern)
                     {
                         links.Add(new FirstFloor.ModernUI.Presentation.Link
                         { DisplayName = "Настройки формальных комплексов", Source = new Uri("/Pages/Stage1/Info/PatternProperties.xaml", UriKind.Relative) });

@@ -28,8 +28,8 @@ namespace TournamentAssistant.App.Pages
         {
             // The "as-null" pattern is not used: a DataContext that is not an IViewModel throws,
             // while null is skipped.
-            var prodm = (IViewModel)DataContext;
-            prodm?.ReloadViewModel();
+            var viewModel = (IViewModel)DataContext;
+            viewModel?.ReloadViewModel();
         }
 
         public void OnNavigatingFrom(NavigatingCancelEventArgs e)

@@ -26,8 +26,8 @@ namespace TournamentAssistant.App.Pages.Stage1
 
         public void OnNavigatedTo(NavigationEventArgs e)
         {
-            var prodm = (IViewModel)DataContext;
-            prodm?.ReloadViewModel();
+            var viewModel = (IViewModel)DataContext;
+            viewModel?.ReloadViewModel();
         }
 
         public void OnNavigatingFrom(NavigatingCancelEventArgs e)

@@ -25,8 +25,8 @@ namespace TournamentAssistant.App.Pages.Stage1
 
         public void OnNavigatedTo(NavigationEventArgs e)
         {
-            var prodm = (IViewModel)DataContext;
-            prodm?.ReloadViewModel();
+            var viewModel = (IViewModel)DataContext;
+            viewModel?.ReloadViewModel();
         }
 
         public void OnNavigatingFrom(NavigatingCancelEventArgs e)
