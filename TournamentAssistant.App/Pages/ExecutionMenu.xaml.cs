@@ -28,8 +28,8 @@ namespace TournamentAssistant.App.Pages
                 // Any earlier fragment is removed before the new one is appended, e.g.
                 // "/Pages/Fight.xaml#3" with fragment 7 becomes "/Pages/Fight.xaml#7" rather than
                 // gaining a second "#".
-                var ss = link.Source.ToString().Split('#')[0];
-                link.Source = new Uri($"{ss}#{FightNumber}", UriKind.Relative);
+                var sourceWithoutFragment = link.Source.ToString().Split('#')[0];
+                link.Source = new Uri($"{sourceWithoutFragment}#{FightNumber}", UriKind.Relative);
             }
 
             // The first tab is reselected with its rewritten Source so it reloads for the new
