@@ -182,7 +182,7 @@ namespace TournamentAssistant.App.Pages
                 scale.BeginAnimation(ScaleTransform.ScaleYProperty, null);
             }
 
-            var newScale = e.NewValue / (double)100;
+            var newScale = e.NewValue / 100;
 
             scale.ScaleX = newScale;
             scale.ScaleY = newScale;
@@ -207,8 +207,7 @@ namespace TournamentAssistant.App.Pages
             // The selected tab index is passed along so the form knows which bracket tab the pair
             // came from.
             var selectedIndex = bracketControl.TabCtrl.SelectedIndex;
-            var src = e.OriginalSource;
-            if (!(src is TournamentPair tournamentPair)) {  return;  }
+            if (!(e.OriginalSource is TournamentPair tournamentPair)) {  return;  }
             // The scoring form receives a pair that always has a result object, created empty for
             // a pair not yet scored.
             if (tournamentPair.PairExecutionResult == null) {
@@ -271,8 +270,7 @@ namespace TournamentAssistant.App.Pages
             }
             rtb.Render(drawingVisual);
             
-            Image image = new Image { Source = rtb, Width = width, Height = height };
-            return image;
+            return new Image { Source = rtb, Width = width, Height = height };
         }
 
         /// <summary>
