@@ -308,7 +308,7 @@ DependencyProperty.Register("NodesOrderByArea", typeof(Dictionary<int, bool>), t
                 HorizontalAlignment = HorizontalAlignment.Center
             };
 
-            var extraRoundTitleStackPanel = new Border()
+            var extraRoundTitleBorder = new Border()
             {
                 BorderThickness = new Thickness(1),
                 BorderBrush = new SolidColorBrush(Colors.Lavender),
@@ -329,7 +329,7 @@ DependencyProperty.Register("NodesOrderByArea", typeof(Dictionary<int, bool>), t
                 HorizontalAlignment = HorizontalAlignment.Center
             };
 
-            extraRoundTitleStackPanel.Child = extraRoundTitleCell;
+            extraRoundTitleBorder.Child = extraRoundTitleCell;
 
 
 
@@ -340,9 +340,9 @@ DependencyProperty.Register("NodesOrderByArea", typeof(Dictionary<int, bool>), t
 
                 extraRoundBorder.Child = bracketsGrid;
 
-                Grid.SetRow(extraRoundTitleStackPanel, 0);
-                Grid.SetColumn(extraRoundTitleStackPanel, 1);
-                parentGrid.Children.Add(extraRoundTitleStackPanel);
+                Grid.SetRow(extraRoundTitleBorder, 0);
+                Grid.SetColumn(extraRoundTitleBorder, 1);
+                parentGrid.Children.Add(extraRoundTitleBorder);
             }
 
             Grid.SetRow(extraRoundBorder, 1);
@@ -365,7 +365,7 @@ DependencyProperty.Register("NodesOrderByArea", typeof(Dictionary<int, bool>), t
 
             var maxDepth = BracketsHelper.GetMaxDepth(brackets);
 
-            int isDoubleEliminationDelta = isDoubleElimination ? 2 : 1;
+            int doubleEliminationFactor = isDoubleElimination ? 2 : 1;
 
 
             bracketsGrid = new Grid
@@ -381,7 +381,7 @@ DependencyProperty.Register("NodesOrderByArea", typeof(Dictionary<int, bool>), t
             }
 
             //new row for every half of sportsmen
-            for (int d = 0; d <= sportsmenCount * 2 * isDoubleEliminationDelta; d++)
+            for (int d = 0; d <= sportsmenCount * 2 * doubleEliminationFactor; d++)
             {
                 bracketsGrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
             }
@@ -396,7 +396,7 @@ DependencyProperty.Register("NodesOrderByArea", typeof(Dictionary<int, bool>), t
 
                 // Places the dotted separator on the middle row, which in double layout is
                 // sportsmenCount * 2.
-                Grid.SetRow(doubleEliminationProcessBorder, sportsmenCount * isDoubleEliminationDelta);
+                Grid.SetRow(doubleEliminationProcessBorder, sportsmenCount * doubleEliminationFactor);
                 Grid.SetColumn(doubleEliminationProcessBorder, 0);
                 Grid.SetColumnSpan(doubleEliminationProcessBorder, bracketsGrid.ColumnDefinitions.Count - 2);
                 bracketsGrid.Children.Add(doubleEliminationProcessBorder);
@@ -405,7 +405,7 @@ DependencyProperty.Register("NodesOrderByArea", typeof(Dictionary<int, bool>), t
             // The root starts at the middle row and the last column. Each level down halves the
             // count and moves two columns left. With 8 slots the children land on rows 4/12, then
             // 2/6/10/14, then the odd rows.
-            VisualizeNode(info.SportsmenInfo, bracketsGrid, brackets, ((sportsmenCount * isDoubleEliminationDelta)), ((maxDepth * 2) - 1), (sportsmenCount * isDoubleEliminationDelta), false, true, false);
+            VisualizeNode(info.SportsmenInfo, bracketsGrid, brackets, ((sportsmenCount * doubleEliminationFactor)), ((maxDepth * 2) - 1), (sportsmenCount * doubleEliminationFactor), false, true, false);
 
         }
 
@@ -483,7 +483,7 @@ DependencyProperty.Register("NodesOrderByArea", typeof(Dictionary<int, bool>), t
                 bracketsGrid.Children.Add(connectorLineBorder);
             }
 
-            ShortSportsmanInfo nfo = info != null ? info.FirstOrDefault(i => i.Id == node.PersonId) : null;
+            ShortSportsmanInfo sportsmanInfo = info != null ? info.FirstOrDefault(i => i.Id == node.PersonId) : null;
 
 
             var txtStack = new StackPanel
@@ -493,7 +493,7 @@ DependencyProperty.Register("NodesOrderByArea", typeof(Dictionary<int, bool>), t
 
             // Numbering source is switched by UseContiniousNumbering. An unknown or empty slot
             // gets no number text.
-            var numberLabel = !_useContiniousNumbering ? nfo?.SortitionNumber.ToString() : nfo?.ContinuousNumber.ToString();
+            var numberLabel = !_useContiniousNumbering ? sportsmanInfo?.SortitionNumber.ToString() : sportsmanInfo?.ContinuousNumber.ToString();
 
             //number border
             var numberTextCell = new Border
@@ -518,16 +518,16 @@ DependencyProperty.Register("NodesOrderByArea", typeof(Dictionary<int, bool>), t
 
             txtStack.Children.Add(numberTextCell);
 
-            var subStyle = new StackPanel
+            var nameAndTeamPanel = new StackPanel
             {
                 Orientation = Orientation.Vertical,
                 Margin = new Thickness(2, 0, 0, 0)
             };
 
             //name
-            TextBlock txt = new TextBlock()
+            TextBlock nameTextBlock = new TextBlock()
             {
-                Text = nfo?.Name,
+                Text = sportsmanInfo?.Name,
 
                 FontSize = 11,
                 Width = 125,
@@ -537,9 +537,9 @@ DependencyProperty.Register("NodesOrderByArea", typeof(Dictionary<int, bool>), t
             };
 
             //team
-            TextBlock txt2 = new TextBlock()
+            TextBlock teamTextBlock = new TextBlock()
             {
-                Text = nfo?.Team.ToUpper(),
+                Text = sportsmanInfo?.Team.ToUpper(),
                 FontSize = 8,
                 Width = 125,
                 HorizontalAlignment = HorizontalAlignment.Center,
@@ -548,10 +548,10 @@ DependencyProperty.Register("NodesOrderByArea", typeof(Dictionary<int, bool>), t
             };
 
 
-            subStyle.Children.Add(txt);
-            subStyle.Children.Add(txt2);
+            nameAndTeamPanel.Children.Add(nameTextBlock);
+            nameAndTeamPanel.Children.Add(teamTextBlock);
 
-            txtStack.Children.Add(subStyle);
+            txtStack.Children.Add(nameAndTeamPanel);
 
 
             //Top winner"s button
@@ -685,10 +685,10 @@ DependencyProperty.Register("NodesOrderByArea", typeof(Dictionary<int, bool>), t
         {
             // When this area has an entry set to false, the pair order is hidden and shown as "?".
             // An area with no entry always shows the real order.
-            var invisibleOrder = _nodesOrderByArea != null && _nodesOrderByArea.ContainsKey(_area) && !_nodesOrderByArea[_area] ? "?" : node.Order.ToString();
+            var shownOrder = _nodesOrderByArea != null && _nodesOrderByArea.ContainsKey(_area) && !_nodesOrderByArea[_area] ? "?" : node.Order.ToString();
 
             // The optional area letter prefix gives labels such as letter-order for the area.
-            var order = _useAreaLetter ? StringHelper.NumberToLetter(_area) + "-" + invisibleOrder : invisibleOrder;
+            var order = _useAreaLetter ? StringHelper.NumberToLetter(_area) + "-" + shownOrder : shownOrder;
 
             var orderTb = new TextBlock()
             {
@@ -883,11 +883,11 @@ DependencyProperty.Register("NodesOrderByArea", typeof(Dictionary<int, bool>), t
                 {
 
                     var colors = (SolidColorBrush[])border.Tag;
-                    var colWhenUnhovered = colors[0];
-                    var colWhenUnhovered2 = colors[1];
+                    var unhoveredBackground = colors[0];
+                    var unhoveredBorderBrush = colors[1];
 
-                    border.Background = colWhenUnhovered;
-                    border.BorderBrush = colWhenUnhovered2;
+                    border.Background = unhoveredBackground;
+                    border.BorderBrush = unhoveredBorderBrush;
                     Mouse.OverrideCursor = null;
                 }
 
