@@ -299,7 +299,7 @@ namespace TournamentAssistant.Core.Helpers
             
             textGrid.Children.Add(numberBorder);
             
-            var lastNameBorder = new Border
+            var firstPersonBorder = new Border
             {
                 BorderThickness = new Thickness(0, 0, 0, LineThickness),
                 HorizontalAlignment = HorizontalAlignment.Stretch,
@@ -314,7 +314,7 @@ namespace TournamentAssistant.Core.Helpers
            var firstPersonText = $"{bracketsInfo.SportsmenInfo.FirstOrDefault(s => s.Id == node.Left?.PersonId)?.Name ?? string.Empty}" + ". " +
               $"{bracketsInfo.SportsmenInfo.FirstOrDefault(s => s.Id == node.Left?.PersonId)?.Team ?? string.Empty}";
          
-            var  lastNameTextBlock = new TextBlock
+            var  firstPersonTextBlock = new TextBlock
                 {
                     Text = firstPersonText ?? "",
                     TextAlignment = TextAlignment.Justify,
@@ -326,14 +326,14 @@ namespace TournamentAssistant.Core.Helpers
                     FontSize=9
                 };
 
-            lastNameBorder.Child = lastNameTextBlock;
+            firstPersonBorder.Child = firstPersonTextBlock;
 
-            Grid.SetRow(lastNameBorder, 0);
-            Grid.SetColumn(lastNameBorder, 1);
+            Grid.SetRow(firstPersonBorder, 0);
+            Grid.SetColumn(firstPersonBorder, 1);
 
-            textGrid.Children.Add(lastNameBorder);
+            textGrid.Children.Add(firstPersonBorder);
 
-            var teamBorder = new Border
+            var secondPersonBorder = new Border
             {
                 BorderThickness = new Thickness(0, 0, 0, 0),
                 BorderBrush = Brushes.Gray,
@@ -344,7 +344,7 @@ namespace TournamentAssistant.Core.Helpers
                 $"{bracketsInfo.SportsmenInfo.FirstOrDefault(s => s.Id == node.Right?.PersonId)?.Team ?? string.Empty}";
 
             
-            var  teamTextBlock = new TextBlock
+            var  secondPersonTextBlock = new TextBlock
                 {
                     Text = seconndPlayerText,
                     TextAlignment = TextAlignment.Justify,
@@ -357,12 +357,12 @@ namespace TournamentAssistant.Core.Helpers
                 };
             
 
-            teamBorder.Child = teamTextBlock;
+            secondPersonBorder.Child = secondPersonTextBlock;
 
-            Grid.SetRow(teamBorder, 1);
-            Grid.SetColumn(teamBorder, 1);
+            Grid.SetRow(secondPersonBorder, 1);
+            Grid.SetColumn(secondPersonBorder, 1);
 
-            textGrid.Children.Add(teamBorder);
+            textGrid.Children.Add(secondPersonBorder);
 
             border.Child = textGrid;
 
