@@ -218,7 +218,7 @@ namespace TournamentAssistant.App.Infrastracture.Validators
             var headerRowIndex = GetRowIndexForTableHeader(worksheet);
 
             // Angle brackets in team names are replaced with double quotes.
-            var atom = new Team
+            var team = new Team
             {
                 Id = Guid.NewGuid(),
                 Name = worksheet.Cells[2, 2].Text.ToString().Replace("<", "\"").Replace(">", "\""),
@@ -299,7 +299,7 @@ namespace TournamentAssistant.App.Infrastracture.Validators
                     var coachFullName = GlobalHelper.FormatFio(worksheet.Cells[j, 7].Text?.ToString().Trim());
                     // Coaches are matched by the exact formatted full name, so athletes with the
                     // same coach share one coach record.
-                    var coach = atom.TeamMembers.FirstOrDefault(c => c.FullName == coachFullName);
+                    var coach = team.TeamMembers.FirstOrDefault(c => c.FullName == coachFullName);
                     if (coach == null)
                     {
 
@@ -307,7 +307,7 @@ namespace TournamentAssistant.App.Infrastracture.Validators
                         coach = new TeamRepresentitive
                         {
                             Id = Guid.NewGuid(),
-                            TeamId = atom.Id,
+                            TeamId = team.Id,
                             Statuses = new List<MemberStatus> { MemberStatus.Coach }
                         };
 
@@ -330,9 +330,9 @@ namespace TournamentAssistant.App.Infrastracture.Validators
                     coach.Sportsmen.Add(sportsman);
 
                     // The coach is added to the team only the first time it appears.
-                    if (atom.TeamMembers.FirstOrDefault(c => c.FullName == coachFullName) == null)
+                    if (team.TeamMembers.FirstOrDefault(c => c.FullName == coachFullName) == null)
                     {
-                        atom.TeamMembers.Add(coach);
+                        team.TeamMembers.Add(coach);
                     }
 
                     // The second coach is stored only as formatted text, with no coach record.
@@ -343,7 +343,7 @@ namespace TournamentAssistant.App.Infrastracture.Validators
                 }
             }
 
-            return atom;
+            return team;
         }
 
         private bool IsRowEmpty(ExcelWorksheet ws, int row)
