@@ -40,9 +40,9 @@ namespace TournamentAssistant.App.Infrastracture.UI
             return Generate(path, id, dict, null);
         }
 
-        public static string GenerateReportFromFileWithParams(string path, Guid id, object[] p)
+        public static string GenerateReportFromFileWithParams(string path, Guid id, object[] parameters)
         {
-            return Generate(path, id, null, p);
+            return Generate(path, id, null, parameters);
         }
 
         private static string Generate(string path, Guid id, Dictionary<string, string> named, object[] positional)
