@@ -28,8 +28,8 @@ namespace TournamentAssistant.App.Pages
                 // Any earlier fragment is removed before the new one is appended, e.g.
                 // "/Pages/Fight.xaml#3" with fragment 7 becomes "/Pages/Fight.xaml#7" rather than
                 // gaining a second "#".
-                var ss = link.Source.ToString().Split('#')[0];
-                link.Source = new Uri($"{ss}#{FightNumber}", UriKind.Relative);
+                var sourceWithoutFragment = link.Source.ToString().Split('#')[0];
+                link.Source = new Uri($"{sourceWithoutFragment}#{FightNumber}", UriKind.Relative);
             }
 
             // The first tab is reselected with its rewritten Source so it reloads for the new
@@ -47,8 +47,8 @@ namespace TournamentAssistant.App.Pages
             // model is reloaded and the first tab selected only on a plain visit.
             if (!e.Source.ToString().Contains('#'))
             {
-                var prodm = (IViewModel)DataContext;
-                prodm?.ReloadViewModel();
+                var viewModel = (IViewModel)DataContext;
+                viewModel?.ReloadViewModel();
                 this.menuTab.SelectedSource = this.menuTab.Links.FirstOrDefault()?.Source;
             }
         }
