@@ -137,7 +137,7 @@ namespace TournamentAssistant.Core.Entities
         /// <summary>
         /// Leaves out the middle name by passing null to the full-name helper.
         /// </summary>
-        public string ShortName2 => Helpers.GlobalHelper.GetFullName(FirstName, null, LastName);
+        public string FullNameWithoutMiddleName => Helpers.GlobalHelper.GetFullName(FirstName, null, LastName);
     }
 
 

@@ -67,7 +67,7 @@ namespace TournamentAssistant.Core.Services
                             .OrderBy(p => p.LastName).ThenBy(p => p.FirstName)
                             .Select((p, i) => new PersonWeightingProtocolModel
                             {
-                                Fio = p.ShortName2,
+                                Fio = p.FullNameWithoutMiddleName,
                                 CurrentWeight = GlobalHelper.GetWeightString(p.CurrentWeight, true),
                                 Team = GlobalHelper.CombineStrings(coaches.ContainsKey(p.CoachId) ? coaches[p.CoachId].ShortName.Replace("\"", "'") : "", p.City?.Replace("\"", "'"), "/"),
                                 SortitionNumber = entity.UseManualSortition ? p.ManualSortition == 0 ? p.ManualSortition : p.ManualSortition : p.SortitionNumber,
@@ -326,7 +326,7 @@ namespace TournamentAssistant.Core.Services
                             .ThenBy(p => p.FullName)
                             .Select((p, i) => new PersonPlaceInCategoryModel
                             {
-                                Fio = p.ShortName2.Trim().Replace("\"", ""),
+                                Fio = p.FullNameWithoutMiddleName.Trim().Replace("\"", ""),
                                 Place = p.PatternPlaceAlfaNumeric,
                                 Team = coaches.ContainsKey(p.CoachId) ? coaches[p.CoachId]?.ShortName?.Replace("\"", "'") : null,
                                 Coach = GlobalHelper.CombineStrings(
